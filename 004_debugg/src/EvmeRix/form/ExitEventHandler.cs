@@ -1,0 +1,7 @@
+namespace EvmeRix.form
+{
+    /// <summary>
+    /// Parameterless callback raised when an exit is signalled.
+    /// </summary>
+    public delegate void ExitEventHandler();
+}

@@ -1,0 +1,137 @@
+using System;
+using System.Text;
+using System.Runtime.InteropServices;
+
+namespace GetHeader
+{
+    /// <summary>
+    /// Property names match the keys in the result file; only succ and v are read.
+    /// </summary>
+    public class hebeiHeaderData
+    {
+        private string _succ;
+        private string _msg;
+        private string _t;
+        private string _v;
+        private string _k;
+        public string succ
+        {
+            get { return _succ; }
+            set { _succ = value; }
+        }
+        public string msg
+        {
+            get { return _msg; }
+            set { _msg = value; }
+        }
+        public string t
+        {
+            get { return _t; }
+            set { _t = value; }
+        }
+        public string v
+        {
+            get { return _v; }
+            set { _v = value; }
+        }
+        public string k
+        {
+            get { return _k; }
+            set { _k = value; }
+        }
+
+
+    }
+
+    interface GetHeaderInterface
+    {
+        string getHeaderValue(string taxcode, string logintoken); //获取头部加密数据
+    }
+
+    /// <summary>
+    /// With ClassInterfaceType.None, COM clients reach members only through the implemented
+    /// interface.
+    /// </summary>
+    [ClassInterface(ClassInterfaceType.None)]
+    public class GetHeaderInterfaceImpl : GetHeaderInterface
+    {
+        [DllImport(@"GXRZ\HebEnuoApi.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "hebEnuoApi_get985689fk3Ku")]
+        static extern IntPtr hebEnuoApi_get985689fk3Ku(string pMW);
+        
+
+
+        public string getHeaderValue(string taxcode, string logintoken)
+        {
+            string result = "";
+            int code = -1;
+            string value = "";
+
+            string ObjJsonGb18030 = Newtonsoft.Json.JsonConvert.SerializeObject(new { mw = "", taxcode = taxcode, logintoken = logintoken });
+
+            IntPtr ptr = hebEnuoApi_get985689fk3Ku(ObjJsonGb18030);
+
+            // The native result is read as an ANSI string. Only the exact text "0" counts as
+            // failure; any other return leads on to reading the result file.
+            string ReStr = Marshal.PtrToStringAnsi(ptr);
+            if (ReStr == "0") 
+            {
+                value = "获取加密串失败，接口返回值=" + ReStr;
+            }
+            else
+            {
+                // The result file is looked up under GXRZ in the application base directory,
+                // beside the native library's relative path.
+                string filePath1 = System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory + @"\GXRZ\", "HebEnuoApi2.txt");
+                if (!System.IO.File.Exists(filePath1))
+                {
+                    value = "未找到HebEnuoApi2.txt文件！";
+                }
+                else
+                {
+                    // Encoding.Default is the system ANSI code page, so the file must be written
+                    // in that code page.
+                    string str2 = System.IO.File.ReadAllText(filePath1, Encoding.Default);
+                    // The text is not trimmed, so a trailing newline or leading whitespace fails
+                    // this check.
+                    if (!(str2.StartsWith("{") && str2.EndsWith("}")))
+                    {
+                        value = "HebEnuoApi2.txt文件内容错误！";
+                    }
+                    else
+                    {
+                        Newtonsoft.Json.JsonSerializerSettings settings = new Newtonsoft.Json.JsonSerializerSettings
+                        {
+                            NullValueHandling = Newtonsoft.Json.NullValueHandling.Ignore
+                        };
+
+                        hebeiHeaderData HeaderJs = Newtonsoft.Json.JsonConvert.DeserializeObject<hebeiHeaderData>(str2, settings);
+                        string succ = HeaderJs.succ;
+                        // succ is compared as text, so a missing succ (null) falls to the
+                        // format-error branch.
+                        if (succ == "false")
+                        {
+                            value = "转发请求获取加密返回为false";
+                        }
+                        else if (succ == "true")
+                        {
+                            value = HeaderJs.v;
+                            code = 0;
+                        }
+                        else
+                        {
+                            value = "获取请求加密串格式有误";
+                        }
+                    }
+                }
+            }
+            // code stays -1 on every failure and becomes 0 only when succ is "true". Both fields
+            // are written as strings, e.g. {"code":"0","value":"..."}.
+            result = @"{""code"":""" + code + @""",""value"":""" + value + @"""}";
+             return result;
+
+
+        }
+
+        
+    }
+}
