@@ -578,6 +578,7 @@ namespace DALREMEX
 
                 HttpWebResponse response1 = HttpService.HttpGet(url, cookies_dic, HashLocation);
                 string id = response1.ResponseUri.Query.Substring(1);
+                response1.Close();
 
                 //第二次发送请求
                 url = urlMaker.NokeyLoginSecondURL;

@@ -184,3 +184,15 @@ int WritePrivateProfileString(const char *app, const char *key, const char *valu
     free(t.data);
     return ok;
 }
+
+/*
+ * SetLocalTime (006_DALREMEX's licence date): this machine's clock is never changed; it answers
+ * FALSE, as Windows does for a caller without the right to set the time.
+ */
+typedef struct { unsigned short wYear, wMonth, wDayOfWeek, wDay, wHour, wMinute, wSecond, wMilliseconds; } SYSTEMTIME;
+
+int SetLocalTime(const SYSTEMTIME *time)
+{
+    (void)time;
+    return 0;
+}

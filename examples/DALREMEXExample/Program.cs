@@ -1,0 +1,40 @@
+using System;
+using System.Collections.Generic;
+using DALREMEX;
+
+namespace DALREMEXExample
+{
+    /// <summary>
+    /// Drives the deduction-platform client as the main program does:
+    ///     DALREMEXExample.exe PLATFORM_URL TAX_NUMBER
+    /// </summary>
+    static class Program
+    {
+        static void Show(string job, object result, Zzsfw client)
+        {
+            Console.WriteLine("{0} = {1}  {2}", job, result, client.GetLastResult());
+        }
+
+        static void Main(string[] args)
+        {
+            var client = new Zzsfw();
+            client.SetUrl(args[0]);
+            client.SetTaxCode(args[1]);
+            var login = client.NokeyLoginAuth(args[0], new Dictionary<string, string> { { "DZSWJ_TGC", "TGC-" + args[1] } });
+            Console.WriteLine("NokeyLoginAuth = {0}", login.Item1);
+            Console.WriteLine("GetVersion = {0}", client.GetVersion());
+            Show("Nsrcx", client.Nsrcx(), client);
+            Show("FpcxEx", client.FpcxEx("2026-12-01", "2026-12-31", "", "", "1"), client);
+            Show("Dalremex 00100001", client.Dalremex("1300201130", "00100001", "2026-12-02", "1"), client);
+            Show("Dalremex 00200001", client.Dalremex("1300203130", "00200001", "2026-12-09", "1"), client);
+            Show("Hqssq", client.Hqssq(), client);
+            Show("Sqtj", client.Sqtj(), client);
+            Show("Dktjdq", client.Dktjdq(), client);
+            Console.WriteLine("  GetKey(9) = {0}, GetKey(10) = {1}", client.GetKey(9), client.GetKey(10));
+            Show("Qrhz", client.Qrhz("202612"), client);
+            Show("Sbzt", client.Sbzt(), client);
+            Show("Gxcx", client.Gxcx(), client);
+            Show("Quit", client.Quit(), client);
+        }
+    }
+}
