@@ -49,7 +49,7 @@ class Platform:
         self.version, self.ssq = data["ymbb"], data["ssq"]
         self.taxpayers = {t["nsrsbh"]: dict(t, qrmm=None, mm={}) for t in data["taxpayers"]}
         self.invoices = data["invoices"]
-        self.sessions = {}   # token -> tax number (None until the first request)
+        self.sessions = {}   # token -> session: cert (None until the first request), token, pager
         self.tickets = {}    # login ticket -> hash location
         self.lock = threading.Lock()
 
@@ -93,13 +93,14 @@ class Request:
         """The taxpayer of this request's session; refuses a stale token or another tax number."""
         self.table = table
         self.version()
-        owner = self.pf.sessions.get(self.token, "-")
-        if owner == "-" or owner not in (None, self.cert):
+        s = self.pf.sessions.get(self.token)
+        paging = table and self.ao("iDisplayStart") > 0 and s is not None and s["pager"] == self.token
+        if s is None or (s["token"] != self.token and not paging) or s["cert"] not in (None, self.cert):
             raise Refuse("n4000001", "token无效或已过期，请重新登录")
         if self.cert not in self.pf.taxpayers:
             raise Refuse("n4000004", "纳税人%s不存在" % self.cert)
-        self.pf.sessions[self.token] = self.cert
-        self.session, self.token_key = self.token, token_key
+        s["cert"] = self.cert
+        self.session, self.token_key = s, token_key
         return self.pf.taxpayers[self.cert]
 
     def sign(self, signed):
@@ -112,18 +113,32 @@ class Request:
         if sign_type != "06" or self.p.get("publickey") != md5(self.cert + self.p["ts"] + key + self.token):
             raise Refuse("n4000003", "publickey校验失败")
 
+    def ao(self, name, default=0):
+        ao = {a["name"]: a["value"] for a in json.loads(self.p.get("aoData") or "[]")}
+        return int(ao.get(name, default))
+
     def page(self, rows):
         """One DataTables page of rows, as aoData asks for it."""
-        ao = {a["name"]: a["value"] for a in json.loads(self.p.get("aoData") or "[]")}
-        start, length = int(ao.get("iDisplayStart", 0)), int(ao.get("iDisplayLength", len(rows)))
+        start, length = self.ao("iDisplayStart"), self.ao("iDisplayLength", len(rows))
         return {"aaData": rows[start:start + length], "iTotalRecords": len(rows)}
 
     def finish(self, keys):
-        """Puts a new token in the request's token key (a refusal's message keeps key2)."""
-        if self.session is not None and self.token_key and ("key%d" % self.token_key) not in keys:
-            new = secrets.token_hex(16)
-            self.pf.sessions[new] = self.pf.sessions.pop(self.session)
-            keys["key%d" % self.token_key] = new
+        """Puts a new token in the request's token key (a refusal's message keeps key2). The
+        token that asked for a table's first page stays good for its next pages, which the
+        client asks for with it."""
+        s, key = self.session, "key%d" % (self.token_key or 0)
+        if s is not None and self.token_key and key not in keys:
+            next_page = self.table and self.ao("iDisplayStart") > 0
+            if s["pager"] and not next_page:
+                self.pf.sessions.pop(s["pager"], None)
+                s["pager"] = None
+            if self.table and not next_page:
+                s["pager"] = s["token"]
+            else:
+                self.pf.sessions.pop(s["token"], None)
+            s["token"] = secrets.token_hex(16)
+            self.pf.sessions[s["token"]] = s
+            keys[key] = s["token"]
         return keys
 
 
@@ -147,13 +162,14 @@ def login(r):
     if hash_location is None:
         raise Refuse("n4000006", "登录凭证无效或已使用")
     token = secrets.token_hex(16)
-    r.pf.sessions[token] = None
+    r.pf.sessions[token] = {"cert": None, "token": token, "pager": None}
     return {"key1": "3", "key2": token, "key3": "登录成功", "key4": hash_location}
 
 
 def quit(r):
     r.auth()
-    del r.pf.sessions[r.session]
+    r.pf.sessions.pop(r.session["token"])
+    r.pf.sessions.pop(r.session["pager"], None)
     r.session = None
     return {"key1": "200"}
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using DALREMEX;
 using Tests.Common;
 using Xunit;
@@ -27,11 +28,11 @@ namespace DALREMEX.Tests
 
         public void Dispose() { Stub.Stop(platform); }
 
-        Zzsfw Login(string taxCode = A)
+        Zzsfw Login(string taxCode = A, string at = null)
         {
-            c.SetUrl(url + "/");
+            c.SetUrl((at ?? url) + "/");
             c.SetTaxCode(taxCode);
-            Assert.Equal(3, c.NokeyLoginAuth(url, new Dictionary<string, string> { { "DZSWJ_TGC", "TGC-" + taxCode } }).Item1);
+            Assert.Equal(3, c.NokeyLoginAuth(at ?? url, new Dictionary<string, string> { { "DZSWJ_TGC", "TGC-" + taxCode } }).Item1);
             return c;
         }
 
@@ -234,6 +235,33 @@ namespace DALREMEX.Tests
             Expect(1, c.DownloadTs("202612"), "");
             Assert.Equal("2", c.GetKey(2));
             Assert.Equal(3, c.GetKey(3).Split('\n').Length);
+        }
+
+        [Fact]
+        public void Tstjmx_ReadsEveryPageOfALongTableAndKeepsTheSession()
+        {
+            var data = Path.Combine(Path.GetTempPath(), "platform-" + Guid.NewGuid().ToString("N") + ".json");
+            var invoice = "{\"gfsbh\":\"" + A + "\",\"fpdm\":\"1300201130\",\"fphm\":\"{0}\",\"kprq\":\"2026-12-01\",\"xfsbh\":\"S\"," +
+                "\"xfmc\":\"X\",\"je\":\"1.00\",\"se\":\"0.13\",\"fplx\":\"01\",\"gxzt\":\"0\",\"qrssq\":\"\",\"tsgxzt\":\"1\",\"tsqryf\":\"2026-12\"}";
+            File.WriteAllText(data, "{\"ymbb\":\"4.0.02\",\"ssq\":\"202612\",\"taxpayers\":[{\"nsrsbh\":\"" + A + "\",\"name\":\"n\"," +
+                "\"mail\":\"\",\"tel\":\"\",\"addr\":\"\",\"zipcode\":\"\",\"state\":\"gx\"}],\"invoices\":[" +
+                string.Join(",", Enumerable.Range(0, 250).Select(n => invoice.Replace("{0}", n.ToString("D8")))) + "]}");
+            string longUrl;
+            var longTable = Stub.StartServer("Platform/platform.py", "0 \"" + data + "\"", out longUrl);
+            try
+            {
+                Login(A, longUrl);
+                Assert.Equal(1, c.Tstjmx("202612"));
+                var rows = c.GetLastResult().Split(';');
+                Assert.Equal(250, rows.Distinct().Count());
+                Assert.StartsWith("1300201130,00000249,", rows[249]);
+                Assert.Equal(1, c.Nsrcx());
+            }
+            finally
+            {
+                Stub.Stop(longTable);
+                File.Delete(data);
+            }
         }
 
         [Fact]
