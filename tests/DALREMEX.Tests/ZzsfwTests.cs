@@ -310,7 +310,7 @@ namespace DALREMEX.Tests
                 { "Download", () => c.Download("2026-12-01", "2026-12-31") }, { "DownloadDktj", () => c.DownloadDktj("0", "") },
             };
             Expect(-1, jobs[job](), "未授权：税号" + A + "没有有效的注册码（类型05），请联系服务单位授权");
-            Assert.False(Directory.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, A, "zcm_SQ")));
+            Assert.False(File.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, A, "zcm_SQ")));
         }
 
         [Fact]
