@@ -27,7 +27,7 @@ public class ClientProcess
     private XmlDocument returnDomDocument;
     private PubService pubService;
     private TaxCard taxCard;
-    private ILog log;
+    private ILog log = LogManager.GetLogger(typeof(ClientProcess));
     private static bool ISDEBUG;
 
     /// <summary>
@@ -393,7 +393,7 @@ public class ClientProcess
 
     private string GetWorkDirectory()
     {
-        return null;
+        return Path.GetDirectoryName(this.GetType().Assembly.Location);
     }
 
     /// <summary>
