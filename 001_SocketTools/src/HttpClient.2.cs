@@ -18,9 +18,9 @@ namespace SocketTools
 			get { return m_nTimeout; }
 			set
 			{
-				// The handle value -1 means no client session; setting a timeout then always
-				// throws, and the cached value changes only after the native call succeeds.
-				if (m_hClient == (IntPtr)(-1) || HttpSetTimeout(m_hClient, value) == -1)
+				// The handle value -1 means no client session; the timeout is then only stored. With
+				// a session, the cached value changes only after the native call succeeds.
+				if (m_hClient != (IntPtr)(-1) && HttpSetTimeout(m_hClient, value) == -1)
 					RaiseError();
 				else
 					m_nTimeout = value;
@@ -608,9 +608,9 @@ namespace SocketTools
 
             if (utf16String.Length > 0)
             {
-                byte[] arrBytes = Encoding.Unicode.GetBytes(utf16String);
-                byte[] mBytes = Encoding.Convert(Encoding.Unicode, Encoding.UTF8, arrBytes);
-                return (Encoding.Default.GetString(mBytes));
+                byte[] arrBytes = System.Text.Encoding.Unicode.GetBytes(utf16String);
+                byte[] mBytes = System.Text.Encoding.Convert(System.Text.Encoding.Unicode, System.Text.Encoding.UTF8, arrBytes);
+                return (System.Text.Encoding.Default.GetString(mBytes));
             }
 
             return string.Empty;
@@ -623,8 +623,8 @@ namespace SocketTools
 
             if (utf8String.Length > 0)
             {
-                byte[] arrBytes = Encoding.Default.GetBytes(utf8String);
-                return (Encoding.UTF8.GetString(arrBytes));
+                byte[] arrBytes = System.Text.Encoding.Default.GetBytes(utf8String);
+                return (System.Text.Encoding.UTF8.GetString(arrBytes));
             }
 
             return string.Empty;
@@ -889,38 +889,38 @@ namespace SocketTools
 
 		private void Fire_OnCancel()
 		{
-			if (OnCancel != null)
-				OnCancel(this, new EventArgs());
+			if (m_delegateCancel != null)
+				m_delegateCancel(this, new EventArgs());
 		}
 
 		private void Fire_OnConnect()
 		{
-			if (OnConnect != null)
-				OnConnect(this, new EventArgs());
+			if (m_delegateConnect != null)
+				m_delegateConnect(this, new EventArgs());
 		}
 
 		private void Fire_OnDisconnect()
 		{
-			if (OnDisconnect != null)
-				OnDisconnect(this, new EventArgs());
+			if (m_delegateDisconnect != null)
+				m_delegateDisconnect(this, new EventArgs());
 		}
 
 		private void Fire_OnCommand(int nResult, string strResult)
 		{
-			if (OnCommand != null)
+			if (m_delegateCommand != null)
 			{
 				CommandEventArgs e = new CommandEventArgs();
 
 				e.m_nResult = nResult;
 				e.m_strResult = strResult;
 
-				OnCommand(this, e);
+				m_delegateCommand(this, e);
 			}
 		}
 
 		private void Fire_OnError(uint dwError, string strDescription)
 		{
-			if (OnError != null)
+			if (m_delegateError != null)
 			{
 				ErrorEventArgs e = new ErrorEventArgs();
 
@@ -929,7 +929,7 @@ namespace SocketTools
 				e.m_nErrorCode = (int)dwError & 0xFFFF;
 				e.m_strDescription = strDescription;
 
-				OnError(this, e);
+				m_delegateError(this, e);
 			}
 		}
 
@@ -953,7 +953,7 @@ namespace SocketTools
 					nPercentComplete = 100;
 			}
 
-			if (OnProgress != null)
+			if (m_delegateProgress != null)
 			{
 				ProgressEventArgs e = new ProgressEventArgs();
 
@@ -963,43 +963,43 @@ namespace SocketTools
 				e.m_nBytesCopied = nBytesCopied;
 				e.m_nPercent = nPercentComplete;
 
-				OnProgress(this, e);
+				m_delegateProgress(this, e);
 			}
 		}
 
 		private void Fire_OnRead()
 		{
-			if (OnRead != null)
-				OnRead(this, new EventArgs());
+			if (m_delegateRead != null)
+				m_delegateRead(this, new EventArgs());
 		}
 
 		private void Fire_OnRedirect()
 		{
-			if (OnRedirect != null)
+			if (m_delegateRedirect != null)
 			{
 				RedirectEventArgs e = new RedirectEventArgs();
 
 				GetHeader("Location", ref e.m_strLocation);
 
-				OnRedirect(this, e);
+				m_delegateRedirect(this, e);
 			}
 		}
 
 		private void Fire_OnTaskBegin(uint nTaskId)
 		{
-			if (OnTaskBegin != null)
+			if (m_delegateTaskBegin != null)
 			{
 				TaskBeginEventArgs e = new TaskBeginEventArgs();
 
 				e.m_nTaskId = nTaskId;
 
-				OnTaskBegin(this, e);
+				m_delegateTaskBegin(this, e);
 			}
 		}
 
 		private void Fire_OnTaskEnd(uint nTaskId, uint dwElapsed, uint dwError)
 		{
-			if (OnTaskEnd != null)
+			if (m_delegateTaskEnd != null)
 			{
 				TaskEndEventArgs e = new TaskEndEventArgs();
 
@@ -1007,7 +1007,7 @@ namespace SocketTools
 				e.m_dwElapsed = dwElapsed;
 				e.m_dwError = dwError;
 
-				OnTaskEnd(this, e);
+				m_delegateTaskEnd(this, e);
 			}
 
 		}
@@ -1040,6 +1040,9 @@ namespace SocketTools
 
 				case 2:
 					Fire_OnDisconnect();
+					break;
+
+				case 3:
 					break;
 
 				case 4:

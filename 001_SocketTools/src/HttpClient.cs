@@ -432,13 +432,13 @@ namespace SocketTools
                     // error is raised and m_bBlocking keeps its old value.
                     if (hWndNotify != IntPtr.Zero)
                     {
-                        if (this.HttpEnableEvents(this.m_hClient, hWndNotify, uMsg) == -1)
+                        if (HttpEnableEvents(this.m_hClient, hWndNotify, uMsg) == -1)
                         {
                             this.RaiseError();
                             return;
                         }
                     }
-                    else if (this.HttpDisableEvents(this.m_hClient) == -1)
+                    else if (HttpDisableEvents(this.m_hClient) == -1)
                     {
                         this.RaiseError();
                         return;
@@ -599,7 +599,7 @@ namespace SocketTools
                 {
                     // The native result is ignored and the flag is updated either way; without a
                     // client only the flag is stored.
-                    this.HttpEnableCompression(this.m_hClient, value ? 1 : 0);
+                    HttpEnableCompression(this.m_hClient, value ? 1 : 0);
                 }
                 this.m_bCompression = value;
             }
@@ -640,7 +640,7 @@ namespace SocketTools
                 // Without a client the encoding is only stored.
                 if (this.m_hClient != (IntPtr)(-1))
                 {
-                    this.HttpSetEncodingType(this.m_hClient, this.m_nEncodingType);
+                    HttpSetEncodingType(this.m_hClient, this.m_nEncodingType);
                 }
             }
         }
@@ -764,11 +764,11 @@ namespace SocketTools
                     {
                         num = HttpClient.addressIpv6;
                     }
-                    if (this.HttpGetHostAddress(this.m_strHostName, num, ref address) != -1)
+                    if (HttpGetHostAddress(this.m_strHostName, num, ref address) != -1)
                     {
                         // Formatted addresses use a 64-character buffer, and host names use 128.
                         StringBuilder stringBuffer = new StringBuilder(0x40);
-                        this.HttpFormatAddress(ref address, stringBuffer, 0x40);
+                        HttpFormatAddress(ref address, stringBuffer, 0x40);
                         this.m_strHostAddress = stringBuffer.ToString();
                     }
                 }
@@ -794,14 +794,14 @@ namespace SocketTools
                     }
                     // An unparsable address raises the error and leaves both HostAddress and
                     // HostName unchanged.
-                    if (this.HttpGetAddress(str, num, ref address) == -1)
+                    if (HttpGetAddress(str, num, ref address) == -1)
                     {
                         this.RaiseError();
                     }
                     else
                     {
                         StringBuilder stringBuffer = new StringBuilder(0x40);
-                        this.HttpFormatAddress(ref address, stringBuffer, 0x40);
+                        HttpFormatAddress(ref address, stringBuffer, 0x40);
                         this.m_strHostAddress = stringBuffer.ToString();
                         // HostName is emptied first and refilled only by a reverse lookup when
                         // AutoResolve is on.
@@ -809,7 +809,7 @@ namespace SocketTools
                         if (this.m_bAutoResolve)
                         {
                             StringBuilder builder2 = new StringBuilder(0x80);
-                            this.HttpGetHostName(ref address, builder2, 0x80);
+                            HttpGetHostName(ref address, builder2, 0x80);
                             this.m_strHostName = this.FromUnicode(builder2.ToString());
                         }
                     }
@@ -845,14 +845,14 @@ namespace SocketTools
                     // it treated as a name. The cached address is then cleared and, with
                     // AutoResolve on, filled by a forward lookup. A failed lookup leaves it empty
                     // without raising an error.
-                    if (this.HttpGetAddress(str, num, ref address) == -1)
+                    if (HttpGetAddress(str, num, ref address) == -1)
                     {
                         this.m_strHostName = str;
                         this.m_strHostAddress = string.Empty;
-                        if (this.m_bAutoResolve && (this.HttpGetHostAddress(this.ToUnicode(this.m_strHostName), num, ref address) != -1))
+                        if (this.m_bAutoResolve && (HttpGetHostAddress(this.ToUnicode(this.m_strHostName), num, ref address) != -1))
                         {
                             StringBuilder stringBuffer = new StringBuilder(0x40);
-                            this.HttpFormatAddress(ref address, stringBuffer, 0x40);
+                            HttpFormatAddress(ref address, stringBuffer, 0x40);
                             this.m_strHostAddress = stringBuffer.ToString();
                         }
                     }
@@ -862,13 +862,13 @@ namespace SocketTools
                         // the name is emptied. The name is refilled by a reverse lookup only when
                         // AutoResolve is on.
                         StringBuilder builder = new StringBuilder(0x40);
-                        this.HttpFormatAddress(ref address, builder, 0x40);
+                        HttpFormatAddress(ref address, builder, 0x40);
                         this.m_strHostAddress = builder.ToString();
                         this.m_strHostName = string.Empty;
                         if (this.m_bAutoResolve)
                         {
                             StringBuilder builder2 = new StringBuilder(0x80);
-                            this.HttpGetHostName(ref address, builder2, 0x80);
+                            HttpGetHostName(ref address, builder2, 0x80);
                             this.m_strHostName = this.FromUnicode(builder2.ToString());
                         }
                     }
@@ -946,7 +946,7 @@ namespace SocketTools
                 }
                 if (this.m_hClient != (IntPtr)(-1))
                 {
-                    this.HttpSetOption(this.m_hClient, 2, dwOptionValue);
+                    HttpSetOption(this.m_hClient, 2, dwOptionValue);
                 }
             }
         }
@@ -964,8 +964,8 @@ namespace SocketTools
             {
                 // The value goes through the native library and is read back, so m_dwLastError
                 // holds what the library reports.
-                this.HttpSetLastError((uint)value);
-                this.m_dwLastError = this.HttpGetLastError();
+                HttpSetLastError((uint)value);
+                this.m_dwLastError = HttpGetLastError();
             }
         }
 
@@ -983,7 +983,7 @@ namespace SocketTools
                 else
                 {
                     StringBuilder stringBuffer = new StringBuilder(0x80);
-                    if (this.HttpGetErrorString(this.m_dwLastError, stringBuffer, 0x80) > 0)
+                    if (HttpGetErrorString(this.m_dwLastError, stringBuffer, 0x80) > 0)
                     {
                         this.m_strLastError = stringBuffer.ToString();
                     }
@@ -1007,12 +1007,12 @@ namespace SocketTools
                 {
                     num2 = HttpClient.addressIpv6;
                 }
-                if (this.HttpGetLocalAddress(this.m_hClient, num2, ref address, ref nPort) == -1)
+                if (HttpGetLocalAddress(this.m_hClient, num2, ref address, ref nPort) == -1)
                 {
                     this.RaiseError();
                 }
                 StringBuilder stringBuffer = new StringBuilder(0x40);
-                this.HttpFormatAddress(ref address, stringBuffer, 0x40);
+                HttpFormatAddress(ref address, stringBuffer, 0x40);
                 return stringBuffer.ToString();
             }
         }
@@ -1035,7 +1035,7 @@ namespace SocketTools
             get
             {
                 StringBuilder pszHostName = new StringBuilder(0x80);
-                if (this.HttpGetLocalName(pszHostName, 0x80) == -1)
+                if (HttpGetLocalName(pszHostName, 0x80) == -1)
                 {
                     this.RaiseError();
                 }
@@ -1057,7 +1057,7 @@ namespace SocketTools
                     {
                         num2 = HttpClient.addressIpv6;
                     }
-                    if (this.HttpGetLocalAddress(this.m_hClient, num2, ref address, ref nPort) == -1)
+                    if (HttpGetLocalAddress(this.m_hClient, num2, ref address, ref nPort) == -1)
                     {
                         this.RaiseError();
                     }
@@ -1113,7 +1113,7 @@ namespace SocketTools
             {
                 if (this.m_hClient != (IntPtr)(-1))
                 {
-                    this.m_nPriority = this.HttpGetPriority(this.m_hClient);
+                    this.m_nPriority = HttpGetPriority(this.m_hClient);
                 }
                 return (HttpPriority)this.m_nPriority;
             }
@@ -1123,7 +1123,7 @@ namespace SocketTools
                 // The value is cached first, and without a client it is only stored. With a
                 // client, the getter always re-reads the native priority.
                 this.m_nPriority = (int)value;
-                if ((this.m_hClient != (IntPtr)(-1)) && (this.HttpSetPriority(this.m_hClient, this.m_nPriority) == -1))
+                if ((this.m_hClient != (IntPtr)(-1)) && (HttpSetPriority(this.m_hClient, this.m_nPriority) == -1))
                 {
                     this.RaiseError();
                 }
@@ -1248,7 +1248,7 @@ namespace SocketTools
                 if ((this.m_nRemotePort > 0) && (this.m_nRemotePort < 0x10000))
                 {
                     StringBuilder stringBuffer = new StringBuilder(0x80);
-                    this.HttpGetServiceName(this.m_nRemotePort, stringBuffer, 0x80);
+                    HttpGetServiceName(this.m_nRemotePort, stringBuffer, 0x80);
                     str = stringBuffer.ToString();
                 }
                 return str;
@@ -1259,7 +1259,7 @@ namespace SocketTools
                 // The native library maps the service name to a port, and -1 means failure: the
                 // error is raised and the port is kept. This setter applies the port whether or
                 // not a client exists.
-                int num = this.HttpGetServicePort(value);
+                int num = HttpGetServicePort(value);
                 if (num == -1)
                 {
                     this.RaiseError();
@@ -1291,7 +1291,7 @@ namespace SocketTools
                 if (this.m_hClient != (IntPtr)(-1))
                 {
                     // Without a client the last code read is returned.
-                    this.m_nResult = this.HttpGetResultCode(this.m_hClient);
+                    this.m_nResult = HttpGetResultCode(this.m_hClient);
                 }
                 return this.m_nResult;
             }
@@ -1308,7 +1308,7 @@ namespace SocketTools
                     // The cached text is reset before the query, so a failed or empty query yields
                     // an empty string. Without a client the last cached text is returned.
                     this.m_strResult = string.Empty;
-                    if (this.HttpGetResultString(this.m_hClient, stringBuffer, 0x400) > 0)
+                    if (HttpGetResultString(this.m_hClient, stringBuffer, 0x400) > 0)
                     {
                         this.m_strResult = this.FromUnicode(stringBuffer.ToString());
                     }
@@ -1432,7 +1432,7 @@ namespace SocketTools
                 int num = 0;
                 if (this.m_hClient != (IntPtr)(-1))
                 {
-                    num = this.HttpGetStatus(this.m_hClient);
+                    num = HttpGetStatus(this.m_hClient);
                 }
                 return (HttpStatus)num;
             }

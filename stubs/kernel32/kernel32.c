@@ -184,3 +184,16 @@ int WritePrivateProfileString(const char *app, const char *key, const char *valu
     free(t.data);
     return ok;
 }
+
+/* Memory calls of 001's HttpClient: RtlMoveMemory (CopyMemory) copies, LocalFree frees a block
+ * that a native stand-in allocated with malloc (e.g. the parsed URL of stubs/SocketTools10). */
+void RtlMoveMemory(void *dst, const void *src, size_t len)
+{
+    memmove(dst, src, len);
+}
+
+void *LocalFree(void *mem)
+{
+    free(mem);
+    return NULL;
+}

@@ -5,7 +5,7 @@ using System.Collections;
 using System.Runtime.InteropServices;
 using System.Reflection;
 
-namespace DALREMEX
+namespace SocketTools
 {
 	public partial class HttpClient : IDisposable
 	{
@@ -884,8 +884,8 @@ namespace DALREMEX
 					{
 						// The UTF-16 bytes of the string are decoded again as UTF-8, so the result
 						// depends on both encodings.
-						byte[] outputBytes = Encoding.Unicode.GetBytes(outputBuffer);
-						outputBuffer = Encoding.UTF8.GetString(outputBytes);
+						byte[] outputBytes = System.Text.Encoding.Unicode.GetBytes(outputBuffer);
+						outputBuffer = System.Text.Encoding.UTF8.GetString(outputBytes);
 					}
 				}
 

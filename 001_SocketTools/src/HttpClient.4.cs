@@ -6,7 +6,7 @@ using System.Runtime.InteropServices;
 using System.Security;
 using System.Security.Permissions;
 
-namespace DALREMEX
+namespace SocketTools
 {
     /// <summary>
     /// HTTP Client Component Class.
