@@ -126,7 +126,7 @@ static char *put(char **at, const char *s, size_t n)
 
 int HttpParseUrl(const char *url, int flags, HTTPURL **out)
 {
-    const char *rest = strstr(url, "://"), *auth, *auth_end, *host, *host_end, *at, *colon = NULL;
+    const char *rest = strstr(url, "://"), *auth, *auth_end, *host, *host_end, *at, *colon = NULL, *user_end;
     const char *path, *query, *end;
     char *p;
     HTTPURL *u;
@@ -148,7 +148,8 @@ int HttpParseUrl(const char *url, int flags, HTTPURL **out)
     host = auth;
     for (at = auth_end; at > auth; at--)
         if (at[-1] == '@') { host = at; break; }
-    if (host > auth) colon = memchr(auth, ':', host - 1 - auth);
+    user_end = host > auth ? host - 1 : auth;   /* the '@' that ends user[:password] */
+    colon = memchr(auth, ':', user_end - auth);
 
     if (*host == '[') {
         host_end = memchr(host, ']', auth_end - host);
@@ -181,11 +182,8 @@ int HttpParseUrl(const char *url, int flags, HTTPURL **out)
     u->resource = (query ? query : end) > path ? put(&p, path, (query ? query : end) - path) : put(&p, "/", 1);
     u->parameters = query && end > query + 1 ? put(&p, query + 1, end - query - 1) : NULL;
     u->user = u->password = NULL;
-    if (host > auth) {
-        const char *user_end = colon ? colon : host - 1;
-        if (user_end > auth) u->user = put(&p, auth, user_end - auth);
-        if (colon) u->password = put(&p, colon + 1, host - 1 - colon - 1);
-    }
+    if ((colon ? colon : user_end) > auth) u->user = put(&p, auth, (colon ? colon : user_end) - auth);
+    if (colon) u->password = put(&p, colon + 1, user_end - colon - 1);
     *out = u;
     return 1;
 }
