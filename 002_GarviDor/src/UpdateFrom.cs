@@ -173,7 +173,7 @@ namespace GarviDor
                         Logger.info("已经更新本地版本：" + serverVersion);
 
                         Process p = new Process();
-                        String appfile = appPath + @"\EvmeRix.exe ";//主程序运行路径
+                        String appfile = appPath + @"\EvmeRix.exe";//主程序运行路径
                         p.StartInfo.FileName = appfile;
 
                         Logger.info("主程序路径:" + appPath);
