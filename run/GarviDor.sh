@@ -1,0 +1,34 @@
+#!/bin/sh
+# Serves an update package from 127.0.0.1 (python3 -m http.server), lays out an application folder
+# (<app>/GarviDor/GarviDor.exe with its config and LocalVersion.xml, <app>/EvmeRix.exe) and runs the
+# updater under Xvfb; xdotool presses Enter on its message box. Then shows what the update left.
+set -e
+root=$(cd "$(dirname "$0")/.." && pwd)
+export MONO_IOMAP=all
+dotnet build -v q "$root/002_GarviDor/GarviDor.csproj" >/dev/null
+dir=$(mktemp -d)
+app=$dir/app
+mkdir -p "$app/GarviDor" "$app/data" "$dir/srv" "$dir/pkg/CJYMAINAGENT.zip/data"
+cp "$root"/002_GarviDor/bin/Debug/net48/* "$app/GarviDor"
+echo "旧版本" >"$app/data/readme.txt"
+# Until 004 builds EvmeRix.exe, any program of that name: this one notes that it was started.
+printf '#!/bin/sh\necho "EvmeRix.exe started" >"$(dirname "$0")/started.txt"\n' >"$app/EvmeRix.exe"
+chmod +x "$app/EvmeRix.exe"
+# The package: CJYMAINAGENT.zip/ holds what is copied over the application folder.
+echo "新版本" >"$dir/pkg/CJYMAINAGENT.zip/data/readme.txt"
+head -c 2000000 /dev/urandom >"$dir/pkg/CJYMAINAGENT.zip/data/payload.bin"
+(cd "$dir/pkg" && python3 -m zipfile -c "$dir/srv/CJYMAINAGENT.zip" CJYMAINAGENT.zip/)
+python3 -u -m http.server 0 --bind 127.0.0.1 --directory "$dir/srv" >"$dir/server.log" 2>&1 &
+server=$!
+trap 'kill $server' EXIT
+while ! grep -q 'http://' "$dir/server.log"; do sleep 0.2; done
+url=$(sed -n 's/.*(\(http:[^)]*\)).*/\1/p' "$dir/server.log" | head -1)
+sed -i "s|http://127.0.0.1:8000/|$url|" "$app/GarviDor/GarviDor.exe.config"
+echo "package: ${url}CJYMAINAGENT.zip  application folder: $app"
+timeout 120 xvfb-run -a -s "-screen 0 1024x768x24" sh -c 'cd "$1" && mono GarviDor.exe & pid=$!
+  xdotool search --sync --onlyvisible --pid $pid --name SysMessageBox sleep 0.5 key --window %@ Return 2>/dev/null; wait $pid' sh "$app/GarviDor"
+sleep 1
+echo "data/readme.txt: $(cat "$app/data/readme.txt")"
+echo "LocalVersion.xml: $(grep '<version>' "$app/GarviDor/LocalVersion.xml")"
+cat "$app/started.txt"
+cat "$app"/GarviDor/Logs/*.txt
