@@ -184,3 +184,51 @@ int WritePrivateProfileString(const char *app, const char *key, const char *valu
     free(t.data);
     return ok;
 }
+
+/*
+ * LoadLibrary, GetProcAddress, FreeLibrary: dlopen, dlsym and dlclose behind small handles (1, 2,
+ * ...), since callers keep the module handle in an int. A Windows name such as ".\Name.dll" that
+ * does not load as it is loads as "./libName.so", the name the native stand-ins are built under.
+ */
+#include <dlfcn.h>
+
+static void *modules[64];
+
+int LoadLibrary(const char *file)
+{
+    char *p, *alt, *name;
+    void *h;
+    size_t n;
+    int i;
+    if (!file) return 0;
+    p = unix_path(file);
+    h = dlopen(p, RTLD_NOW);
+    n = strlen(p);
+    if (!h && n > 4 && strcasecmp(p + n - 4, ".dll") == 0) {
+        name = strrchr(p, '/') ? strrchr(p, '/') + 1 : p;
+        alt = malloc(n + 4);
+        sprintf(alt, "%.*slib%.*s.so", (int)(name - p), p, (int)(p + n - 4 - name), name);
+        h = dlopen(alt, RTLD_NOW);
+        free(alt);
+    }
+    free(p);
+    if (!h) return 0;
+    for (i = 0; i < 64; i++)
+        if (!modules[i]) { modules[i] = h; return i + 1; }
+    dlclose(h);
+    return 0;
+}
+
+void *GetProcAddress(int module, const char *proc)
+{
+    if (module < 1 || module > 64 || !modules[module - 1] || !proc) return NULL;
+    return dlsym(modules[module - 1], proc);
+}
+
+int FreeLibrary(int module)
+{
+    if (module < 1 || module > 64 || !modules[module - 1]) return 0;
+    dlclose(modules[module - 1]);
+    modules[module - 1] = NULL;
+    return 1;
+}

@@ -1,5 +1,9 @@
 using System;
+using System.Collections.Generic;
+using System.Text;
 using System.Windows.Forms;
+using EvmeRix;
+using EvmeRix.cs;
 
 namespace debugg
 {
@@ -94,6 +98,7 @@ namespace debugg
 			查询开票软件ToolStripMenuItem.Name = "查询开票软件ToolStripMenuItem";
 			查询开票软件ToolStripMenuItem.Size = new System.Drawing.Size(121, 22);
 			查询开票软件ToolStripMenuItem.Text = "查询开票软件";
+			查询开票软件ToolStripMenuItem.Click += 查询开票软件ToolStripMenuItem_Click;
 			contextMenuStrip2.Items.AddRange(new System.Windows.Forms.ToolStripItem[12] { toolStripMenuItem1, jXFPToolStripMenuItem, xXFPToolStripMenuItem, xXFPMXToolStripMenuItem, toolStripSeparator1, jdcfpkjToolStripMenuItem, zzsfpkjToolStripMenuItem, zzsfpkjmxToolStripMenuItem, zzsfpkjqdToolStripMenuItem, hyfpfpkjToolStripMenuItem, hyfpfpkjmxToolStripMenuItem, jdcfpkjToolStripMenuItem1 });
 			contextMenuStrip2.Name = "contextMenuStrip1";
 			contextMenuStrip2.RenderMode = System.Windows.Forms.ToolStripRenderMode.Professional;
@@ -184,6 +189,7 @@ namespace debugg
 			Controls.Add(textBox1);
 			Controls.Add(label1);
 			Controls.Add(button1);
+			ContextMenuStrip = contextMenuStrip1;
 			Font = new System.Drawing.Font("微软雅黑", 10f);
 			Name = "Index2";
 			Size = new System.Drawing.Size(784, 377);
@@ -255,6 +261,44 @@ namespace debugg
 		private void button2_Click(object sender, EventArgs e)
 		{
 			textBox1.Text = string.Empty;
+		}
+		private void 查询开票软件ToolStripMenuItem_Click(object sender, EventArgs e)
+		{
+			StringBuilder sb = new StringBuilder();
+			findSoftware(sb, "航信", 1, () => null, RegistryKeyHelper.getTaxNoList_HX, RegistryKeyHelper.selectHXDbFiles, RegistryKeyHelper.getSqliteDllByTaxNo_HX);
+			findSoftware(sb, "百望", 2, RegistryKeyHelper.getBWAppInstrallPath, RegistryKeyHelper.getTaxNoList_BW, RegistryKeyHelper.selectBWDbFiles, RegistryKeyHelper.findBWDbFile);
+			findSoftware(sb, "税务UKey", 3, RegistryKeyHelper.getUKAppInstrallPath, RegistryKeyHelper.getTaxNoList_UK, RegistryKeyHelper.selectUKDbFiles, RegistryKeyHelper.findUKDbFile);
+			setResult(sb.ToString().TrimEnd());
+		}
+		/// <summary>
+		/// 查找一种开票软件(1:航信,2:百望,3:UK)：安装路径、税号，及每个开票机号的数据库文件
+		/// </summary>
+		private void findSoftware(StringBuilder sb, string name, int taxEquipmentIndex, Func<string> installPath, Func<List<string>> taxNoList, Func<string, List<string>> deviceNoList, Func<string, string, string> dataFile)
+		{
+			try
+			{
+				List<string> taxNos = taxNoList();
+				if (taxNos == null || taxNos.Count == 0)
+				{
+					sb.AppendLine(name + "：未找到");
+					return;
+				}
+				sb.AppendLine(name + "：" + installPath() + " 税号：" + string.Join(",", taxNos));
+				foreach (string taxNo in taxNos)
+				{
+					foreach (string deviceNo in deviceNoList(taxNo) ?? new List<string>())
+					{
+						// For HX the path carries the connection options after ';'.
+						string dbFile = RegistryKeyHelper.getSqliteDbFilePath(taxEquipmentIndex, taxNo, deviceNo);
+						sb.AppendLine("  " + taxNo + " 开票机号" + deviceNo + "：" + (dbFile != null ? dbFile.Split(';')[0] : dataFile(taxNo, deviceNo) + "（未找到可用数据库）"));
+					}
+				}
+			}
+			catch (Exception ex)
+			{
+				LogHelper.Error("查询" + name + "开票软件出错：" + ex.Message);
+				sb.AppendLine(name + "：未找到");
+			}
 		}
 	}
 }

@@ -633,7 +633,7 @@ namespace EvmeRix.cs
                     return false;
                 }
                 //获取开票机号
-                string deviceNo = new debugg.ConfigUtil().Read("设置", "开票机号", "");
+                string deviceNo = new UninstallMsg.ConfigUtil().Read("设置", "开票机号", "");
 
                 string suffix = ds.Substring(idx + 1, ds.Length - (idx + 1));
                 if (string.IsNullOrEmpty(deviceNo) || string.IsNullOrEmpty(suffix))
