@@ -27,7 +27,7 @@ namespace debugg
 			string EN_password = ";Pooling=true; Password=<db-password>;";
 			String DB_password = "<db-password>";
 			//源库路径
-			string path = System.Windows.Forms.Application.StartupPath + "\\cc3268.dll";
+			string path = System.IO.Path.Combine(System.Windows.Forms.Application.StartupPath, "cc3268.dll");
 
 			// The destination columns pair with orgColumns by position, so both lists must keep
 			// the same order and length.
@@ -43,7 +43,7 @@ namespace debugg
 			// SKLX is not in the source columns and is always written as 1.
 			sqlXXFP.Append(" select 1,"+orgColumns);
 			sqlXXFP.Append(" from sk_db.XXFP where 1=1 ");
-			sqlXXFP.Append(" and KPRQ > @startDate and KPRQ <= @endDate;");
+			sqlXXFP.Append(" and KPRQ >= @startDate and KPRQ <= @endDate;");
 			sqlXXFP.Append("");
 			sqlXXFP.Append(" DETACH DATABASE 'sk_db';");
 
@@ -66,8 +66,9 @@ namespace debugg
 			StringBuilder sqlZF = new StringBuilder();
 			sqlZF.AppendFormat("ATTACH DATABASE '{0}' as sk_db key '"+ DB_password + "';", path.Replace("'", "''"));
 			// Invoices are matched by the concatenation FPDM||FPHM. Only rows still at ZFBZ = 0
-			// are flipped, which keeps a second run from touching them again.
-			sqlZF.Append("update XXFP set ZFBZ = 1,SENDSTATUS = 0,ZFRQ = (select b.ZFRQ from sk_db.XXFP b where (FPDM||FPHM) = (b.FPDM||b.FPHM)) where ZFBZ = 0 and (FPDM||FPHM) in (select (FPDM||FPHM) from sk_db.XXFP where 1=1 and ZFBZ = 1 and KPRQ >= @lastMonthsStart);");
+			// are flipped, which keeps a second run from touching them again. The source's FPHM
+			// goes through AddPrefixFun, padded as it was when copied.
+			sqlZF.Append("update XXFP set ZFBZ = 1,SENDSTATUS = 0,ZFRQ = (select b.ZFRQ from sk_db.XXFP b where (XXFP.FPDM||XXFP.FPHM) = (b.FPDM||AddPrefixFun(b.FPHM))) where ZFBZ = 0 and (FPDM||FPHM) in (select (FPDM||AddPrefixFun(FPHM)) from sk_db.XXFP where 1=1 and ZFBZ = 1 and KPRQ >= @lastMonthsStart);");
 			sqlZF.Append("DETACH DATABASE 'sk_db';");
 			Hashtable ZFParameters = new Hashtable();
 			ZFParameters.Add("lastMonthsStart", "2020-10-01 00:00:00");
@@ -137,7 +138,7 @@ namespace debugg
 			string EN_password = ";Pooling=true; Password=<db-password>;";
 			String DB_password = "<db-password>";
 			//源库路径
-			string path = System.Windows.Forms.Application.StartupPath + "\\cc3268.dll";
+			string path = System.IO.Path.Combine(System.Windows.Forms.Application.StartupPath, "cc3268.dll");
 
 			String destColumns="FPZL,FPDM,FPHM,KPJH,XSDJBH,GFMC,GFSH,GFDZDH,GFYHZH,XFMC,XFSH,XFDZDH,XFYHZH,XSBM,YDXS,JMBBH,MW,KPRQ,SSYF,HJJE,SLV,HJSE,ZYSPMC,SPSM,JZPZHM,BZ,KPR,SKR,FHR,DYBZ,QDBZ,GFBH,HZTZDH,SPBH,ZFBZ,BSBZ,XFBZ,JYM,BSQ,XZBZ,PZLB,PZHM,PZYWH,PZZT,PZRQ,HXM,SYH,SBBZ,YYSBZ,WKBZ,DJBZ,CM,DLGRQ,KHYHMC,KHYHZH,TYDH,QYD,ZHD,XHD,MDD,YYZZH,HYBM,XFDZ,XFDH,JQBH,SCCJMC,YSHWXX,BSZT,SIGN,ZFRQ,WSPZHM,LZDMHM,BSCS,PZWLYWH,BSRZ,DZSYH,KPSXH,BMBBBH,SPSM_BM,YDBS,DKBDBS";
 			String orgColumns="FPZL,FPDM,AddPrefixFun(FPHM) as FPHM,KPJH,XSDJBH,GFMC,GFSH,GFDZDH,GFYHZH,XFMC,XFSH,XFDZDH,XFYHZH,XSBM,YDXS,JMBBH,MW,KPRQ,SSYF,HJJE,SLV,HJSE,ZYSPMC,SPSM,JZPZHM,BZ,KPR,SKR,FHR,DYBZ,QDBZ,GFBH,HZTZDH,SPBH,ZFBZ,BSBZ,XFBZ,JYM,BSQ,XZBZ,PZLB,PZHM,PZYWH,PZZT,PZRQ,HXM,SYH,SBBZ,YYSBZ,WKBZ,DJBZ,CM,DLGRQ,KHYHMC,KHYHZH,TYDH,QYD,ZHD,XHD,MDD,YYZZH,HYBM,XFDZ,XFDH,JQBH,SCCJMC,YSHWXX,BSZT,SIGN,ZFRQ,WSPZHM,LZDMHM,BSCS,PZWLYWH,BSRZ,DZSYH,KPSXH,BMBBBH,SPSM_BM,YDBS,DKBDBS";
@@ -154,7 +155,7 @@ namespace debugg
 			sqlXXFP_XHQD.Append("insert or ignore into XXFP_MX ("+destColumns2+") select "+orgColumns2+" from sk_db.XXFP_XHQD a,sk_db.XXFP b ");
 			// Both sides go through AddPrefixFun so the invoice numbers compare in the same form
 			// as the copied ones.
-			sqlXXFP_XHQD.Append("where a.FPDM = b.FPDM and AddPrefixFun(a.FPHM) = AddPrefixFun(b.FPHM) and a.FPZL=b.FPZL and b.QDBZ = 1 and b.KPRQ > @startDate and b.KPRQ <= @endDate ;");
+			sqlXXFP_XHQD.Append("where a.FPDM = b.FPDM and AddPrefixFun(a.FPHM) = AddPrefixFun(b.FPHM) and a.FPZL=b.FPZL and b.QDBZ = 1 and b.KPRQ >= @startDate and b.KPRQ <= @endDate ;");
 
 			 string selectNum="select count(*) as count from XXFP where KPRQ > @startDate and KPRQ <= @endDate ";
 			string fpKPRQ="select min(KPRQ) as start from XXFP where KPRQ >= @startDate";
@@ -201,7 +202,7 @@ namespace debugg
 				selectParams.Clear();
 				selectParams.Add("startDate", startDate);
 				selectParams.Add("endDate", endDate);
-				count=count+SqliteBase.executeSQL(dbConnection, sqlXXFP_XHQD.ToString(), selectParams);
+				count=count+SqliteBase.executeSQL(dbConnection, attchDb + sqlXXFP_XHQD.ToString() + detachDb, selectParams);
 				Console.WriteLine( "受影响的行:{0}" ,count);
 			}
 			Console.WriteLine("结束时间：{0}",DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
@@ -258,6 +259,9 @@ namespace debugg
 			// The step is whole months per batch. With count 9000 there are 3 batches, so m = 82/3
 			// = 27.
 			int m=yns/number;
+			// At least one month a step: with more batches than months m would be 0, every range
+			// would end on the first day and the rest would not be copied.
+			if (m < 1) m = 1;
 			DateTime result=Convert.ToDateTime(startDate);
 			for ( int i=1;i<=number;i++)
 			{					
