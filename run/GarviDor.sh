@@ -1,7 +1,8 @@
 #!/bin/sh
 # Serves an update package from 127.0.0.1 (python3 -m http.server), lays out an application folder
 # (<app>/GarviDor/GarviDor.exe with its config and LocalVersion.xml, <app>/EvmeRix.exe) and runs the
-# updater under Xvfb; xdotool presses Enter on its message box. Then shows what the update left.
+# updater under Xvfb; xdotool presses Enter on its message box and, once EvmeRix's window is seen,
+# closes it. Then shows what the update left.
 set -e
 root=$(cd "$(dirname "$0")/.." && pwd)
 export MONO_IOMAP=all
@@ -11,9 +12,9 @@ app=$dir/app
 mkdir -p "$app/GarviDor" "$app/data" "$dir/srv" "$dir/pkg/CJYMAINAGENT.zip/data"
 cp "$root"/002_GarviDor/bin/Debug/net48/* "$app/GarviDor"
 echo "旧版本" >"$app/data/readme.txt"
-# Until 004 builds EvmeRix.exe, any program of that name: this one notes that it was started.
-printf '#!/bin/sh\necho "EvmeRix.exe started" >"$(dirname "$0")/started.txt"\n' >"$app/EvmeRix.exe"
-chmod +x "$app/EvmeRix.exe"
+# The main program, EvmeRix.exe (004_debugg), in the application folder.
+dotnet build -v q "$root/004_debugg/debugg.csproj" >/dev/null
+cp "$root"/004_debugg/bin/Debug/net48/* "$app"
 # The package: CJYMAINAGENT.zip/ holds what is copied over the application folder.
 echo "新版本" >"$dir/pkg/CJYMAINAGENT.zip/data/readme.txt"
 head -c 2000000 /dev/urandom >"$dir/pkg/CJYMAINAGENT.zip/data/payload.bin"
@@ -26,9 +27,10 @@ url=$(sed -n 's/.*(\(http:[^)]*\)).*/\1/p' "$dir/server.log" | head -1)
 sed -i "s|http://127.0.0.1:8000/|$url|" "$app/GarviDor/GarviDor.exe.config"
 echo "package: ${url}CJYMAINAGENT.zip  application folder: $app"
 timeout 120 xvfb-run -a -s "-screen 0 1024x768x24" sh -c 'cd "$1" && mono GarviDor.exe & pid=$!
-  xdotool search --sync --onlyvisible --pid $pid --name SysMessageBox sleep 0.5 key --window %@ Return 2>/dev/null; wait $pid' sh "$app/GarviDor"
+  xdotool search --sync --onlyvisible --pid $pid --name SysMessageBox sleep 0.5 key --window %@ Return 2>/dev/null; wait $pid
+  timeout 60 xdotool search --sync --name "^EvmeRix$" >/dev/null && echo "EvmeRix.exe started: its window is open"
+  pkill -f "^[^ ]*mono[^ ]* .*EvmeRix"' sh "$app/GarviDor"
 sleep 1
 echo "data/readme.txt: $(cat "$app/data/readme.txt")"
 echo "LocalVersion.xml: $(grep '<version>' "$app/GarviDor/LocalVersion.xml")"
-cat "$app/started.txt"
 cat "$app"/GarviDor/Logs/*.txt
