@@ -327,7 +327,8 @@ namespace DALREMEX.Tests
             c.SetUrl(url);
             c.SetTaxCode(A);
             Expect(-1, c.Hqssq(), "税号或token为空，请先设置税号并登录");
-            Stub.Stop(platform);
+            platform.Kill();
+            platform.WaitForExit();
             Assert.Equal(-2, c.Quit());
         }
 
