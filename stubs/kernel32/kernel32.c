@@ -245,3 +245,15 @@ int FreeLibrary(int module)
     modules[module - 1] = NULL;
     return 1;
 }
+
+/*
+ * SetLocalTime (006_DALREMEX's licence date): this machine's clock is never changed; it answers
+ * FALSE, as Windows does for a caller without the right to set the time.
+ */
+typedef struct { unsigned short wYear, wMonth, wDayOfWeek, wDay, wHour, wMinute, wSecond, wMilliseconds; } SYSTEMTIME;
+
+int SetLocalTime(const SYSTEMTIME *time)
+{
+    (void)time;
+    return 0;
+}
