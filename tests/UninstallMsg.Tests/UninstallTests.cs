@@ -36,7 +36,8 @@ namespace UninstallMsg.Tests
         string Run(string args)
         {
             string output;
-            Assert.Equal(0, Stub.RunMono(dir, "UninstallMsg.exe", args, out output));
+            int exit = Stub.RunMono(dir, "UninstallMsg.exe", args, out output);
+            Assert.True(exit == 0, output);
             return output;
         }
 
