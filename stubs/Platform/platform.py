@@ -410,7 +410,63 @@ def szqrmm(r):
             return {"key1": "200", "key3": "0"}
         tp["qrmm"] = None
         return {"key1": "200", "key3": "1"}
+    if ident == "czqrmm":   # Czqrmm: the password is cleared (key3 0: there was none), to be set anew
+        was_set, tp["qrmm"] = tp["qrmm"] is not None, None
+        return {"key1": "200", "key3": "1" if was_set else "0"}
     raise Refuse("n4000007", "不支持的请求%s" % ident)
+
+
+# -- invoice download, check and detail (Fpxz, Fpcy, GetFpmx): types as Tools.getConverFplx names them
+
+EXT_FPLX = {"01": "1", "03": "2", "04": "3", "10": "4", "11": "5", "15": "6"}
+
+
+def ext_fplx(i):
+    return EXT_FPLX.get(i["fplx"], i["fplx"])
+
+
+def sides(r):
+    """The taxpayer's invoices: bought (sjlx 1, 进项), sold (sjlx 2, 销项), or both (no sjlx)."""
+    sjlx = r.p.get("sjlx", "")
+    return [i for i in r.pf.invoices
+            if (sjlx != "2" and i["gfsbh"] == r.cert) or (sjlx != "1" and i["xfsbh"] == r.cert)]
+
+
+def fpxz(r):
+    r.auth(2)
+    q, z, fplx = r.p.get("kprq_q", ""), r.p.get("kprq_z", ""), r.p.get("fplx", "")
+    invs = [i for i in sides(r) if (not q or i["kprq"] >= q) and (not z or i["kprq"] <= z)
+            and fplx in ("", ext_fplx(i))]
+    size = int(r.p.get("pagesize") or 100)
+    start = (int(r.p.get("page") or 1) - 1) * size
+    rows = invs[start:start + size] if start >= 0 else []
+    return {"key1": "200", "key4": str(len(invs)), "key3": ";".join(
+        ",".join([i["fpdm"], i["fphm"], i["kprq"], ext_fplx(i), i["xfsbh"], i["xfmc"], i["je"], i["se"]]) for i in rows)}
+
+
+def one_invoice(r):
+    """The taxpayer's invoice fpdm/fphm; refused unless its type and date are the ones given."""
+    r.auth(2)
+    found = [i for i in sides(r) if (i["fpdm"], i["fphm"]) == (r.p.get("fpdm"), r.p.get("fphm"))]
+    if not found:
+        raise Refuse("n4000005", "发票不存在")
+    wrong = [name for name, k, real in (("发票类型", "fplx", ext_fplx(found[0])), ("开票日期", "kprq", found[0]["kprq"]))
+             if r.p.get(k) != real]
+    if wrong:
+        raise Refuse("n4000008", "发票信息不一致：" + "、".join(wrong))
+    return found[0]
+
+
+def fpcy(r):
+    i = one_invoice(r)
+    state = "已确认" if i["qrssq"] else "已勾选" if i["gxzt"] == "1" else "未勾选"
+    return {"key1": "200", "key3": ",".join([i["fpdm"], i["fphm"], i["kprq"], i["xfsbh"], i["je"], i["se"], state])}
+
+
+def fpmx(r):
+    i = one_invoice(r)
+    return {"key1": "200", "key3": ",".join([i["fpdm"], i["fphm"], i["kprq"], ext_fplx(i), i["xfsbh"], i["xfmc"],
+                                             i["gfsbh"], i["je"], i["se"], money([i["je"], i["se"]])])}
 
 
 HANDLERS = {
@@ -419,6 +475,7 @@ HANDLERS = {
     "/fpgx": fpgx, "/qrgycx": qrgycx, "/qrgx": qrgx, "/hqssq": hqssq, "/sbqrxxcx": sbqrxxcx,
     "/dktj": dktj, "/dkrzsb": dkrzsb, "/tstj": tstj, "/downloadts": downloadts,
     "/tsqrgx": tsqrgx, "/szqrmm": szqrmm,
+    "/fpxz": fpxz, "/fpcy": fpcy, "/fpmx": fpmx,
 }
 
 

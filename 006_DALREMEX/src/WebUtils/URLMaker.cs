@@ -45,5 +45,8 @@ namespace DALREMEX.WebUtils
         public string DOWNLOADTJSJ_ALTER { get { return urlBase + "/downloadtjsj?"; } }
         public string DOWNLOADTS { get { return urlBase + "/downloadts"; } }
         public string DOWNLOADTS_ALTER { get { return urlBase + "/downloadts?"; } }
+        public string FPXZURL { get { return urlBase + "/fpxz"; } }
+        public string FPCYURL { get { return urlBase + "/fpcy"; } }
+        public string FPMXURL { get { return urlBase + "/fpmx"; } }
     }
 }
