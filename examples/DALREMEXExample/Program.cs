@@ -33,6 +33,12 @@ namespace DALREMEXExample
             Console.WriteLine("  GetKey(9) = {0}, GetKey(10) = {1}", client.GetKey(9), client.GetKey(10));
             Show("Qrhz", client.Qrhz("202612"), client);
             Show("Sbzt", client.Sbzt(), client);
+            Console.WriteLine("GetSsq = {0}", client.GetSsq());
+            Console.WriteLine("Fpxz = {0}", client.Fpxz("进项票", "增值税专用发票", "2026-12-01", "2026-12-31", 1));
+            Console.WriteLine("Fpcy = {0}", client.Fpcy("进项票", "机动车销售统一发票", "1300203130", "00200001", "2026-12-09"));
+            Console.WriteLine("GetFpmx = {0}", client.GetFpmx("增值税专用发票", "1300201130", "00100001", "2026-12-02"));
+            Console.WriteLine("CxtjBus = {0}", client.CxtjBus());
+            Console.WriteLine("WrzCx = {0}", client.WrzCx("2026-12-01", "2026-12-31"));
             Show("Gxcx", client.Gxcx(), client);
             Show("Quit", client.Quit(), client);
         }

@@ -15,7 +15,7 @@ namespace DALREMEX.Tests
     /// </summary>
     public class ZzsfwTests : IDisposable
     {
-        const string A = "91130100MA0DEMO01X";   // period 202612 open for selection
+        internal const string A = "91130100MA0DEMO01X";   // period 202612 open for selection
         const string B = "91130100MA0DEMO02Y";   // period 202612 already confirmed
         readonly Process platform;
         readonly string url;
@@ -30,9 +30,15 @@ namespace DALREMEX.Tests
 
         Zzsfw Login(string taxCode = A, string at = null)
         {
-            c.SetUrl((at ?? url) + "/");
+            return LogIn(c, at ?? url, taxCode);
+        }
+
+        /// <summary>Logs c in at the platform url as taxCode, as the main program does.</summary>
+        internal static Zzsfw LogIn(Zzsfw c, string url, string taxCode)
+        {
+            c.SetUrl(url + "/");
             c.SetTaxCode(taxCode);
-            Assert.Equal(3, c.NokeyLoginAuth(at ?? url, new Dictionary<string, string> { { "DZSWJ_TGC", "TGC-" + taxCode } }).Item1);
+            Assert.Equal(3, c.NokeyLoginAuth(url, new Dictionary<string, string> { { "DZSWJ_TGC", "TGC-" + taxCode } }).Item1);
             return c;
         }
 
