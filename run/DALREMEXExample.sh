@@ -1,6 +1,7 @@
 #!/bin/sh
-# Starts the deduction-platform stand-in, then runs the DALREMEX example against it as taxpayer
-# 91130100MA0DEMO01X of stubs/Platform/invoices.json (login, query, selection, statistics,
+# Starts the deduction-platform stand-in and the key's signing service stand-in (port 28000, a USB
+# key of taxpayer 91130100MA0DEMO01X with PIN 12345678), then runs the DALREMEX example against them
+# as that taxpayer of stubs/Platform/invoices.json (key login, query, selection, statistics,
 # confirmation summary, a licensed job stopping at the licence refusal, quit).
 set -e
 root=$(cd "$(dirname "$0")/.." && pwd)
@@ -9,7 +10,10 @@ dotnet build -v q "$root/examples/DALREMEXExample/DALREMEXExample.csproj" >/dev/
 dir=$(mktemp -d)
 python3 "$root/stubs/Platform/platform.py" 0 >"$dir/url" 2>"$dir/platform.log" &
 platform=$!
-trap 'kill $platform' EXIT
-while [ ! -s "$dir/url" ]; do sleep 0.2; done
+printf 'nsrsbh=91130100MA0DEMO01X\npin=12345678\nalg=0\n' >"$dir/UsbKey.txt"
+python3 "$root/stubs/SigningService/service.py" 28000 "$dir/UsbKey.txt" >"$dir/signing" 2>"$dir/signing.log" &
+signing=$!
+trap 'kill $platform $signing' EXIT
+while [ ! -s "$dir/url" ] || [ ! -s "$dir/signing" ]; do sleep 0.2; done
 cd "$root/examples/DALREMEXExample/bin/Debug/net48"
-mono DALREMEXExample.exe "$(cat "$dir/url")" 91130100MA0DEMO01X
+mono DALREMEXExample.exe "$(cat "$dir/url")" 91130100MA0DEMO01X 12345678

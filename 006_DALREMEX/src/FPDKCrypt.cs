@@ -11,7 +11,7 @@ namespace DALREMEX
     class FPDKCrypt
     {
         #region Attribut
-        private static CryptCtl ctl = (CryptCtl)System.Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("3C474273-7F8B-4690-8C34-855C4528658D")));
+        private static CryptCtl ctl = new CryptCtl();
         private static string userPassword = String.Empty;
         private static string _userPin = String.Empty;
         private static string serverPacket = String.Empty;

@@ -9,11 +9,6 @@ namespace DALREMEX
     {
         public int Czqrmm() { throw new NotImplementedException(); }
         public int Hqbcsq() { throw new NotImplementedException(); }
-        public int Loadtoken() { throw new NotImplementedException(); }
-        public string LoginInit(string url, string version, string taxCode, string pwd) { throw new NotImplementedException(); }
-        public string CheckDeviceIsExist() { throw new NotImplementedException(); }
-        public string ReadTaxInfo() { throw new NotImplementedException(); }
-        public string CheckDeviceLogin(string pwd) { throw new NotImplementedException(); }
         public string WrzCx(string kprq_q = "", string kprq_z = "") { throw new NotImplementedException(); }
         public string YrzCx(string cxyf) { throw new NotImplementedException(); }
         public string WrzCxBus(string fpdm = "", string fphm = "", string kprq_q = "", string kprq_z = "", string xfsh = "", int gxzt = 0, int fplx = -1) { throw new NotImplementedException(); }

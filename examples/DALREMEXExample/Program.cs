@@ -1,12 +1,11 @@
 using System;
-using System.Collections.Generic;
 using DALREMEX;
 
 namespace DALREMEXExample
 {
     /// <summary>
     /// Drives the deduction-platform client as the main program does:
-    ///     DALREMEXExample.exe PLATFORM_URL TAX_NUMBER
+    ///     DALREMEXExample.exe PLATFORM_URL TAX_NUMBER KEY_PIN
     /// </summary>
     static class Program
     {
@@ -18,10 +17,12 @@ namespace DALREMEXExample
         static void Main(string[] args)
         {
             var client = new Zzsfw();
-            client.SetUrl(args[0]);
-            client.SetTaxCode(args[1]);
-            var login = client.NokeyLoginAuth(args[0], new Dictionary<string, string> { { "DZSWJ_TGC", "TGC-" + args[1] } });
-            Console.WriteLine("NokeyLoginAuth = {0}", login.Item1);
+            // The USB key's login through the local signing service (version 0), PIN args[2].
+            Console.WriteLine("LoginInit = {0}", client.LoginInit(args[0], "0", args[1], args[2]));
+            Console.WriteLine("CheckDeviceIsExist = {0}", client.CheckDeviceIsExist());
+            Console.WriteLine("ReadTaxInfo = {0}", client.ReadTaxInfo());
+            Console.WriteLine("CheckDeviceLogin = {0}", client.CheckDeviceLogin(args[2]));
+            Show("Loadtoken", client.Loadtoken(), client);
             Console.WriteLine("GetVersion = {0}", client.GetVersion());
             Show("Nsrcx", client.Nsrcx(), client);
             Show("FpcxEx", client.FpcxEx("2026-12-01", "2026-12-31", "", "", "1"), client);

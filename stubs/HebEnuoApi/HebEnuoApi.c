@@ -94,3 +94,27 @@ const char *hebEnuoApi_get985689fk3Ku(const char *json)
     free(logintoken);
     return ok ? "1" : "0";
 }
+
+/* hebEnuoApi_getCookiesInfo(json), for 006's NokeyLogin_hebei: takes {"taxcode":…,"username":…,
+ * "password":…}, logs in to the electronic tax office in the stand-in's way (all three given) and
+ * writes the login's cookies, {"data":{"content":{"cookiesMap":{"DZSWJ_TGC":"TGC-…"}}}} with the
+ * ticket computed from the three (FNV-1a 64), to HebEnuoApi.txt in the application's folder.
+ * Returns "0" when written; "1" when a value is missing or empty (the login is refused), "2" when
+ * the file cannot be written. */
+const char *hebEnuoApi_getCookiesInfo(const char *json)
+{
+    char *taxcode = json_string(json, "taxcode");
+    char *username = json_string(json, "username");
+    char *password = json_string(json, "password");
+    char result[160];
+    const char *ret = "1";
+    if (taxcode && username && password && *taxcode && *username && *password) {
+        unsigned long long h = fnv1a(fnv1a(fnv1a(fnv1a(fnv1a(14695981039346656037ULL, taxcode), "|"), username), "|"), password);
+        snprintf(result, sizeof result, "{\"data\":{\"content\":{\"cookiesMap\":{\"DZSWJ_TGC\":\"TGC-%016llX\"}}}}", h);
+        ret = write_result(NULL, "HebEnuoApi.txt", result) ? "0" : "2";
+    }
+    free(taxcode);
+    free(username);
+    free(password);
+    return ret;
+}

@@ -8,6 +8,8 @@ selection / confirmation / refund states, the current tax period (ssq) and the p
 
 - Logins: /nokeylogin takes the DZSWJ_TGC cookie and redirects to /index?<ticket>; /login turns
   the ticket into a session token. The session belongs to the tax number of its first request.
+- The key login: /keylogin's CLIENT-HELLO and CLIENT-AUTH (see keylogin) open a session for the
+  key's tax number; /test answers the page version.
 - Every answer to a request carrying a token brings a new token (the old one stops working), in
   the key the client reads for that request; refusals carry the message in key2.
 - Sign values (sign) are checked as the page script computes them, jm_md5 of the signed fields,
@@ -413,12 +415,49 @@ def szqrmm(r):
     raise Refuse("n4000007", "不支持的请求%s" % ident)
 
 
+# -- the key login (Zzsfw.LoginInit … Loadtoken) ----------------------------------------------
+
+KEY_HELLOS = {}   # serverRandom -> (the key's tax number, serverHello), until the key answers
+
+
+def test(r):
+    r.version()
+    return {"key1": "200", "key2": r.pf.version}
+
+
+def keylogin(r):
+    """CLIENT-HELLO takes the key's hello (nsrsbh:random) and gives serverHello and serverRandom;
+    CLIENT-AUTH checks the key's answer to serverHello and its signature of serverRandom, as the
+    key's stand-ins compute them (md5 of the text + ":" + nsrsbh), and opens a session for the
+    certificate's tax number, which must be the one the client logs in as."""
+    r.version()
+    if r.p.get("type") == "CLIENT-HELLO":
+        nsrsbh = r.p.get("clientHello", "").split(":")[0]
+        if nsrsbh not in r.pf.taxpayers:
+            raise Refuse("n4000004", "纳税人%s不存在" % nsrsbh)
+        server_random = secrets.token_hex(8)
+        KEY_HELLOS[server_random] = (nsrsbh, server_random + ":" + md5(r.p["clientHello"] + server_random))
+        return {"key1": "200", "key2": KEY_HELLOS[server_random][1], "key3": server_random}
+    if r.p.get("type") == "CLIENT-AUTH":
+        nsrsbh, server_hello = KEY_HELLOS.pop(r.p.get("serverRandom", ""), (None, ""))
+        if (nsrsbh is None or r.p.get("clientAuthCode") != md5(server_hello + ":" + nsrsbh)
+                or r.p.get("signature") != md5(r.p["serverRandom"] + ":" + nsrsbh)):
+            raise Refuse("n4000008", "证书认证失败，请重新登录")
+        if r.cert != nsrsbh:
+            raise Refuse("n4000009", "登录税号%s与证书税号%s不一致" % (r.cert, nsrsbh))
+        token = secrets.token_hex(16)
+        r.pf.sessions[token] = {"cert": nsrsbh, "token": token, "pager": None}
+        return {"key1": "3", "key2": token, "key3": "登录成功"}
+    raise Refuse("n4000007", "不支持的请求%s" % r.p.get("type"))
+
+
 HANDLERS = {
     "/nokeylogin": nokeylogin, "/index": index, "/login": login, "/quit": quit,
     "/js/cookies.js": cookies_js, "/querymm": querymm, "/nsrcx": nsrcx, "/fpcx": fpcx,
     "/fpgx": fpgx, "/qrgycx": qrgycx, "/qrgx": qrgx, "/hqssq": hqssq, "/sbqrxxcx": sbqrxxcx,
     "/dktj": dktj, "/dkrzsb": dkrzsb, "/tstj": tstj, "/downloadts": downloadts,
     "/tsqrgx": tsqrgx, "/szqrmm": szqrmm,
+    "/test": test, "/keylogin": keylogin,
 }
 
 

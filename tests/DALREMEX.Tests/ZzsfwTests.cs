@@ -13,7 +13,7 @@ namespace DALREMEX.Tests
     /// Zzsfw's jobs against the platform stand-in (a fresh one for each test, with the taxpayers
     /// and invoices of stubs/Platform/invoices.json), logged in as the main program does.
     /// </summary>
-    public class ZzsfwTests : IDisposable
+    public partial class ZzsfwTests : IDisposable
     {
         const string A = "91130100MA0DEMO01X";   // period 202612 open for selection
         const string B = "91130100MA0DEMO02Y";   // period 202612 already confirmed

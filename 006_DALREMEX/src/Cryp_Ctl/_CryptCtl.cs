@@ -9,7 +9,6 @@ namespace Cryp_Ctl
     /// native vtable exactly, so members cannot be reordered, removed or inserted.
     /// </summary>
     [ComImport]
-    [TypeIdentifier]
     [Guid("B28666A1-EB13-4CE8-9BCD-C83BE40A1BDF")]
     public interface _CryptCtl
     {

@@ -17,6 +17,7 @@ namespace DALREMEX.WebUtils
         public string QuitURL { get { return urlBase + "/quit"; } }
         public string NokeyLoginFirstURL { get { return urlBase + "/nokeylogin"; } }
         public string NokeyLoginSecondURL { get { return urlBase + "/login"; } }
+        public string LOGINURL { get { return urlBase + "/keylogin"; } }
         public string NSRCXURL { get { return urlBase + "/nsrcx"; } }
         public string SBQRXXCXURL { get { return urlBase + "/sbqrxxcx"; } }
         public string FPCXURL { get { return urlBase + "/fpcx"; } }
