@@ -62,7 +62,8 @@ namespace DALREMEX
         }
 
         /// <summary>
-        /// The tax number in the key's certificate.
+        /// The tax number in the key's certificate (field 71), read through the signing service, the
+        /// one piece that reads it.
         /// </summary>
         public string ReadTaxInfo()
         {
