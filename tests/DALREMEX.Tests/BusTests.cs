@@ -8,25 +8,11 @@ using Xunit;
 namespace DALREMEX.Tests
 {
     /// <summary>
-    /// The string forms, Hqbcsq and Czqrmm against a fresh platform stand-in, logged in as
-    /// taxpayer A of stubs/Platform/invoices.json.
+    /// The string forms, Hqbcsq and Czqrmm, logged in as taxpayer A.
     /// </summary>
-    public class BusTests : IDisposable
+    public partial class ZzsfwTests
     {
-        const string A = ZzsfwTests.A;
         const string Unlicensed = "{\"key1\":\"-1\",\"key2\":\"未授权：税号" + A + "没有有效的注册码（类型05），请联系服务单位授权\"}";
-        readonly Process platform;
-        readonly string url;
-        readonly Zzsfw c = new Zzsfw();
-
-        public BusTests()
-        {
-            platform = Stub.StartServer("Platform/platform.py", "0", out url);
-        }
-
-        public void Dispose() { Stub.Stop(platform); }
-
-        Zzsfw Login() { return ZzsfwTests.LogIn(c, url, A); }
 
         static void Reply(string code, string key, string value, string reply)
         {

@@ -15,7 +15,7 @@ namespace DALREMEX.Tests
     /// </summary>
     public partial class ZzsfwTests : IDisposable
     {
-        internal const string A = "91130100MA0DEMO01X";   // period 202612 open for selection
+        const string A = "91130100MA0DEMO01X";   // period 202612 open for selection
         const string B = "91130100MA0DEMO02Y";   // period 202612 already confirmed
         readonly Process platform;
         readonly string url;
@@ -28,17 +28,13 @@ namespace DALREMEX.Tests
 
         public void Dispose() { Stub.Stop(platform); }
 
+        /// <summary>Logs c in at the platform (url unless another is given) as taxCode, as the main program does.</summary>
         Zzsfw Login(string taxCode = A, string at = null)
         {
-            return LogIn(c, at ?? url, taxCode);
-        }
-
-        /// <summary>Logs c in at the platform url as taxCode, as the main program does.</summary>
-        internal static Zzsfw LogIn(Zzsfw c, string url, string taxCode)
-        {
-            c.SetUrl(url + "/");
+            at = at ?? url;
+            c.SetUrl(at + "/");
             c.SetTaxCode(taxCode);
-            Assert.Equal(3, c.NokeyLoginAuth(url, new Dictionary<string, string> { { "DZSWJ_TGC", "TGC-" + taxCode } }).Item1);
+            Assert.Equal(3, c.NokeyLoginAuth(at, new Dictionary<string, string> { { "DZSWJ_TGC", "TGC-" + taxCode } }).Item1);
             return c;
         }
 

@@ -27,14 +27,9 @@ namespace GarviDor.Tests
             Directory.Move(Stub.CopyOfOutput(), gd);
             srv = Path.Combine(app, "srv");
             Directory.CreateDirectory(srv);
-            server = Process.Start(new ProcessStartInfo("python3", "-u -m http.server 0 --bind 127.0.0.1 --directory \"" + srv + "\"")
-            {
-                UseShellExecute = false,
-                RedirectStandardOutput = true,
-                RedirectStandardError = true,
-            });
-            server.BeginErrorReadLine();
-            var url = Regex.Match(server.StandardOutput.ReadLine(), @"\((http://[^)]*)\)").Groups[1].Value;
+            string first;
+            server = Stub.StartPython("-u -m http.server 0 --bind 127.0.0.1 --directory \"" + srv + "\"", out first);
+            var url = Regex.Match(first, @"\((http://[^)]*)\)").Groups[1].Value;
             File.WriteAllText(Path.Combine(gd, "GarviDor.exe.config"),
                 "<configuration><appSettings><add key=\"requiredUpdate\" value=\"true\" />" +
                 "<add key=\"url\" value=\"" + url + "CJYMAINAGENT.zip\" /><add key=\"serverV\" value=\"3.2.1\" /></appSettings></configuration>");
