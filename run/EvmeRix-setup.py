@@ -1,7 +1,8 @@
 #!/usr/bin/env python3
 """Makes what EvmeRix reads, in FOLDER (the exe's folder), for a run or a test:
 - cc3268.dll, the HX invoice database (tables XXFP, XXFP_XHQD, XXFP_MX) that Test.aa/bb read, and
-  collection2.db, the target, holding one invoice collected before it was voided in the source;
+  in the shipped target collection2.db (already in FOLDER) one invoice collected before it was
+  voided in the source;
 - registry/, a Mono registry (MONO_REGISTRY_PATH) with HX's App Paths\\fwkp.exe\\<taxNo>.<device>
   keys and Baiwang's skfpkprj\\skfpkprj installdir;
 - HX/, BW/, UK/: install folders with tax-number folders and .dat data files (plain SQLite files);
@@ -36,10 +37,9 @@ INVOICES = [
 ]
 
 
-def table(db, name, columns, extra="", defaults={}):
-    db.execute("create table %s (%s%s)" % (name, ",".join(
-        c + (" NUMERIC" if c in NUMBERS else " DATETIME" if c in ("KPRQ", "ZFRQ") else " TEXT")
-        + defaults.get(c, "") for c in columns), extra))
+def table(db, name, columns):
+    db.execute("create table %s (%s)" % (name, ",".join(
+        c + (" NUMERIC" if c in NUMBERS else " DATETIME" if c in ("KPRQ", "ZFRQ") else " TEXT") for c in columns)))
 
 
 def connect(path):
@@ -86,10 +86,8 @@ def databases(folder):
     source.commit()
     source.close()
 
-    target = connect(os.path.join(folder, "collection2.db"))
-    table(target, "XXFP", ["SKLX"] + XXFP + ["SENDSTATUS"], ", primary key (FPDM, FPHM)")
-    # A detail line has list-line number 0, so that a second collection adds no line twice.
-    table(target, "XXFP_MX", LINE, ", unique (FPDM, FPHM, FPMXXH, MXXH)", {"MXXH": " not null default 0"})
+    # The target as the build ships it beside EvmeRix.exe (004_debugg/collection2.db, no rows).
+    target = sqlite3.connect(os.path.join(folder, "collection2.db"))
     # Collected earlier, before it was voided: as Test.aa wrote it (number padded to 8, not void).
     fpdm, fphm, kprq, qdbz, zfbz, zfrq, amount = INVOICES[2]
     row = invoice(fpdm, fphm.rjust(8, "0"), kprq, qdbz, 0, None, amount)

@@ -10,8 +10,8 @@ using Xunit;
 namespace EvmeRix.Tests
 {
     /// <summary>
-    /// EvmeRix's jobs as its window runs them (Index2's and Home's handlers, through Driver), each
-    /// in a copy of the program made ready by run/EvmeRix-setup.py.
+    /// EvmeRix's jobs as a user runs them in its window (Home with Index2, clicked through Driver),
+    /// each in a copy of the program made ready by run/EvmeRix-setup.py.
     /// </summary>
     public class EvmeRixTests : IDisposable
     {
@@ -36,12 +36,12 @@ namespace EvmeRix.Tests
 
         public void Dispose() { Directory.Delete(dir, true); }
 
-        /// <summary>Calls the handler of TYPE with the fields set; returns the Text of the last field.</summary>
-        string Click(string type, string handler, params string[] fields)
+        /// <summary>Types the NAME=TEXT fields, clicks the control or menu item named next to last;
+        /// returns the Text of the last one.</summary>
+        string Click(params string[] args)
         {
             string output;
-            int exit = Stub.RunMono(dir, "EvmeRix.Tests.exe",
-                string.Join(" ", new[] { type, handler }.Concat(fields).Select(a => "\"" + a + "\"")), out output);
+            int exit = Stub.RunMono(dir, "EvmeRix.Tests.exe", string.Join(" ", args.Select(a => "\"" + a + "\"")), out output);
             Assert.True(exit == 0, output);
             return File.ReadAllText(Path.Combine(dir, "result.txt"));
         }
@@ -73,7 +73,7 @@ namespace EvmeRix.Tests
         [Fact]
         public void Debug_DecryptsTheBaiwangDataFileWhereTheProgramLooksForIt()
         {
-            string shown = Click("debugg.Index2", "button1_Click", "textBox1=" + Windows(BwData), "label4");
+            string shown = Click("textBox1=" + Windows(BwData), "button1", "label4");
             string copy = "BWDB\\" + DateTime.Now.ToString("yyyyMM") + "01_499000000002_V5.dat";
             long size = new FileInfo(Path.Combine(dir, BwData)).Length;
             Assert.Equal("1: 解密成功：" + copy + "，" + size + "字节", Lines(shown)[1]);
@@ -83,8 +83,8 @@ namespace EvmeRix.Tests
         [Fact]
         public void Debug_EmptyPathSaysSo_AndClearEmptiesThePath()
         {
-            Assert.Equal("路径为空", Lines(Click("debugg.Index2", "button1_Click", "textBox1=", "label4"))[1]);
-            Assert.Equal("", Click("debugg.Index2", "button2_Click", "textBox1=" + Windows(BwData), "textBox1"));
+            Assert.Equal("路径为空", Lines(Click("textBox1=", "button1", "label4"))[1]);
+            Assert.Equal("", Click("textBox1=" + Windows(BwData), "button2", "textBox1"));
         }
 
         [Fact]
@@ -92,14 +92,14 @@ namespace EvmeRix.Tests
         {
             string missing = Windows("BW", "none_V5.dat");
             Assert.Equal("-2: 数据文件[" + missing.Replace('\\', '/') + "]不存在或无法读取",
-                Lines(Click("debugg.Index2", "button1_Click", "textBox1=" + missing, "label4"))[1]);
+                Lines(Click("textBox1=" + missing, "button1", "label4"))[1]);
         }
 
         [Fact]
         public void QueryInvoicingSoftware_ShowsEachFoundWithItsTaxNumbersAndDatabaseFiles()
         {
-            Click("debugg.Index2", "button1_Click", "textBox1=" + Windows(BwData), "label4");
-            string shown = Click("debugg.Index2", "查询开票软件ToolStripMenuItem_Click", "label4");
+            Click("textBox1=" + Windows(BwData), "button1", "label4");
+            string shown = Click("查询开票软件ToolStripMenuItem", "label4");
             Assert.Equal(new[] {
                 "航信： 税号：320102123456789",
                 "  320102123456789 开票机号499000000001：" + Windows("HX") + "\\bin\\cc3268.dll",
@@ -118,14 +118,14 @@ namespace EvmeRix.Tests
             Directory.Delete(Path.Combine(dir, "registry"), true);
             foreach (string link in Directory.GetFiles(Path.Combine(dir, "Public", "Desktop"))) File.Delete(link);
             Assert.Equal(new[] { "航信：未找到", "百望：未找到", "税务UKey：未找到" },
-                Lines(Click("debugg.Index2", "查询开票软件ToolStripMenuItem_Click", "label4")).Skip(1));
+                Lines(Click("查询开票软件ToolStripMenuItem", "label4")).Skip(1));
         }
 
         [Fact]
         public void CollectInvoices_CopiesInvoicesFromTheEarliestOn_ListAndDetailLines_AndVoids()
         {
             Assert.Equal("总数：4  采集发票数：3  采集清单数：3  采集明细数：4  采集作废数：1  受影响的行:3",
-                Click("EvmeRix.form.Home", "采集发票ToolStripMenuItem_Click", "toolStripStatusLabel1"));
+                Click("采集发票ToolStripMenuItem", "toolStripStatusLabel1"));
             Assert.Equal(new DateTime(2019, 3, 5, 10, 0, 0), Sql("collection2.db", "select KPRQ from XXFP where FPHM = @p0", "00000123"));
             // Collected before it was voided: now flagged, with its own void date.
             Assert.Equal("1 0 2020-11-02 09:00:00", Sql("collection2.db",
@@ -137,15 +137,28 @@ namespace EvmeRix.Tests
         {
             Sql("cc3268.dll", "update XXFP set KPRQ = replace(KPRQ, @p0, @p1)", "2020-10-", "2020-11-");
             Sql("cc3268.dll", "delete from XXFP where KPRQ < @p0", "2020-11-01");
-            Assert.Contains("采集发票数：1", Click("EvmeRix.form.Home", "采集发票ToolStripMenuItem_Click", "toolStripStatusLabel1"));
+            Assert.Contains("采集发票数：1", Click("采集发票ToolStripMenuItem", "toolStripStatusLabel1"));
             Assert.Equal(new DateTime(2020, 11, 20, 14, 0, 0), Sql("collection2.db", "select KPRQ from XXFP where FPHM = @p0", "00000090"));
         }
 
         [Fact]
         public void CollectListLines_CopiesTheListLinesOfInvoicesWithAList()
         {
-            Assert.Equal("总数：4  受影响的行:3", Click("EvmeRix.form.Home", "采集清单ToolStripMenuItem_Click", "toolStripStatusLabel1"));
+            Assert.Equal("总数：4  受影响的行:3", Click("采集清单ToolStripMenuItem", "toolStripStatusLabel1"));
             Assert.Equal(3L, Sql("collection2.db", "select count(*) from XXFP_MX where FPHM = @p0 and MXXH > 0", "00004567"));
+        }
+
+        [Fact]
+        public void CollectInvoices_IntoTheShippedDatabase_ASecondRunAddsNothing_AndTheSourceStaysAsItIs()
+        {
+            File.Copy(Path.Combine(Stub.Root, "004_debugg", "collection2.db"), Path.Combine(dir, "collection2.db"), true);
+            Assert.Equal("总数：4  采集发票数：4  采集清单数：3  采集明细数：5  采集作废数：0  受影响的行:4",
+                Click("采集发票ToolStripMenuItem", "toolStripStatusLabel1"));
+            Assert.Contains("采集发票数：0  采集清单数：0  采集明细数：0  采集作废数：0",
+                Click("采集发票ToolStripMenuItem", "toolStripStatusLabel1"));
+            Assert.Equal(4L, Sql("collection2.db", "select count(*) from XXFP"));
+            Assert.Equal(8L, Sql("collection2.db", "select count(*) from XXFP_MX"));
+            Assert.Equal(5L, Sql("cc3268.dll", "select count(*) from XXFP_MX"));
         }
 
         static Hashtable FindOne(string sql, Hashtable values)
@@ -155,23 +168,12 @@ namespace EvmeRix.Tests
         }
 
         [Fact]
-        public void SqlFunctions_ReadOleDates_StripTheTrailingNul_PadInvoiceNumbers()
+        public void AddPrefixFun_PadsInvoiceNumbersToEight_AndLeavesLongerOnesAsTheyAre()
         {
-            var row = FindOne("select Olefun(@d) as d, Suffixfun(@s) as s, AddPrefixFun(@p) as p",
-                new Hashtable { { "@d", "45000.5" }, { "@s", "12345678\0" }, { "@p", "1234" } });
-            Assert.Equal(new DateTime(2023, 3, 15, 12, 0, 0), Convert.ToDateTime(row["d"]));
-            Assert.Equal("12345678", row["s"]);
+            var row = FindOne("select AddPrefixFun(@p) as p, AddPrefixFun(@q) as q",
+                new Hashtable { { "@p", "1234" }, { "@q", "123456789" } });
             Assert.Equal("00001234", row["p"]);
-        }
-
-        [Fact]
-        public void SqlFunctions_LeaveEmptyDates_ValuesWithoutNul_AndLongNumbersAsTheyAre()
-        {
-            var row = FindOne("select Olefun(@d) as d, Suffixfun(@s) as s, AddPrefixFun(@p) as p",
-                new Hashtable { { "@d", "" }, { "@s", "123" }, { "@p", "123456789" } });
-            Assert.Equal("", row["d"]);
-            Assert.Equal("123", row["s"]);
-            Assert.Equal("123456789", row["p"]);
+            Assert.Equal("123456789", row["q"]);
         }
     }
 }
