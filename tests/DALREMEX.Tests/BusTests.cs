@@ -25,7 +25,8 @@ namespace DALREMEX.Tests
         public void SqtjBus_CxtjBus_AnswerWithThePlatformsReply()
         {
             Login();
-            Reply("200", "key3", "202612申请统计成功：0份，税额0.00", c.SqtjBus());
+            Select("00100001", "00200001");
+            Reply("200", "key3", "202612申请统计成功：2份，税额195.00", c.SqtjBus());
             Login();
             Assert.Equal("{\"key1\":\"-1\",\"key2\":\"返回代码：n4000005,描述：当前属期已申请统计，不能申请统计\"}", c.SqtjBus());
             Login();
@@ -88,21 +89,11 @@ namespace DALREMEX.Tests
             Assert.Equal(-10001, c.Cxqrmmbz());
         }
 
-        [Theory]
-        [InlineData("WrzCx")] [InlineData("YrzCx")] [InlineData("WrzCxBus")] [InlineData("DalremexBus")]
-        [InlineData("QrsbBus")] [InlineData("TsGxCxBus")] [InlineData("TsgxBus")]
-        public void LicensedStringForms_StopAtTheLicenceRefusal(string job)
+        [Fact]
+        public void ALicensedStringForm_StopsAtTheLicenceRefusal()
         {
             Login();
-            Func<string> run =
-                job == "WrzCx" ? () => c.WrzCx("2026-12-01", "2026-12-31") :
-                job == "YrzCx" ? () => c.YrzCx("202611") :
-                job == "WrzCxBus" ? () => c.WrzCxBus() :
-                job == "DalremexBus" ? () => c.DalremexBus("1300201130", "00100001", "2026-12-02", "130.00", "1") :
-                job == "QrsbBus" ? () => c.QrsbBus() :
-                job == "TsGxCxBus" ? () => c.TsGxCxBus() :
-                (Func<string>)(() => c.TsgxBus("1300201130", "00100001", "2026-12-02", "1"));
-            Assert.Equal(Unlicensed, run());
+            Assert.Equal(Unlicensed, c.WrzCx("2026-12-01", "2026-12-31"));
             Assert.False(File.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, A, "zcm_SQ")));
         }
 

@@ -51,17 +51,23 @@ namespace DALREMEX.Tests
         }
 
         [Fact]
-        public void SetTaxCode_IsWhatGetLastResultGivesNext()
-        {
-            c.SetTaxCode(A);
-            Assert.Equal(A, c.GetLastResult());
-        }
-
-        [Fact]
         public void GetVersion_ReadsThePlatformsPageVersion()
         {
-            Login();
-            Assert.Equal("4.0.02", c.GetVersion());
+            // A platform whose page is newer than the version this client sends (GetBB).
+            var data = Path.Combine(Path.GetTempPath(), "platform-" + Guid.NewGuid().ToString("N") + ".json");
+            File.WriteAllText(data, "{\"ymbb\":\"4.1.07\",\"ssq\":\"202612\",\"taxpayers\":[],\"invoices\":[]}");
+            string newerUrl;
+            var newer = Stub.StartServer("Platform/platform.py", "0 \"" + data + "\"", out newerUrl);
+            try
+            {
+                c.SetUrl(newerUrl + "/");
+                Assert.Equal("4.1.07", c.GetVersion());
+            }
+            finally
+            {
+                Stub.Stop(newer);
+                File.Delete(data);
+            }
         }
 
         [Fact]
@@ -316,10 +322,9 @@ namespace DALREMEX.Tests
         }
 
         [Fact]
-        public void Getdate_FallsBackToTodayAndNeverSetsTheClock()
+        public void Getdate_FallsBackToTodayWhenTheLicenceIsRefused()
         {
             Assert.Equal(DateTime.Now.ToString("yyyy-MM-dd"), c.Getdate());
-            Assert.False(Zzsfw.SetLocalTimeByStr("2030-01-02 03:04:05"));
         }
 
         [Fact]

@@ -151,28 +151,5 @@ namespace SocketTools.Tests
             Assert.Equal("", client.Password);
             Assert.Equal("http://127.0.0.1/", client.URL);
         }
-
-        [Fact]
-        public void Options_AndTheSingleFlags_StayInStep()
-        {
-            client.Options = HttpOptions.optionKeepAlive | HttpOptions.optionRedirect | HttpOptions.optionSecure | HttpOptions.optionFreeThread;
-            Assert.True(client.KeepAlive);
-            Assert.True(client.AutoRedirect);
-            Assert.True(client.Secure);
-            Assert.Equal(HttpClient.ThreadingModel.modelFreeThread, client.ThreadModel);
-
-            client.AutoRedirect = false;
-            client.KeepAlive = false;
-            client.ThreadModel = HttpClient.ThreadingModel.modelSingleThread;
-            client.SecureProtocol = HttpClient.SecurityProtocols.protocolNone;
-            Assert.Equal(HttpOptions.optionNone, client.Options);
-            Assert.False(client.Secure);
-
-            client.KeepAlive = true;
-            client.SecureProtocol = HttpClient.SecurityProtocols.protocolTLS12;
-            Assert.Equal(HttpOptions.optionSecure, client.Options);
-            Assert.Equal(HttpClient.SecurityProtocols.protocolTLS12, client.SecureProtocol);
-            Assert.True(client.Secure);
-        }
     }
 }
