@@ -13,7 +13,13 @@ platform=$!
 printf 'nsrsbh=91130100MA0DEMO01X\npin=12345678\nalg=0\n' >"$dir/UsbKey.txt"
 python3 "$root/stubs/SigningService/service.py" 28000 "$dir/UsbKey.txt" >"$dir/signing" 2>"$dir/signing.log" &
 signing=$!
-trap 'kill $platform $signing' EXIT
-while [ ! -s "$dir/url" ] || [ ! -s "$dir/signing" ]; do sleep 0.2; done
+trap 'kill $platform $signing 2>/dev/null; rm -rf "$dir"' EXIT
+# Waits for both to print their address; a stand-in that has exited (a port taken, say) ends the run
+# with its error.
+while [ ! -s "$dir/url" ] || [ ! -s "$dir/signing" ]; do
+  kill -0 $platform 2>/dev/null || { cat "$dir/platform.log" >&2; exit 1; }
+  kill -0 $signing 2>/dev/null || { cat "$dir/signing.log" >&2; exit 1; }
+  sleep 0.2
+done
 cd "$root/examples/DALREMEXExample/bin/Debug/net48"
 mono DALREMEXExample.exe "$(cat "$dir/url")" 91130100MA0DEMO01X 12345678
