@@ -44,6 +44,21 @@ namespace DALREMEX.Tests
                 Assert.Equal(1, c.Dalremex(fphm == "00200001" ? "1300203130" : "1300201130", fphm, "", "1"));
         }
 
+        /// <summary>Runs job against a second platform stand-in loaded from this data (invoices.json's form).</summary>
+        static void WithPlatform(string json, Action<string> job)
+        {
+            var data = Path.Combine(Path.GetTempPath(), "platform-" + Guid.NewGuid().ToString("N") + ".json");
+            File.WriteAllText(data, json);
+            string at;
+            var other = Stub.StartServer("Platform/platform.py", "0 \"" + data + "\"", out at);
+            try { job(at); }
+            finally
+            {
+                Stub.Stop(other);
+                File.Delete(data);
+            }
+        }
+
         void Expect(int code, int ret, string lastResult)
         {
             Assert.Equal(code, ret);
@@ -54,20 +69,11 @@ namespace DALREMEX.Tests
         public void GetVersion_ReadsThePlatformsPageVersion()
         {
             // A platform whose page is newer than the version this client sends (GetBB).
-            var data = Path.Combine(Path.GetTempPath(), "platform-" + Guid.NewGuid().ToString("N") + ".json");
-            File.WriteAllText(data, "{\"ymbb\":\"4.1.07\",\"ssq\":\"202612\",\"taxpayers\":[],\"invoices\":[]}");
-            string newerUrl;
-            var newer = Stub.StartServer("Platform/platform.py", "0 \"" + data + "\"", out newerUrl);
-            try
+            WithPlatform("{\"ymbb\":\"4.1.07\",\"ssq\":\"202612\",\"taxpayers\":[],\"invoices\":[]}", newerUrl =>
             {
                 c.SetUrl(newerUrl + "/");
                 Assert.Equal("4.1.07", c.GetVersion());
-            }
-            finally
-            {
-                Stub.Stop(newer);
-                File.Delete(data);
-            }
+            });
         }
 
         [Fact]
@@ -248,15 +254,11 @@ namespace DALREMEX.Tests
         [Fact]
         public void Tstjmx_ReadsEveryPageOfALongTableAndKeepsTheSession()
         {
-            var data = Path.Combine(Path.GetTempPath(), "platform-" + Guid.NewGuid().ToString("N") + ".json");
             var invoice = "{\"gfsbh\":\"" + A + "\",\"fpdm\":\"1300201130\",\"fphm\":\"{0}\",\"kprq\":\"2026-12-01\",\"xfsbh\":\"S\"," +
                 "\"xfmc\":\"X\",\"je\":\"1.00\",\"se\":\"0.13\",\"fplx\":\"01\",\"gxzt\":\"0\",\"qrssq\":\"\",\"tsgxzt\":\"1\",\"tsqryf\":\"2026-12\"}";
-            File.WriteAllText(data, "{\"ymbb\":\"4.0.02\",\"ssq\":\"202612\",\"taxpayers\":[{\"nsrsbh\":\"" + A + "\",\"name\":\"n\"," +
+            WithPlatform("{\"ymbb\":\"4.0.02\",\"ssq\":\"202612\",\"taxpayers\":[{\"nsrsbh\":\"" + A + "\",\"name\":\"n\"," +
                 "\"mail\":\"\",\"tel\":\"\",\"addr\":\"\",\"zipcode\":\"\",\"state\":\"gx\"}],\"invoices\":[" +
-                string.Join(",", Enumerable.Range(0, 250).Select(n => invoice.Replace("{0}", n.ToString("D8")))) + "]}");
-            string longUrl;
-            var longTable = Stub.StartServer("Platform/platform.py", "0 \"" + data + "\"", out longUrl);
-            try
+                string.Join(",", Enumerable.Range(0, 250).Select(n => invoice.Replace("{0}", n.ToString("D8")))) + "]}", longUrl =>
             {
                 Login(A, longUrl);
                 Assert.Equal(1, c.Tstjmx("202612"));
@@ -264,12 +266,7 @@ namespace DALREMEX.Tests
                 Assert.Equal(250, rows.Distinct().Count());
                 Assert.StartsWith("1300201130,00000249,", rows[249]);
                 Assert.Equal(1, c.Nsrcx());
-            }
-            finally
-            {
-                Stub.Stop(longTable);
-                File.Delete(data);
-            }
+            });
         }
 
         [Fact]
