@@ -711,9 +711,9 @@ namespace SocketTools
 			if (dwCookieId == 0)
 				return 0;
 
-			while (dwCookieId != 0)
+			// The walk stops when the 33-entry arrays are full.
+			while (dwCookieId != 0 && m_nCookies < m_strCookieNames.Length)
 			{
-				// The native walk is not checked against the 33-entry array length.
 				m_strCookieNames[m_nCookies] = strName.ToString();
 				m_strCookieValues[m_nCookies] = strValue.ToString();
 				m_nCookies++;

@@ -235,7 +235,11 @@ namespace SocketTools
 			int iResult = HttpGetData(m_hClient, ToUnicode(fileName),
 				ref hBufferHandle, ref dwLength, (uint)options);
 
-			if (bDisconnect) Disconnect();
+			if (bDisconnect)
+			{
+				UpdateResultCode();
+				Disconnect();
+			}
 
 			if (iResult == -1)
 			{

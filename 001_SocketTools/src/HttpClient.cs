@@ -1010,6 +1010,7 @@ namespace SocketTools
                 if (HttpGetLocalAddress(this.m_hClient, num2, ref address, ref nPort) == -1)
                 {
                     this.RaiseError();
+                    return string.Empty;
                 }
                 StringBuilder stringBuffer = new StringBuilder(0x40);
                 HttpFormatAddress(ref address, stringBuffer, 0x40);

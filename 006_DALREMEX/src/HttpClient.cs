@@ -556,11 +556,11 @@ namespace DALREMEX
                 {
                     nAddressFamily = addressIpv6;
                 }
-                // On failure the error is raised, but if ThrowError is off the empty address is
-                // still formatted and returned.
+                // On failure the error is raised, and if ThrowError is off an empty string is returned.
                 if (HttpGetLocalAddress(m_hClient, nAddressFamily, ref address, ref nAddressLength) == SOCKET_ERROR)
                 {
                     RaiseError();
+                    return string.Empty;
                 }
                 StringBuilder strAddress = new StringBuilder(64);
                 HttpFormatAddress(ref address, strAddress, 64);
