@@ -34,7 +34,7 @@ namespace GarviDor
             InitializeMessageBoxComponent();
             this.lblTitle.Text = "  " + title;
             // 计算出消息框需要的高度
-            int lines = GetRowCount(text);
+            int lines = GetRowCount(text.Replace(@"\n", "\n"));
             // Each counted row gets 20 pixels. For example, one 50-character line gives 1 + 50/22
             // ≈ 3.27, then (int) + 1 = 4 rows and 80 pixels, which is raised to 100. Three lines
             // of 44 characters give 3 + 3·2 + 1 = 10 rows and 200 pixels, so the form becomes 300
@@ -50,10 +50,10 @@ namespace GarviDor
             // callers can pass escaped newlines.
             this.lblMsg.Text = text.Replace(@"\n", Environment.NewLine);
             // SetMyDefaultButton reads the Visible flags that SetMyButtons sets, so the button
-            // setup must run first.
+            // setup must run first. Visible and Focus only take effect once the box is shown.
             SetMyButtons(buttons);
             SetMyIcon(icon);
-            SetMyDefaultButton(defaultButton);
+            this.Shown += delegate { SetMyDefaultButton(defaultButton); };
             this.pnlMid.SizeChanged += new EventHandler(pnlMid_SizeChanged);
         }
         #region Public 显示方法

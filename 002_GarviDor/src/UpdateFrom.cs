@@ -141,7 +141,7 @@ namespace GarviDor
                     catch (Exception error)
                     {
                         Logger.error(error.Message);
-                        Close();
+                        this.Invoke(new Action(() => Close()));
                         Environment.Exit(0);
 
                     }
@@ -205,7 +205,7 @@ namespace GarviDor
             this.BeginInvoke(new Action(() =>
             {
                 this.progressBar1.Minimum = 0;
-                this.progressBar1.Maximum = (int)e.TotalBytesToReceive;
+                this.progressBar1.Maximum = (int)Math.Max(e.TotalBytesToReceive, e.BytesReceived);
                 this.progressBar1.Value = (int)e.BytesReceived;
                 this.label1.Text = e.ProgressPercentage + "%";
 

@@ -4,6 +4,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Text.RegularExpressions;
 using System.Threading;
+using System.Windows.Forms;
 using System.Xml.Linq;
 using GarviDor;
 using Tests.Common;
@@ -136,6 +137,21 @@ namespace GarviDor.Tests
                 GarviDor.Update.CloseProcess("CJYMAINAGENTProcess_Daemon.exe");
                 Assert.True(p.WaitForExit(5000));
             }
+        }
+    }
+
+    public class CusMessageBoxTests
+    {
+        [Fact]
+        public void Show_FocusesTheChosenDefaultButton()
+        {
+            string focused = null;
+            using (var box = new CusMessageBox("提示", "继续？", MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2))
+            {
+                box.Shown += delegate { focused = box.ActiveControl?.Text; box.Close(); };
+                box.ShowDialog();
+            }
+            Assert.Equal("否", focused);
         }
     }
 }
