@@ -43,7 +43,7 @@ namespace GetHeader
 
     }
 
-    interface GetHeaderInterface
+    public interface GetHeaderInterface
     {
         string getHeaderValue(string taxcode, string logintoken); //获取头部加密数据
     }
@@ -126,7 +126,7 @@ namespace GetHeader
             }
             // code stays -1 on every failure and becomes 0 only when succ is "true". Both fields
             // are written as strings, e.g. {"code":"0","value":"..."}.
-            result = @"{""code"":""" + code + @""",""value"":""" + value + @"""}";
+            result = Newtonsoft.Json.JsonConvert.SerializeObject(new { code = code.ToString(), value = value });
              return result;
 
 
