@@ -46,7 +46,7 @@ namespace InvoiceClient2.Tests
         public void InvokeService0001_SavesTheHostReplyAndPassesBackItsCode()
         {
             client.InvokeService0001(requestFile, Request, out code, out error, out path);
-            Assert.Null(code);
+            Assert.Equal("0000000", code);
             Assert.Null(error);
             Assert.Equal(replyFolder, path);
             string saved = File.ReadAllText(Reply);

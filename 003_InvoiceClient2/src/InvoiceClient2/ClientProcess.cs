@@ -131,9 +131,9 @@ public class ClientProcess
                             returnError = "上送参数不能是空:" + msg;
                             return;
                         case 2:
-                            // When the printing component reported success its code is null, so
-                            // the caller receives a null code here rather than "0000000".
-                            returnCode = code;
+                            // When the printing component reported success its code is null, and
+                            // the caller receives "0000000".
+                            returnCode = code ?? "0000000";
                             returnError = msg;
                             return;
                         default:
@@ -597,8 +597,9 @@ public class ClientProcess
         {
             if (index != 0)
                 str1 = str1 + "," + Environment.NewLine;
-            // Values are placed between quotes as given. A null property comes out as empty text.
-            str1 = str1 + "{\"xh\":\"" + mxList[index].Xh + "\"," + "\"mc\":\"" + mxList[index].Mc + "\"," + "\"je\":\"" + mxList[index].Je + "\"," + "\"sl\":\"" + mxList[index].Sl + "\"," + "\"se\":\"" + mxList[index].Se + "\"," + "\"dw\":\"" + mxList[index].Dw + "\"," + "\"ggxh\":\"" + mxList[index].Ggxh + "\"," + "\"spbm\":\"" + mxList[index].Spbm + "\"," + "\"zxbm\":\"" + mxList[index].Zxbm + "\"," + "\"qyzxbm\":\"" + mxList[index].Qyzxbm + "\"," + "\"jsje\":\"" + mxList[index].Jsje + "\"," + "\"hsbz\":\"" + mxList[index].Hsbz + "\"}";
+            // Values are placed between quotes; quotes and backslashes in the name, unit and spec are
+            // escaped. A null property comes out as empty text.
+            str1 = str1 + "{\"xh\":\"" + mxList[index].Xh + "\"," + "\"mc\":\"" + mxList[index].Mc?.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"," + "\"je\":\"" + mxList[index].Je + "\"," + "\"sl\":\"" + mxList[index].Sl + "\"," + "\"se\":\"" + mxList[index].Se + "\"," + "\"dw\":\"" + mxList[index].Dw?.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"," + "\"ggxh\":\"" + mxList[index].Ggxh?.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"," + "\"spbm\":\"" + mxList[index].Spbm + "\"," + "\"zxbm\":\"" + mxList[index].Zxbm + "\"," + "\"qyzxbm\":\"" + mxList[index].Qyzxbm + "\"," + "\"jsje\":\"" + mxList[index].Jsje + "\"," + "\"hsbz\":\"" + mxList[index].Hsbz + "\"}";
         }
         return str1 + "]";
     }
