@@ -60,9 +60,16 @@ namespace UninstallMsg
             sdi.Import(namespace_, compileUnit);
             CSharpCodeProvider provider = new CSharpCodeProvider();
             CompilerParameters param = new CompilerParameters();
+            param.ReferencedAssemblies.Add("System.dll");
+            param.ReferencedAssemblies.Add("System.Xml.dll");
+            param.ReferencedAssemblies.Add("System.Web.Services.dll");
 
             //编译代理类
             CompilerResults result = provider.CompileAssemblyFromDom(param, compileUnit);
+            if (result.Errors.HasErrors)
+            {
+                throw new Exception(string.Join(Environment.NewLine, result.Errors.Cast<CompilerError>().Select(e => e.ToString())));
+            }
             // Takes the first type in the compiled assembly as the proxy; if the WSDL produces
             // more than one type (for example data classes), which one lands at index 0 is not
             // controlled here.
