@@ -334,10 +334,8 @@ namespace UninstallMsg
                 {
                     if ("ciphertext".Equals(key) || "mainwaresname".Equals(key))
                     {
-                        // Splits the closing "]]>" across two CDATA sections so the value is
-                        // emitted with a literal "]]" and the element close tag lands inside CDATA
-                        // text.
-                        result += "<" + key + ">" + "<![CDATA[" + table[key] + "]]]]><![CDATA[></" + key + ">";
+                        // These two values are wrapped in CDATA, so they may carry markup.
+                        result += "<" + key + ">" + "<![CDATA[" + table[key] + "]]></" + key + ">";
                     }
                     else
                     {

@@ -1,7 +1,10 @@
 using System;
+using System.Collections;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Xml.Linq;
 using Tests.Common;
 using Xunit;
 
@@ -63,6 +66,18 @@ namespace UninstallMsg.Tests
             Assert.Contains("\"company\": \"\"", sent);
             Assert.Contains("\"clientversion\": \"1.0.0\"", sent);
             Assert.Contains("\"autogather\": \"1\"", sent);
+        }
+
+        static object CallWebServiceBase(string method, params object[] args)
+        {
+            return Assembly.Load("UninstallMsg").GetType("UninstallMsg.WebServiceBase").GetMethod(method).Invoke(null, args);
+        }
+
+        [Fact]
+        public void HashtableToXml_ClosesTheCiphertextElement()
+        {
+            var xml = (string)CallWebServiceBase("hashtableToXml", new Hashtable { { "ciphertext", "QUJDRA==" } });
+            Assert.Equal("QUJDRA==", XElement.Parse(xml).Value);
         }
 
         [Fact]
