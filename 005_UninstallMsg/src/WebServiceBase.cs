@@ -129,7 +129,7 @@ namespace UninstallMsg
                                 "</soap:Envelope>";
             byte[] inData = Encoding.UTF8.GetBytes(paramsXml);
             WebClient myWebClient = new WebClient();
-            myWebClient.Headers.Add("Content-Type", "application/x-www-form-urlencoded");
+            myWebClient.Headers.Add("Content-Type", "text/xml; charset=utf-8");
             myWebClient.Headers.Add("SOAPAction", "");
             Console.WriteLine("开始连接webservice.时间：" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
             Console.WriteLine("线程ID:" + System.Threading.Thread.CurrentThread.ManagedThreadId);

@@ -1,7 +1,8 @@
 #!/usr/bin/env python3
 """Stand-in for the client-information SOAP web service that UninstallMsg reports to.
 
-Serves the WSDL at URL?wsdl / URL?WSDL and answers the SOAP call updateClientInfo(xml):
+Serves the WSDL at URL?wsdl / URL?WSDL and answers the SOAP call updateClientInfo(xml), posted as
+text/xml as SOAP 1.1 asks (another content type gets 415 Unsupported Media Type):
 the nine fields of the <root> xml it receives are appended, one JSON object a line, to the
 record file, and the return value is <root><header><status/><message/></header></root>.
 
@@ -72,6 +73,8 @@ class Handler(BaseHTTPRequestHandler):
     def do_POST(self):
         if self.path.partition("?")[0] != PATH:
             return self.send(404, "not found", "text/plain")
+        if not self.headers.get("Content-Type", "").lower().startswith("text/xml"):
+            return self.send(415, "SOAP 1.1 takes text/xml", "text/plain")
         body = self.rfile.read(int(self.headers.get("Content-Length", 0)))
         try:
             call = next(e for e in ET.fromstring(body).iter() if local(e.tag) == "updateClientInfo")

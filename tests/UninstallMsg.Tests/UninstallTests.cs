@@ -74,6 +74,14 @@ namespace UninstallMsg.Tests
         }
 
         [Fact]
+        public void QuerySoapWebService3_PostsASoapCallTheServiceReads()
+        {
+            CallWebServiceBase("QuerySoapWebService3", url, "updateClientInfo",
+                new Hashtable { { "xml", "<root><gathermemo>程序卸载</gathermemo></root>" } });
+            Assert.Contains("\"gathermemo\": \"程序卸载\"", Received().Single());
+        }
+
+        [Fact]
         public void HashtableToXml_ClosesTheCiphertextElement()
         {
             var xml = (string)CallWebServiceBase("hashtableToXml", new Hashtable { { "ciphertext", "QUJDRA==" } });
