@@ -48,6 +48,7 @@ namespace UninstallMsg
             //获取WSDL
             XmlTextReader reader = new XmlTextReader(url + "?wsdl");
             ServiceDescription sd = ServiceDescription.Read(reader);
+            reader.Close();
             ServiceDescriptionImporter sdi = new ServiceDescriptionImporter();
             sdi.AddServiceDescription(sd, null, null);
 
@@ -70,10 +71,9 @@ namespace UninstallMsg
             {
                 throw new Exception(string.Join(Environment.NewLine, result.Errors.Cast<CompilerError>().Select(e => e.ToString())));
             }
-            // Takes the first type in the compiled assembly as the proxy; if the WSDL produces
-            // more than one type (for example data classes), which one lands at index 0 is not
-            // controlled here.
-            agentType = result.CompiledAssembly.GetTypes()[0];
+            // The proxy is the type deriving from the web-service client protocol; data classes
+            // and enums that the WSDL also produces are passed over.
+            agentType = result.CompiledAssembly.GetTypes().First(t => t.IsSubclassOf(typeof(System.Web.Services.Protocols.WebClientProtocol)));
             agent = Activator.CreateInstance(agentType);
         }
 
@@ -137,7 +137,7 @@ namespace UninstallMsg
             System.Threading.Thread.Sleep(3000);
             byte[] responseArray = myWebClient.UploadData(URL, "POST", inData);
             string result = Encoding.UTF8.GetString(responseArray);
-            Console.WriteLine("线程[{0}]返回值：" + result, System.Threading.Thread.CurrentThread.ManagedThreadId);
+            Console.WriteLine("线程[{0}]返回值：{1}", System.Threading.Thread.CurrentThread.ManagedThreadId, result);
             // Only prints the response; callers always get null.
             return null;
         }
@@ -168,9 +168,7 @@ namespace UninstallMsg
              byte[] btSoapEnvelop = Encoding.UTF8.GetBytes(paramsXml.ToString());
              XmlDocument doc = new XmlDocument();
              XmlDocument xmlReturn = new XmlDocument();
-             // Any failure in sending or reading the response turns into a null return; errors in
-             // writing the body are already swallowed by WriteRequestData, so they surface later
-             // as a failed GetResponse.
+             // Any failure in sending the body or reading the response turns into a null return.
              try
              {
                  SetWebRequest(Soapreq);
@@ -188,9 +186,9 @@ namespace UninstallMsg
             XmlNamespaceManager xnm = new XmlNamespaceManager(doc.NameTable);
             xnm.AddNamespace("soap", "http://schemas.xmlsoap.org/soap/envelope/");
             // Selects the first child of the method's response element, i.e. the return value, and
-            // keeps its inner XML; if the Body has no such grandchild, SelectSingleNode returns
-            // null and this throws outside the try.
-            string reXMLStr = doc.SelectSingleNode("//soap:Body/*/*", xnm).InnerXml;
+            // keeps its inner XML; a response element with no child (a void result) gives an
+            // empty root.
+            string reXMLStr = doc.SelectSingleNode("//soap:Body/*/*", xnm)?.InnerXml;
             // Rewraps the inner XML under a single root so that several sibling nodes still form
             // one valid document.
             xmlReturn.LoadXml("<root>" + reXMLStr + "</root>");
@@ -246,9 +244,8 @@ namespace UninstallMsg
             AddDelaration(soapReqDoc);//添加XML头
 
             XmlElement soapBody = soapReqDoc.CreateElement("soap", "Body", "http://schemas.xmlsoap.org/soap/envelope/");
-            // Element name is built as MethodName + ":fun", so the method name becomes the prefix
-            // and "fun" the local name.
-            XmlElement soapMethod = soapReqDoc.CreateElement(MethodName + ":" + prefix4xsd);
+            // The method element is fun:MethodName in the service namespace.
+            XmlElement soapMethod = soapReqDoc.CreateElement(prefix4xsd, MethodName, XmlNs);
             soapMethod.SetAttribute("xmlns:" + prefix4xsd, XmlNs);
 
             //将方法的参数名称和参数值写入XML
@@ -368,15 +365,19 @@ namespace UninstallMsg
         /// </summary>
         private static void WriteRequestData(HttpWebRequest request, byte[] data)
         {
+            Stream writer = null;
             try
             {
                 request.ContentLength = data.Length;
-                Stream writer = request.GetRequestStream();
+                writer = request.GetRequestStream();
                 writer.Write(data, 0, data.Length);
-                writer.Close();
             }
-            catch (Exception ee)
+            finally
             {
+                if (writer != null)
+                {
+                    writer.Close();
+                }
             }
         }
 
