@@ -294,9 +294,9 @@ namespace UninstallMsg
                 string result = "<?xml version='1.0' encoding='utf-8'?><root>";
                 foreach (String key in table.Keys)
                 {
-                    // Keys and values are inserted unescaped, so keys must be valid element names
-                    // and values must not contain markup characters.
-                    result += "<" + key + ">" + table[key] + "</" + key + ">";
+                    // Keys are inserted as they are, so they must be valid element names; values
+                    // are escaped.
+                    result += "<" + key + ">" + System.Security.SecurityElement.Escape(Convert.ToString(table[key])) + "</" + key + ">";
                 }
                 result += "</root>";
                 return result;

@@ -49,10 +49,10 @@ namespace UninstallMsg.Tests
         {
             WriteUserBin(url, "程序版本=2.3.1\r\n[采集规则]\r\n是否自动采集=0\r\n");
             File.WriteAllText(Path.Combine(dir, "Config.ini"),
-                "[设置]\r\n企业名称=测试企业有限公司\r\n税号=91110000123456789X\r\n开票机号=3\r\n[系统]\r\n上次发送数据时间=2026-12-01 10:00:00\r\n");
+                "[设置]\r\n企业名称=测试企业(A&B)有限公司\r\n税号=91110000123456789X\r\n开票机号=3\r\n[系统]\r\n上次发送数据时间=2026-12-01 10:00:00\r\n");
             Run("RZ");
             var sent = Received().Single();
-            Assert.Equal("{\"bcode\": \"B0001\", \"company\": \"测试企业有限公司\", \"ctaxno\": \"91110000123456789X\", " +
+            Assert.Equal("{\"bcode\": \"B0001\", \"company\": \"测试企业(A&B)有限公司\", \"ctaxno\": \"91110000123456789X\", " +
                 "\"deviceno\": \"3\", \"clientversion\": \"2.3.1\", \"clientstate\": \"2\", \"autogather\": \"0\", " +
                 "\"lastsenddate\": \"2026-12-01 10:00:00\", \"gathermemo\": \"程序卸载\"}", sent);
         }
