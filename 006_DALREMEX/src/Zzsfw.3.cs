@@ -244,6 +244,7 @@ namespace DALREMEX
                 {
                     for (int fypage = 1; fypage <= mmFlag; fypage++)
                     {
+                        token = dataResponse.key2;
                         // Each later page sets the offset to mcfp * fypage and the echo counter to
                         // 2 * fypage + 1. For example, with mcfp = 100 and 250 records, pages 1
                         // and 2 request offsets 100 and 200.

@@ -256,6 +256,7 @@ namespace DALREMEX
                 {
                     for (int page = 1; page <=fycount; page++)
                     {
+                        token = dataResponse.key2;
                         // The sEcho value for page n is 2n+1 (3, 5, 7 …), and iDisplayStart is
                         // mcfp × n. The rest of the request matches the first page.
                         postm = "%5B%7B%22name%22%3A%22sEcho%22%2C%22value%22%3A" + Convert.ToString(2*page+1) + "%7D%2C%7B%22name%22%3A%22iColumns%22%2C%22value%22%3A16%7D%2C%7B%22name%22%3A%22sColumns%22%2C%22value%22%3A%22%2C%2C%2C%2C%2C%2C%2C%2C%2C%2C%2C%2C%2C%2C%2C%22%7D%2C%7B%22name%22%3A%22";

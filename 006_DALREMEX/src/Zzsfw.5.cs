@@ -137,6 +137,7 @@ namespace DALREMEX
                 {
                     for (int i = 1; i <= fycount; i++)
                     {
+                        this.token = this.dataResponse.key2;
                         // sEcho for page i is 2*i+1, so page 1 sends 3 and page 2 sends 5. The
                         // display start is mcfp*i.
                         text2 = "%5B%7B%22name%22%3A%22sEcho%22%2C%22value%22%3A" + Convert.ToString((2 * i + 1)) + "%7D%2C%7B%22name%22%3A%22iColumns%22%2C%22value%22%3A13%7D%2C%7B%22name%22%3A%22sColumns%22%2C%22value%22%3A%22%2C%2C%2C%2C%2C%2C%2C%2C%2C%2C%2C%2C%2C%22%7D%2C%7B%22name%22%3A%22";
@@ -544,6 +545,7 @@ namespace DALREMEX
                 {
                     for (int i = 1; i <= fycount; i++)
                     {
+                        this.token = this.dataResponse.key2;
                         text2 = "%5B%7B%22name%22%3A%22sEcho%22%2C%22value%22%3A" + Convert.ToString((2 * i + 1)) + "%7D%2C%7B%22name%22%3A%22iColumns%22%2C%22value%22%3A14%7D%2C%7B%22name%22%3A%22sColumns%22%2C%22value%22%3A%22%2C%2C%2C%2C%2C%2C%2C%2C%2C%2C%2C%2C%2C%22%7D%2C%7B%22name%22%3A%22";
                         text2 = text2 + "iDisplayStart%22%2C%22value%22%3A" + Convert.ToString(this.mcfp * i) + "%7D%2C%7B%22name%22%3A%22iDisplayLength%22%2C%22value%22%3A" + Convert.ToString(this.mcfp) + "%7D%2C";
                         text2 += "%7B%22name%22%3A%22mDataProp_0%22%2C%22value%22%3A0%7D%2C%7B%22name%22%3A%22mDataProp_1%22%2C%22value%22%3A1%7D%2C%7B%22name%22%3A%22mDataProp_2%22%2C%22value%22%3A2%7D%2C%7B%22name%22%3A%22mDataProp_3%22%2C%22value%22%3A3%7D%2C%7B%22name%22%3A%22mDataProp_4%22%2C%22value%22%3A4%7D%2C%7B%22name%22%3A%22mDataProp_5%22%2C%22value%22%3A5%7D%2C%7B%22name%22%3A%22mDataProp_6%22%2C%22value%22%3A6%7D%2C%7B%22name%22%3A%22mDataProp_7%22%2C%22value%22%3A7%7D%2C%7B%22name%22%3A%22mDataProp_8%22%2C%22value%22%3A8%7D%2C%7B%22name%22%3A%22mDataProp_9%22%2C%22value%22%3A9%7D%2C%7B%22name%22%3A%22mDataProp_10%22%2C%22value%22%3A10%7D%2C%7B%22name%22%3A%22mDataProp_11%22%2C%22value%22%3A11%7D%2C%7B%22name%22%3A%22mDataProp_12%22%2C%22value%22%3A12%7D%2C%7B%22name%22%3A%22mDataProp_13%22%2C%22value%22%3A13%7D%5D";

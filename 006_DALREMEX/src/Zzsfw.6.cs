@@ -260,6 +260,7 @@ namespace DALREMEX
                 {
                     for (int page = 1; page <= fycount; page++)
                     {
+                        token = dataResponse2.key3;
                         aoData = "%5B%7B%22name%22%3A%22sEcho%22%2C%22value%22%3A" + Convert.ToString(2 * page + 1) + "%7D%2C%7B%22name%22%3A%22iColumns%22%2C%22value%22%3A10%7D%2C%7B%22name%22%3A%22sColumns%22%2C%22value%22%3A%22%2C%2C%2C%2C%2C%2C%2C%2C%2C%22%7D%2C%7B%22name%22%3A%22";
                         // The start offset is mcfp * page, so page 1 with mcfp 50 starts at 50.
                         // The echo counter is 2 * page + 1, giving 3, 5, 7 for pages 1, 2, 3.
@@ -634,6 +635,7 @@ namespace DALREMEX
                 {
                     for (int page = 1; page <= fycount; page++)
                     {
+                        token = dataResponse2.key3;
                         aoData = "%5B%7B%22name%22%3A%22sEcho%22%2C%22value%22%3A" + Convert.ToString(2 * page + 1) + "%7D%2C%7B%22name%22%3A%22iColumns%22%2C%22value%22%3A9%7D%2C%7B%22name%22%3A%22sColumns%22%2C%22value%22%3A%22%2C%2C%2C%2C%2C%2C%2C%2C%22%7D%2C%7B%22name%22%3A%22";
                         // The start offset is mcfp * page, and the echo counter is 2 * page + 1,
                         // the same scheme as the deductible listing. This table has nine columns,

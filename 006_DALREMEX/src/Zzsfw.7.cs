@@ -143,6 +143,7 @@ namespace DALREMEX
                 {
                     for (int k = 1; k <= fycount; k++)
                     {
+                        token = dataResponse.key2;
                         aoData = ("%5B%7B%22name%22%3A%22sEcho%22%2C%22value%22%3A" + Convert.ToString(2 * k + 1) + "%7D%2C%7B%22name%22%3A%22iColumns%22%2C%22va" +
                         "lue%22%3A9%7D%2C%7B%22name%22%3A%22sColumns%22%2C%22value%22%3A%22%2C%2C%2C%2C%2C%2C%2C%2C%22%7D%2C%7B%22name" +
                         "%22%3A%22");

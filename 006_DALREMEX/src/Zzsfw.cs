@@ -781,6 +781,7 @@ namespace DALREMEX
                 {
                     for (int requestPage = 1; requestPage <= pageCount; requestPage++)
                     {
+                        this.token = this.dataResponse.key2;
                         // The echo value grows with the page: page 1 sends 3 and page 2 sends 5.
                         aoDataString = "%5B%7B%22name%22%3A%22sEcho%22%2C%22value%22%3A"+System.Convert.ToString(2*requestPage+1)+"%7D%2C%7B%22name%22%3A%22iColumns%22%2C%22value%22%3A15%7D%2C%7B%22name%22%3A%22sColumns%22%2C%22value%22%3A%22%2C%2C%2C%2C%2C%2C%2C%2C%2C%2C%2C%2C%2C%22%7D%2C%7B%22name%22%3A%22";
                         // The start offset is mcfp times the page number, so page 2 with mcfp =

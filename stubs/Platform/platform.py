@@ -51,7 +51,7 @@ class Platform:
         self.version, self.ssq = data["ymbb"], data["ssq"]
         self.taxpayers = {t["nsrsbh"]: dict(t, qrmm=None, mm={}) for t in data["taxpayers"]}
         self.invoices = data["invoices"]
-        self.sessions = {}   # token -> session: cert (None until the first request), token, pager
+        self.sessions = {}   # token -> session: cert (None until the first request), token
         self.tickets = {}    # login ticket -> hash location
         self.lock = threading.Lock()
 
@@ -96,8 +96,7 @@ class Request:
         self.table = table
         self.version()
         s = self.pf.sessions.get(self.token)
-        paging = table and self.ao("iDisplayStart") > 0 and s is not None and s["pager"] == self.token
-        if s is None or (s["token"] != self.token and not paging) or s["cert"] not in (None, self.cert):
+        if s is None or s["token"] != self.token or s["cert"] not in (None, self.cert):
             raise Refuse("n4000001", "token无效或已过期，请重新登录")
         if self.cert not in self.pf.taxpayers:
             raise Refuse("n4000004", "纳税人%s不存在" % self.cert)
@@ -125,19 +124,11 @@ class Request:
         return {"aaData": rows[start:start + length], "iTotalRecords": len(rows)}
 
     def finish(self, keys):
-        """Puts a new token in the request's token key (a refusal's message keeps key2). The
-        token that asked for a table's first page stays good for its next pages, which the
-        client asks for with it."""
+        """Puts a new token in the request's token key (a refusal's message keeps key2); a
+        table's next page is asked for with the token its previous page brought."""
         s, key = self.session, "key%d" % (self.token_key or 0)
         if s is not None and self.token_key and key not in keys:
-            next_page = self.table and self.ao("iDisplayStart") > 0
-            if s["pager"] and not next_page:
-                self.pf.sessions.pop(s["pager"], None)
-                s["pager"] = None
-            if self.table and not next_page:
-                s["pager"] = s["token"]
-            else:
-                self.pf.sessions.pop(s["token"], None)
+            self.pf.sessions.pop(s["token"], None)
             s["token"] = secrets.token_hex(16)
             self.pf.sessions[s["token"]] = s
             keys[key] = s["token"]
@@ -164,14 +155,13 @@ def login(r):
     if hash_location is None:
         raise Refuse("n4000006", "登录凭证无效或已使用")
     token = secrets.token_hex(16)
-    r.pf.sessions[token] = {"cert": None, "token": token, "pager": None}
+    r.pf.sessions[token] = {"cert": None, "token": token}
     return {"key1": "3", "key2": token, "key3": "登录成功", "key4": hash_location}
 
 
 def quit(r):
     r.auth()
     r.pf.sessions.pop(r.session["token"])
-    r.pf.sessions.pop(r.session["pager"], None)
     r.session = None
     return {"key1": "200"}
 
@@ -502,7 +492,7 @@ def keylogin(r):
         if r.cert != nsrsbh:
             raise Refuse("n4000009", "登录税号%s与证书税号%s不一致" % (r.cert, nsrsbh))
         token = secrets.token_hex(16)
-        r.pf.sessions[token] = {"cert": nsrsbh, "token": token, "pager": None}
+        r.pf.sessions[token] = {"cert": nsrsbh, "token": token}
         return {"key1": "3", "key2": token, "key3": "登录成功"}
     raise Refuse("n4000007", "不支持的请求%s" % r.p.get("type"))
 
