@@ -643,7 +643,7 @@ namespace DALREMEX
                         aoData += "iDisplayStart%22%2C%22value%22%3A" + Convert.ToString(mcfp * page) + "%7D%2C%7B%22name%22%3A%22iDisplayLength%22%2C%22value%22%3A" + Convert.ToString(mcfp) + "%7D%2C";
                         aoData += "%7B%22name%22%3A%22mDataProp_0%22%2C%22value%22%3A0%7D%2C%7B%22name%22%3A%22mDataProp_1%22%2C%22value%22%3A1%7D%2C%7B%22name%22%3A%22mDataProp_2%22%2C%22value%22%3A2%7D%2C%7B%22name%22%3A%22mDataProp_3%22%2C%22value%22%3A3%7D%2C%7B%22name%22%3A%22mDataProp_4%22%2C%22value%22%3A4%7D%2C%7B%22name%22%3A%22mDataProp_5%22%2C%22value%22%3A5%7D%2C%7B%22name%22%3A%22mDataProp_6%22%2C%22value%22%3A6%7D%2C%7B%22name%22%3A%22mDataProp_7%22%2C%22value%22%3A7%7D%2C%7B%22name%22%3A%22mDataProp_8%22%2C%22value%22%3A8%7D%5D";
                         Logger.Info("aodata:" + aoData, moduleName);
-                        querymmurl = urlMaker.BDKGXCXURL;
+                        querymmurl = urlMaker.QUERYMMURL;
                         Logger.Info("Invoke QueryMM", moduleName);
                         mcRtn = QueryMM(querymmurl, signType);
                         Logger.Info("path:" + path, moduleName);
