@@ -70,8 +70,8 @@ namespace DALREMEX
                     return -1;
                 }
                 // GetKey(9) is kept raw in the local for the second signature and stored
-                // URL-encoded in the field. It is then encoded again where it is sent as the
-                // tjsjstr parameter.
+                // URL-encoded in the field, which is sent as the tjsjstr parameter, the encoded
+                // form the signature covers.
                 tjsjstr = GetKey(9);
                 this.tjsjstr = HttpUtility.UrlEncode(tjsjstr, Encoding.UTF8);
                 string tjyf = GetKey(10);
@@ -118,7 +118,7 @@ namespace DALREMEX
                         { "token", token},
                         { "tjyf",tjyf},
                         { "tjsjsign", passw},
-                        { "tjsjstr",tjsjstr},
+                        { "tjsjstr",this.tjsjstr},
                         { "password", pw },
                         { "ymbb", GetBB() },
                         { "rtype", sbfs},
