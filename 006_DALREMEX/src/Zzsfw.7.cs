@@ -263,7 +263,7 @@ namespace DALREMEX
                 string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "zzsfpV1.0.js");
                 string jsc = File.ReadAllText(path);
                 string md5str = ypassword + xpassword + qrpassword + confirpassword + question1 + answer1;
-                string value = ExecuteScript(String.Format("{0}('{1}')", "jm_md5", md5str), jsc);
+                string value = ExecuteScript(String.Format("{0}('{1}')", "jm_md5", EscapeScriptArg(md5str)), jsc);
 
                 var postData = new Dictionary<string, string>
 {

@@ -282,6 +282,8 @@ namespace DALREMEX.Tests
             Login();   // a refusal carries its message where the token was
             Assert.Equal(1, c.Szqrmm("pw1", "pw2", "", "pw2", "q", "a"));
             Assert.Equal(1, c.Jyqrmm("pw2"));
+            Assert.Equal(1, c.Szqrmm("pw2", "it's\\", "", "it's\\", "q", "a"));   // quote and backslash
+            Assert.Equal(1, c.Jyqrmm("it's\\"));
         }
 
         [Fact]
