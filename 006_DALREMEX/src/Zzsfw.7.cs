@@ -683,7 +683,7 @@ namespace DALREMEX
                     return -1;
                 }
                 
-                string sendstr = "{\"baseInfo\":{\"backUrl\":\"-1\",\"dqdm\":\"" + dqdm + "\",\"systemId\":\"" + systemId + "\",\"tranId\":\"ALRITEC.ASBC.LG.ZHDLDZSWJ\"},\"bizData\":{\"nsrsbh\":\"" + taxCode + "\"},\"identityData\":{\"paramMap\":{},\"password\":\"" + dzswj_password + "\",\"username\":\"" + username + "\"}}";
+                string sendstr = "{\"baseInfo\":{\"backUrl\":\"-1\",\"dqdm\":" + JsonConvert.ToString(dqdm) + ",\"systemId\":" + JsonConvert.ToString(systemId) + ",\"tranId\":\"ALRITEC.ASBC.LG.ZHDLDZSWJ\"},\"bizData\":{\"nsrsbh\":" + JsonConvert.ToString(taxCode) + "},\"identityData\":{\"paramMap\":{},\"password\":" + JsonConvert.ToString(dzswj_password) + ",\"username\":" + JsonConvert.ToString(username) + "}}";
 
                 string result0 = ZipUtil.EncodeBase64("utf-8", sendstr);
 

@@ -136,6 +136,7 @@ namespace DALREMEX.Tests
             c.SetUrl(url);
             c.SetTaxCode(A);
             Expect(-1, c.NokeyLoginEx("13", "sys", url, Channel), "cookie为空");   // no channel login yet
+            Expect(0, c.DZSWJLogin("13", "sys", "user", "p\"w\\", Channel), "登录成功");   // quote and backslash
             Expect(0, c.DZSWJLogin("13", "sys", "user", "pw", Channel), "登录成功");
             Assert.StartsWith("0000;", c.getCookiefromDZSWJ("13", "sys", Channel));
             Expect(3, c.NokeyLoginEx("13", "sys", url, Channel), "登录成功");
