@@ -245,10 +245,9 @@ namespace DALREMEX {
 			if(table != null){
 				string strXML = "";
 				foreach (string key in table.Keys){
-					// Each value is closed with "]]]]><![CDATA[>" instead of "]]>", so the
-					// fragment is left with a CDATA section still open and the closing tag falls
-					// inside it. Keys are not escaped and must already be valid element names.
-					strXML = strXML +"<"+ key +"><![CDATA["+ table[key] +"]]]]><![CDATA[></"+ key +">";
+					// Each value goes in its own CDATA section. Keys are not escaped and must
+					// already be valid element names.
+					strXML = strXML +"<"+ key +"><![CDATA["+ table[key] +"]]></"+ key +">";
 				}
 				// Only the local parameter is cleared; the caller's table is untouched.
 				table = null;
