@@ -610,53 +610,63 @@ namespace DALREMEX
 
         public int Qrgx(string ssq, string ljhzxx, string bchzxx)
         {
-            // Unlike the other commands, this method has no urlMaker or token guard. A null
-            // urlMaker makes the next lines throw to the caller, because there is no try block
-            // here.
-            if (0 == isCheck)
+            // Unlike the other commands, this method has no urlMaker or token guard of its own;
+            // a failure before the dictionary overload (no urlMaker, no script file, a failed
+            // key lookup) ends in the catch below with -1 and the message in lastResult.
+            try
             {
-                if (0 != Checkzcm())
+                if (0 == isCheck)
                 {
-                    return -1;
+                    if (0 != Checkzcm())
+                    {
+                        return -1;
+                    }
                 }
+                string url = urlMaker.QUERYMMURL;
+                string type = "06";
+                Logger.Info("Invoke QueryMM", moduleName);
+                var res = QueryMM(url, type);
+                string key = "";
+				var ca_path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "zzsfpV1.0.js");
+				// ReadAllText throws when zzsfpV1.0.js is missing next to the executable.
+				var script_content = File.ReadAllText(ca_path);
+				Logger.Info("path:" + ca_path, moduleName);
+				// The key stays empty when QueryMM returns no material, and it is still sent as an
+				// empty publickey.
+				if (res.Item3 != "")
+                {
+                    key = ExecuteScript(string.Format("{0}({1},{2},{3},{4},{5})",
+                     "ck",
+                     ToScriptLiteral(taxCode),
+                     ToScriptLiteral(res.Item2),
+                     ToScriptLiteral(""),
+                     ToScriptLiteral(res.Item3),
+                     ToScriptLiteral(token)),
+                     script_content);
+                    Logger.Info("publickey:" + key, moduleName);
+                }
+                Dictionary<string, string> reqParams = new Dictionary<string, string>
+                {
+                    { "id",   "commitqrxx"},						//确认结果
+                    { "cert", taxCode},                       //ca的税号
+                    { "token", token},                         //访问ca服务器后得到的token
+                    { "signature", signature},                         //数据加密签名
+                    { "ymbb", GetBB() },  					//页面版本
+                    { "ts", res.Item2},
+                    { "publickey", key},
+                    { "_", CountNumber.Number.ToString()}
+                };
+                // Sending is left to the dictionary overload, which is the one all such request bodies
+                // go through.
+                return Qrgx(reqParams);
             }
-            string url = urlMaker.QUERYMMURL;
-            string type = "06";
-            Logger.Info("Invoke QueryMM", moduleName);
-            var res = QueryMM(url, type);
-            string key = "";
-			var ca_path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "zzsfpV1.0.js");
-			// ReadAllText throws when zzsfpV1.0.js is missing next to the executable.
-			var script_content = File.ReadAllText(ca_path);
-			Logger.Info("path:" + ca_path, moduleName);
-			// The key stays empty when QueryMM returns no material, and it is still sent as an
-			// empty publickey.
-			if (res.Item3 != "")
+            catch (Exception e)
             {
-                key = ExecuteScript(string.Format("{0}({1},{2},{3},{4},{5})",
-                 "ck",
-                 ToScriptLiteral(taxCode),
-                 ToScriptLiteral(res.Item2),
-                 ToScriptLiteral(""),
-                 ToScriptLiteral(res.Item3),
-                 ToScriptLiteral(token)),
-                 script_content);
-                Logger.Info("publickey:" + key, moduleName);
+                Logger.Error(e, moduleName);
+
+                lastResult = e.Message;
+                return -1;
             }
-            Dictionary<string, string> reqParams = new Dictionary<string, string>
-            {
-                { "id",   "commitqrxx"},						//确认结果
-                { "cert", taxCode},                       //ca的税号
-                { "token", token},                         //访问ca服务器后得到的token
-                { "signature", signature},                         //数据加密签名
-                { "ymbb", GetBB() },  					//页面版本
-                { "ts", res.Item2},
-                { "publickey", key},
-                { "_", CountNumber.Number.ToString()}
-            };
-            // Sending is left to the dictionary overload, which is the one all such request bodies
-            // go through.
-            return Qrgx(reqParams);
         }
         /// <summary>
         /// Qrhz
