@@ -6,6 +6,7 @@ namespace DALREMEX {
 	using System.Text;
 	using System.Collections;
 	using System.Reflection;
+	using System.Security;
 	using System.IO;
 	using System.Xml.Serialization;
 	using System.CodeDom.Compiler;
@@ -122,9 +123,11 @@ namespace DALREMEX {
 				Nsmag.AddNamespace("soap","http://schemas.xmlsoap.org/soap/envelope/");
 				// Takes the first grandchild of soap:Body, i.e. the return element inside the
 				// method response wrapper. If the service answers with no such node (for example a
-				// fault shaped differently), SelectSingleNode returns null and this line throws
-				// outside the try block.
-				string val=rspXmlDoc.SelectSingleNode("//soap:Body/*/*",Nsmag).InnerXml;
+				// fault shaped differently), null is returned as for the failures above.
+				XmlNode retNode=rspXmlDoc.SelectSingleNode("//soap:Body/*/*",Nsmag);
+				if(retNode==null)
+					return null;
+				string val=retNode.InnerXml;
 				// The inner markup is wrapped in <root> so that several sibling elements, or plain
 				// text, still load as one well-formed document.
 				returnDoc.LoadXml("<root>"+val+"</root>");
@@ -180,9 +183,8 @@ namespace DALREMEX {
 
 		    XmlElement soapBody = SoapXmlDoc.CreateElement("soap","Body","http://schemas.xmlsoap.org/soap/envelope/");
 
-		    // This yields a name of the form "Method:fun", putting the method name in the prefix
-		    // position.
-		    XmlElement soapMethod = SoapXmlDoc.CreateElement(MethodName + ":" + htmPrefix);
+		    // This yields the element "fun:Method" in the XmlNs namespace.
+		    XmlElement soapMethod = SoapXmlDoc.CreateElement(htmPrefix, MethodName, XmlNs);
 		    soapMethod.SetAttribute("xmlns:" + htmPrefix, XmlNs);
 		    foreach(string k in Pars.Keys) {
 		        XmlElement soapPar = SoapXmlDoc.CreateElement(k);
@@ -220,9 +222,8 @@ namespace DALREMEX {
 			if(table != null){
 				string strXML = "<?xml version='1.0' encoding='utf-8'?><root>";
 				foreach (string key in table.Keys){						
-					// Values are concatenated as text without escaping, so a value containing < or
-					// & produces invalid XML.
-					strXML = strXML +"<"+ key +">"+ table[key] +"</"+ key +">";					
+					// Values are escaped as XML text, so a value may contain < or &.
+					strXML = strXML +"<"+ key +">"+ SecurityElement.Escape(Convert.ToString(table[key])) +"</"+ key +">";					
 				}
 				strXML = strXML + "</root>";
 				return strXML;
@@ -233,7 +234,7 @@ namespace DALREMEX {
 			if(table != null){
 				string strXML = "<?xml version='1.0' encoding='utf-8'?><root>";
 				foreach (string key in table.Keys){						
-					strXML = strXML +"<"+ key +">"+ table[key] +"</"+ key +">";					
+					strXML = strXML +"<"+ key +">"+ SecurityElement.Escape(Convert.ToString(table[key])) +"</"+ key +">";					
 				}
 				strXML = strXML + "</root>";
 				return strXML;
