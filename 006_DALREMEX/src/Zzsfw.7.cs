@@ -575,7 +575,7 @@ namespace DALREMEX
 
                 //根据传递的url获取需要的电子税务局baseUrl
                 urlBase = etaxURL.EndsWith("/") ? etaxURL.Substring(0, etaxURL.Length - 1) : etaxURL;
-                string HashLocation = etaxURL.Substring(urlBase.LastIndexOf('/') + 1);
+                string HashLocation = urlBase.Substring(urlBase.LastIndexOf('/') + 1);
 
                 HttpWebResponse response1 = HttpService.HttpGet(url, cookies_dic, HashLocation);
                 string id = response1.ResponseUri.Query.Substring(1);
@@ -780,7 +780,7 @@ namespace DALREMEX
             {
                 Logger.Error(ex, moduleName);
                 lastResult = ex.Message;
-                return ex.Message;
+                return "-1;" + ex.Message;
             }
         }
 
