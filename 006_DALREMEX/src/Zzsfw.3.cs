@@ -569,104 +569,131 @@ namespace DALREMEX
         }
 
         /// <summary>
-        /// Sbzt, Rollback and Htssq differ only in the request id. They have no try block, so a
-        /// failure in QueryMM, in reading the script file or in running the script reaches the
-        /// caller as an exception.
+        /// Sbzt, Rollback and Htssq differ only in the request id. A failure in QueryMM, in
+        /// reading the script file or in running the script (or no urlMaker) returns -1 with the
+        /// message in lastResult.
         /// </summary>
         public int Sbzt()
         {
-            string strSendURL = urlMaker.QUERYMMURL;
-            string qt = "06";
-            Logger.Info("Invoke QueryMM", moduleName);
+            try
+            {
+                string strSendURL = urlMaker.QUERYMMURL;
+                string qt = "06";
+                Logger.Info("Invoke QueryMM", moduleName);
 
-            // Item2 is sent as "ts". Item3 feeds the "ck" script that produces publickey. When
-            // Item3 is empty, publickey is sent as an empty string.
-            Tuple<int, string, string> tuple = QueryMM(strSendURL, qt);
-            string gpfpstr1 = "";
-            // The script file is read from the application's base directory on every call, so it
-            // must be deployed next to the assembly.
-            string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "zzsfpV1.0.js");
-            string jstrFunction = File.ReadAllText(path);
-            Logger.Info("path:" + path, moduleName);
-            if (tuple.Item3 != "")
-            {
-                gpfpstr1 = ExecuteScript(string.Format("{0}('{1}','{2}','{3}','{4}','{5}')", "ck", taxCode, tuple.Item2, "", tuple.Item3, token), jstrFunction);
-                Logger.Info("publickey:" + gpfpstr1, moduleName);
+                // Item2 is sent as "ts". Item3 feeds the "ck" script that produces publickey. When
+                // Item3 is empty, publickey is sent as an empty string.
+                Tuple<int, string, string> tuple = QueryMM(strSendURL, qt);
+                string gpfpstr1 = "";
+                // The script file is read from the application's base directory on every call, so it
+                // must be deployed next to the assembly.
+                string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "zzsfpV1.0.js");
+                string jstrFunction = File.ReadAllText(path);
+                Logger.Info("path:" + path, moduleName);
+                if (tuple.Item3 != "")
+                {
+                    gpfpstr1 = ExecuteScript(string.Format("{0}('{1}','{2}','{3}','{4}','{5}')", "ck", taxCode, tuple.Item2, "", tuple.Item3, token), jstrFunction);
+                    Logger.Info("publickey:" + gpfpstr1, moduleName);
+                }
+                IDictionary<string, string> strPara = new Dictionary<string, string>
+                {
+                    {"id", "querysbzt"},
+                    {"cert", taxCode},
+                    {"token", token},
+                    {"ymbb", GetBB()},
+                    {"ts", tuple.Item2},
+                    {"publickey", gpfpstr1},
+                    {"_", CountNumber.Number.ToString()}
+                };
+                return Qrgx(strPara);
             }
-            IDictionary<string, string> strPara = new Dictionary<string, string>
+            catch (Exception ex)
             {
-                {"id", "querysbzt"},
-                {"cert", taxCode},
-                {"token", token},
-                {"ymbb", GetBB()},
-                {"ts", tuple.Item2},
-                {"publickey", gpfpstr1},
-                {"_", CountNumber.Number.ToString()}
-            };
-            return Qrgx(strPara);
+                Logger.Error(ex, moduleName);
+                lastResult = ex.Message;
+                return -1;
+            }
         }
 
         public int Rollback()
         {
-            string strSendURL = urlMaker.QUERYMMURL;
-            string qt = "06";
-            Logger.Info("Invoke QueryMM", moduleName);
+            try
+            {
+                string strSendURL = urlMaker.QUERYMMURL;
+                string qt = "06";
+                Logger.Info("Invoke QueryMM", moduleName);
 
-            Tuple<int, string, string> tuple = QueryMM(strSendURL, qt);
-            string gpfpstr1 = "";
-            string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "zzsfpV1.0.js");
-            string jstrFunction = File.ReadAllText(path);
-            Logger.Info("path:" + path, moduleName);
-            if (tuple.Item3 != "")
-            {
-                gpfpstr1 = ExecuteScript(string.Format("{0}('{1}','{2}','{3}','{4}','{5}')", "ck", taxCode, tuple.Item2, "", tuple.Item3, token), jstrFunction);
-                Logger.Info("publickey:" + gpfpstr1, moduleName);
+                Tuple<int, string, string> tuple = QueryMM(strSendURL, qt);
+                string gpfpstr1 = "";
+                string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "zzsfpV1.0.js");
+                string jstrFunction = File.ReadAllText(path);
+                Logger.Info("path:" + path, moduleName);
+                if (tuple.Item3 != "")
+                {
+                    gpfpstr1 = ExecuteScript(string.Format("{0}('{1}','{2}','{3}','{4}','{5}')", "ck", taxCode, tuple.Item2, "", tuple.Item3, token), jstrFunction);
+                    Logger.Info("publickey:" + gpfpstr1, moduleName);
+                }
+                IDictionary<string, string> strPara = new Dictionary<string, string>
+                {
+                    {"id", "rollback"},
+                    {"cert", taxCode},
+                    {"token", token},
+                    {"ymbb", GetBB()},
+                    {"ts", tuple.Item2},
+                    {"publickey", gpfpstr1},
+                    {"_", CountNumber.Number.ToString()}
+                };
+                return Qrgx(strPara);
             }
-            IDictionary<string, string> strPara = new Dictionary<string, string>
+            catch (Exception ex)
             {
-                {"id", "rollback"},
-                {"cert", taxCode},
-                {"token", token},
-                {"ymbb", GetBB()},
-                {"ts", tuple.Item2},
-                {"publickey", gpfpstr1},
-                {"_", CountNumber.Number.ToString()}
-            };
-            return Qrgx(strPara);
+                Logger.Error(ex, moduleName);
+                lastResult = ex.Message;
+                return -1;
+            }
         }
 
         public int Htssq()
         {
-            if (isCheck == 0)
+            try
             {
-                if (Checkzcm() != 0) return -1;
-            }
+                if (isCheck == 0)
+                {
+                    if (Checkzcm() != 0) return -1;
+                }
 
-            string strSendURL = urlMaker.QUERYMMURL;
-            string qt = "06";
-            Logger.Info("Invoke QueryMM", moduleName);
+                string strSendURL = urlMaker.QUERYMMURL;
+                string qt = "06";
+                Logger.Info("Invoke QueryMM", moduleName);
 
-            Tuple<int, string, string> tuple = QueryMM(strSendURL, qt);
-            string gpfpstr1 = "";
-            string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "zzsfpV1.0.js");
-            string jstrFunction = File.ReadAllText(path);
-            Logger.Info("path:" + path, moduleName);
-            if (tuple.Item3 != "")
-            {
-                gpfpstr1 = ExecuteScript(string.Format("{0}('{1}','{2}','{3}','{4}','{5}')", "ck", taxCode, tuple.Item2, "", tuple.Item3, token), jstrFunction);
-                Logger.Info("publickey:" + gpfpstr1, moduleName);
+                Tuple<int, string, string> tuple = QueryMM(strSendURL, qt);
+                string gpfpstr1 = "";
+                string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "zzsfpV1.0.js");
+                string jstrFunction = File.ReadAllText(path);
+                Logger.Info("path:" + path, moduleName);
+                if (tuple.Item3 != "")
+                {
+                    gpfpstr1 = ExecuteScript(string.Format("{0}('{1}','{2}','{3}','{4}','{5}')", "ck", taxCode, tuple.Item2, "", tuple.Item3, token), jstrFunction);
+                    Logger.Info("publickey:" + gpfpstr1, moduleName);
+                }
+                IDictionary<string, string> strPara = new Dictionary<string, string>
+                {
+                    {"id", "htssq"},
+                    {"cert", taxCode},
+                    {"token", token},
+                    {"ymbb", GetBB()},
+                    {"ts", tuple.Item2},
+                    {"publickey", gpfpstr1},
+                    {"_", CountNumber.Number.ToString()}
+                };
+                return Qrgx(strPara);
             }
-            IDictionary<string, string> strPara = new Dictionary<string, string>
+            catch (Exception ex)
             {
-                {"id", "htssq"},
-                {"cert", taxCode},
-                {"token", token},
-                {"ymbb", GetBB()},
-                {"ts", tuple.Item2},
-                {"publickey", gpfpstr1},
-                {"_", CountNumber.Number.ToString()}
-            };
-            return Qrgx(strPara);
+                Logger.Error(ex, moduleName);
+                lastResult = ex.Message;
+                return -1;
+            }
         }
 
         /// <summary>

@@ -330,6 +330,7 @@ namespace DALREMEX.Tests
         public void NoUrl_NoToken_ServerDown_AreReported()
         {
             Expect(-1, c.Nsrcx(), "未设置平台地址，请先调用SetUrl");
+            Assert.Equal(-1, c.Sbzt());
             c.SetUrl(url);
             c.SetTaxCode(A);
             Expect(-1, c.Hqssq(), "税号或token为空，请先设置税号并登录");
