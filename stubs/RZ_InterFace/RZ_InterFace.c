@@ -7,12 +7,11 @@
  * plain SQLite databases "decrypt" (byte for byte); any other file is refused as the real library
  * refuses a file it cannot decrypt. With isInit "0" an existing copy is kept.
  *
- * The char[] arguments arrive as bytes (Mono keeps the low byte of each char, so paths must be
- * ASCII) with no terminator, so their ends are not found with strlen: the command is its first 4
- * bytes, the path ends at its first ".dat", the flags are single characters.
- * Returns 1 and a message in out2 (UTF-8, malloc'd for the marshaller to free) when it decrypted
- * or kept a copy; -1 for another command, -2 when the file cannot be read, -3 when it is not a
- * database, -4 when the copy cannot be written.
+ * The arguments arrive as NUL-terminated strings (UTF-8 under Mono); out1, out2 and out3 are
+ * writable buffers of OUT_SIZE bytes that the caller provides.
+ * Returns 1 and a message in out2 (UTF-8) when it decrypted or kept a copy; -1 for another
+ * command, -2 when the file cannot be read, -3 when it is not a database, -4 when the copy cannot
+ * be written.
  */
 #include <stdio.h>
 #include <stdlib.h>
@@ -21,17 +20,17 @@
 #include <sys/stat.h>
 #include <time.h>
 
-static char *message(char **out, const char *fmt, const char *a, long n)
+#define OUT_SIZE 500
+
+static char *message(char *out, const char *fmt, const char *a, long n)
 {
-    char buf[1024];
-    snprintf(buf, sizeof buf, fmt, a, n);
-    *out = strdup(buf);
-    return *out;
+    snprintf(out, OUT_SIZE, fmt, a, n);
+    return out;
 }
 
 int BaseLinkFunc(int hModule, const char *in01, const char *in02, const char *in03, const char *in04,
                  const char *in05, const char *in06, const char *in07, const char *in08,
-                 const char *in09, const char *in10, char **out1, char **out2, char **out3)
+                 const char *in09, const char *in10, char *out1, char *out2, char *out3)
 {
     char path[261], dest[400], head[16];
     const char *name;
@@ -41,12 +40,12 @@ int BaseLinkFunc(int hModule, const char *in01, const char *in02, const char *in
     struct stat st;
     FILE *in, *out;
     char buf[8192];
-    *out1 = *out3 = NULL;
-    if (!in01 || memcmp(in01, "BWJM", 4) != 0) {
-        *out2 = strdup("不支持的命令");
+    *out1 = *out3 = 0;
+    if (!in01 || strcmp(in01, "BWJM") != 0) {
+        snprintf(out2, OUT_SIZE, "不支持的命令");
         return -1;
     }
-    while (in02 && n < sizeof path - 1 && (n < 4 || strncasecmp(path + n - 4, ".dat", 4) != 0)) {
+    while (in02 && n < sizeof path - 1 && in02[n]) {
         path[n] = in02[n] == '\\' ? '/' : in02[n];
         n++;
     }

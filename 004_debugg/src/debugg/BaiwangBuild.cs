@@ -7,7 +7,7 @@ namespace debugg
     class BaiwangBuild
     {
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-        public delegate int BaseLinkFunc(int hModule, char[] in01, char[] in02, char[] in03, char[] in04, char[] in05, char[] in06, char[] in07, char[] in08, char[] in09, char[] in10, out System.Text.StringBuilder out1, out System.Text.StringBuilder out2, out System.Text.StringBuilder out3);
+        public delegate int BaseLinkFunc(int hModule, string in01, string in02, string in03, string in04, string in05, string in06, string in07, string in08, string in09, string in10, System.Text.StringBuilder out1, System.Text.StringBuilder out2, System.Text.StringBuilder out3);
         [DllImport("Kernel32.dll")]
         public static extern int LoadLibrary(string lpFileName);
         [DllImport("Kernel32.dll")]
@@ -28,9 +28,9 @@ namespace debugg
                 System.Text.StringBuilder out3 = new System.Text.StringBuilder(500);
                 try
                 {
-                    // Arguments go across as char arrays with no terminating NUL, and unused slots
-                    // are passed as null; only out2 is read back.
-                    i = BaseLinkFunc(0, "BWJM".ToCharArray(), path.ToCharArray(), version.ToCharArray(), isInit.ToCharArray(), deviceNo.ToCharArray(), null, null, null, null, null, out out1, out out2, out out3);
+                    // Arguments go across as NUL-terminated strings, and unused slots are passed as
+                    // null; the library writes into the three buffers and only out2 is read back.
+                    i = BaseLinkFunc(0, "BWJM", path, version, isInit, deviceNo, null, null, null, null, null, out1, out2, out3);
 
                 }
                 catch (SEHException ex)
@@ -41,7 +41,7 @@ namespace debugg
                 {
                     throw ex;
                 }
-                // Concatenating with "" turns a null out2 into an empty string.
+                // out2 holds the text the library wrote into it.
                 b = out2 + "";
             }
             catch (Exception e)
