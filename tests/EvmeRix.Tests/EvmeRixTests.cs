@@ -96,6 +96,13 @@ namespace EvmeRix.Tests
         }
 
         [Fact]
+        public void Debug_LibraryNotInTheFolder_ShowsAFailure()
+        {
+            File.Delete(Path.Combine(dir, "libRZ_InterFace.so"));
+            Assert.StartsWith("0: ", Lines(Click("textBox1=" + Windows(BwData), "button1", "label4"))[1]);
+        }
+
+        [Fact]
         public void QueryInvoicingSoftware_ShowsEachFoundWithItsTaxNumbersAndDatabaseFiles()
         {
             Click("textBox1=" + Windows(BwData), "button1", "label4");

@@ -19,10 +19,10 @@ namespace debugg
             // on where the process was started.
             int hModule = LoadLibrary(".\\RZ_InterFace.dll");
             IntPtr zs = GetProcAddress(hModule, "BaseLinkFunc");
-            var BaseLinkFunc = (BaseLinkFunc)Marshal.GetDelegateForFunctionPointer(zs, typeof(BaseLinkFunc));
             String b ="";
             try
             {
+                var BaseLinkFunc = (BaseLinkFunc)Marshal.GetDelegateForFunctionPointer(zs, typeof(BaseLinkFunc));
                 System.Text.StringBuilder out1 = new System.Text.StringBuilder(500);
                 System.Text.StringBuilder out2 = new System.Text.StringBuilder(500);
                 System.Text.StringBuilder out3 = new System.Text.StringBuilder(500);
