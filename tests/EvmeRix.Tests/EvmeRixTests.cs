@@ -149,6 +149,17 @@ namespace EvmeRix.Tests
         }
 
         [Fact]
+        public void CollectInvoices_InTwoBatches_CopiesThroughTheEndDate()
+        {
+            // 6000 more invoices make two batches over the three months from August 2020.
+            Sql("cc3268.dll", "delete from XXFP where KPRQ < @p0", "2020-08-01");
+            Sql("cc3268.dll", "with recursive n(i) as (select 1 union all select i + 1 from n where i < 6000) " +
+                "insert into XXFP (FPZL, FPDM, FPHM, KPRQ) select 's', '3200201131', 10000 + i, @p0 from n", "2020-08-05 10:00:00");
+            Assert.Contains("采集发票数：6001", Click("采集发票ToolStripMenuItem", "toolStripStatusLabel1"));
+            Assert.Equal(new DateTime(2020, 10, 20, 14, 0, 0), Sql("collection2.db", "select KPRQ from XXFP where FPHM = @p0", "00000090"));
+        }
+
+        [Fact]
         public void CollectListLines_CopiesTheListLinesOfInvoicesWithAList()
         {
             Assert.Equal("总数：4  受影响的行:3", Click("采集清单ToolStripMenuItem", "toolStripStatusLabel1"));

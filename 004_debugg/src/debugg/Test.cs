@@ -267,10 +267,10 @@ namespace debugg
 			{					
 				Console.WriteLine(startDate);
 				DateTime nextMonth=start.AddMonths(m*i);
-				// The cut is clamped to end. When the following step would pass end, this range
-				// runs to end so no short tail batch is left. In the example, the ranges close at
-				// start+27, start+54 and then end.
-				if(nextMonth>end){
+				// The cut is clamped to end. When the following step would pass end, or this is
+				// the last range, this range runs to end so no tail is left. In the example, the
+				// ranges close at start+27, start+54 and then end.
+				if(nextMonth>end || i==number){
 					nextMonth=end;
 					}else if(start.AddMonths(m*(i+1))>end){
 						nextMonth=end;
