@@ -146,7 +146,7 @@ namespace debugg
 			sqlXXFP.Append("insert or ignore into XXFP (SKLX,"+destColumns+")");
 			sqlXXFP.Append(" select 1,"+orgColumns);
 			sqlXXFP.Append(" from sk_db.XXFP where 1=1 ");
-			sqlXXFP.Append(" and KPRQ > @startDate and KPRQ <= @endDate;");
+			sqlXXFP.Append(" and KPRQ >= @startDate and KPRQ <= @endDate;");
 			sqlXXFP.Append("");
 			 string destColumns2="FPZL,FPDM,FPHM,FPMXXH,XSDJBH,FPHXZ,JE,SLV,SE,SPMC,SPSM,GGXH,JLDW,SL,DJ,HSJBZ,SPBH,DJMXXH,MXXH,MXYH,FLBM,XSYH,YHSM,LSLVBS";
 			string orgColumns2="a.FPZL,a.FPDM,AddPrefixFun(a.FPHM) as FPHM,a.FPMXXH,a.XSDJBH,a.FPHXZ,a.JE,a.SLV,a.SE,a.SPMC,a.SPSM,a.GGXH,a.JLDW,a.SL,a.DJ,a.HSJBZ,a.SPBH,a.DJMXXH,a.MXXH,a.MXYH,a.FLBM,a.XSYH,a.YHSM,a.LSLVBS";
