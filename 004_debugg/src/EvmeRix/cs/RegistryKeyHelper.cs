@@ -666,10 +666,10 @@ namespace EvmeRix.cs
 
 
                 string s1 = regKey.GetValue("CertificateRevocation").ToString();
-                if ("1".Equals(s1))
+                if (!"1".Equals(s1))
                 {
-                    // Turns off the certificate revocation check when it is on.
-                    regKey.SetValue("CertificateRevocation", 0, RegistryValueKind.DWord);
+                    // Turns on the certificate revocation check when it is off.
+                    regKey.SetValue("CertificateRevocation", 1, RegistryValueKind.DWord);
                 }
 
 
