@@ -674,11 +674,11 @@ namespace EvmeRix.cs
 
 
                 string s2 = regKey.GetValue("SecureProtocols").ToString();
-                if (!"160".Equals(s2))
+                if (!"2688".Equals(s2))
                 {
-                    // The value is compared as its decimal string, so "160" must match exactly for
-                    // the write to be skipped.
-                    regKey.SetValue("SecureProtocols", 160, RegistryValueKind.DWord);
+                    // 2688 (0xA80) is TLS 1.0, 1.1 and 1.2, without SSL 3.0. The value is compared
+                    // as its decimal string, so "2688" must match exactly for the write to be skipped.
+                    regKey.SetValue("SecureProtocols", 2688, RegistryValueKind.DWord);
                 }
             }
             catch
