@@ -59,13 +59,13 @@ namespace EvmeRix
                     TargetPath = shortcut.TargetPath;//C:\Program Files (x86)\
 
 
-                    // IndexOf > 0 matches the name anywhere after the first character of the full
-                    // path, which always holds for a rooted path.
-                    if (file.IndexOf(linkName) > 0)
+                    // The name is looked for in the shortcut's own file name, not in the folders
+                    // above it.
+                    if (Path.GetFileName(file).IndexOf(linkName) >= 0)
                     {
                         // Keeps the folder of the shortcut's target, e.g. "C:\App\fwkp.exe"
-                        // becomes "C:\App"; a target without "\" throws here.
-                        TargetPath = TargetPath.Substring(0, TargetPath.LastIndexOf("\\"));
+                        // becomes "C:\App"; a target without "\" gives "".
+                        TargetPath = TargetPath.Substring(0, Math.Max(0, TargetPath.LastIndexOf("\\")));
                         appPath = TargetPath;
                         LogHelper.Info("AppPath=" + appPath);
                         return appPath;
@@ -87,9 +87,9 @@ namespace EvmeRix
                     TargetPath = shortcut.TargetPath;//C:\Program Files (x86)\
 
 
-                    if (file.IndexOf(linkName) > 0)
+                    if (Path.GetFileName(file).IndexOf(linkName) >= 0)
                     {
-                        TargetPath = TargetPath.Substring(0, TargetPath.LastIndexOf("\\"));
+                        TargetPath = TargetPath.Substring(0, Math.Max(0, TargetPath.LastIndexOf("\\")));
                         appPath = TargetPath;
                         LogHelper.Info("AppPath=" + appPath);
                         return appPath;

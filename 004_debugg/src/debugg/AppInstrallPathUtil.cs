@@ -57,12 +57,11 @@ namespace debugg
 					WshShell shell = new WshShell();
 					IWshShortcut shortcut = (IWshShortcut)shell.CreateShortcut(app);
 					appPath = shortcut.TargetPath;
-					// The match is a substring test on the full .lnk path, so the name must appear
-					// after its first character.
-					if (app.IndexOf(linkName) > 0)
+					// The match is a substring test on the .lnk file's own name.
+					if (Path.GetFileName(app).IndexOf(linkName) >= 0)
 					{
 						// Strips the executable name and keeps the folder that holds the target.
-						appPath = appPath.Substring(0, appPath.LastIndexOf("\\"));
+						appPath = appPath.Substring(0, Math.Max(0, appPath.LastIndexOf("\\")));
 						rulPath= appPath;
 						return rulPath;
 					}
@@ -77,9 +76,9 @@ namespace debugg
 					WshShell shell = new WshShell();
 					IWshShortcut shortcut = (IWshShortcut)shell.CreateShortcut(app);
 					appPath = shortcut.TargetPath;
-					if (app.IndexOf(linkName) > 0)
+					if (Path.GetFileName(app).IndexOf(linkName) >= 0)
 					{
-						appPath = appPath.Substring(0, appPath.LastIndexOf("\\"));
+						appPath = appPath.Substring(0, Math.Max(0, appPath.LastIndexOf("\\")));
 						rulPath= appPath;
 						return rulPath;
 					}
