@@ -85,6 +85,8 @@ namespace EvmeRix
             float h = Size.Height;
             e.Graphics.DrawRectangle(p, 0, 0, w, h);
             e.Graphics.FillRectangle(s, 0, 0, w, h);
+            p.Dispose();
+            s.Dispose();
         }
 
         protected override CreateParams CreateParams
