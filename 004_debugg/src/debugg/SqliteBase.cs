@@ -91,9 +91,10 @@ namespace debugg
                     }
                 }
                 using (conn)
+                using (cmd)
                 {
                     conn.Open();
-                    SQLiteDataReader sqLiteDataReader = cmd.ExecuteReader();
+                    using (SQLiteDataReader sqLiteDataReader = cmd.ExecuteReader())
                     while (sqLiteDataReader.Read())
                     {
                         Hashtable temp = new Hashtable();
@@ -169,9 +170,10 @@ namespace debugg
                     }
                 }
                 using (conn)
+                using (cmd)
                 {
                     conn.Open();
-                    SQLiteDataReader sqLiteDataReader = cmd.ExecuteReader();
+                    using (SQLiteDataReader sqLiteDataReader = cmd.ExecuteReader())
                     // Only one row is expected. On a second row, the first Add throws on the
                     // repeated column name, the outer catch ends the read, and the first row's
                     // values are what is returned.
