@@ -306,6 +306,7 @@ namespace debugg
                                 {
                                     //设置参数
                                     Hashtable temp = paramList[i];
+                                    ic.Parameters.Clear();
                                     foreach (String key in temp.Keys)
                                     {
                                         ic.Parameters.AddWithValue(key, temp[key]);
