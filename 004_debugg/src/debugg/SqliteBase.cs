@@ -65,8 +65,8 @@ namespace debugg
         /// <returns></returns>
         public static List<Hashtable> findList(string ds, string sql, Hashtable condition, string orderBy, string limit)
         {
-            // A null or empty statement returns null. Any later error returns the rows read so
-            // far, possibly none, and is only written to the console.
+            // A null or empty statement returns null. Any later error is written to the console
+            // and returns null too, not the rows read so far.
             if (sql == null || sql.Equals(string.Empty)) return null;
             if (orderBy == null) orderBy = "";
             if (limit == null) limit = "";
@@ -124,6 +124,7 @@ namespace debugg
             catch (Exception)
             {
                 Console.WriteLine("查询数据出错！！！");
+                resultList = null;
             }
             return resultList;
         }
