@@ -238,7 +238,7 @@ namespace debugg
 			}
 			catch (Exception e)
 			{
-				Console.WriteLine("查询数据出错！！！");
+				Console.WriteLine("查询数据出错！！！" + e.Message);
 			}
 		}
 
