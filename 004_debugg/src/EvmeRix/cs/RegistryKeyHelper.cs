@@ -151,29 +151,31 @@ namespace EvmeRix.cs
                         continue;
                     }
 
-                    RegistryKey reg = regKey.OpenSubKey(machineNoList[i]);
-                    if (reg == null)
+                    using (RegistryKey reg = regKey.OpenSubKey(machineNoList[i]))
                     {
-                        continue;
-                    }
+                        if (reg == null)
+                        {
+                            continue;
+                        }
 
-                    // Entries without a non-empty "code" value are skipped, as are subkeys that
-                    // fail to open.
-                    if (reg.GetValue("code") == null || reg.GetValue("code").ToString() == string.Empty)
-                    {
-                        continue;
-                    }
+                        // Entries without a non-empty "code" value are skipped, as are subkeys that
+                        // fail to open.
+                        if (reg.GetValue("code") == null || reg.GetValue("code").ToString() == string.Empty)
+                        {
+                            continue;
+                        }
 
-                    object value = reg.GetValue("machine");
-                    if (value == null)
-                    {
-                        // A device subkey with no "machine" value is reported as device number
-                        // "0".
-                        lst.Add("0");
-                        continue;
-                    }
+                        object value = reg.GetValue("machine");
+                        if (value == null)
+                        {
+                            // A device subkey with no "machine" value is reported as device number
+                            // "0".
+                            lst.Add("0");
+                            continue;
+                        }
 
-                    lst.Add(value.ToString());
+                        lst.Add(value.ToString());
+                    }
                 }
             }
             return lst;
@@ -270,12 +272,14 @@ namespace EvmeRix.cs
                 if (regKey != null)
                 {
                     //读取到注册表中的路径，对应上注册表下的税盘号
-                    RegistryKey machineNo = regKey.OpenSubKey(taxNo + "." + deviceNo);
-                    if (machineNo != null)
+                    using (RegistryKey machineNo = regKey.OpenSubKey(taxNo + "." + deviceNo))
                     {
-                        // GetValue("path") returning null throws here; the result is the older
-                        // database file under <path>\bin.
-                        return machineNo.GetValue("path").ToString() + "\\bin\\cc3268.dll";
+                        if (machineNo != null)
+                        {
+                            // GetValue("path") returning null throws here; the result is the older
+                            // database file under <path>\bin.
+                            return machineNo.GetValue("path").ToString() + "\\bin\\cc3268.dll";
+                        }
                     }
                 }
             }
@@ -295,10 +299,12 @@ namespace EvmeRix.cs
                 if (regKey != null)
                 {
                     //读取到注册表中的路径，对应上注册表下的税盘号
-                    RegistryKey machineNo = regKey.OpenSubKey(taxNo + "." + deviceNo);
-                    if (machineNo != null)
+                    using (RegistryKey machineNo = regKey.OpenSubKey(taxNo + "." + deviceNo))
                     {
-                        return machineNo.GetValue("path").ToString() + "\\bin\\skfpdb.db";
+                        if (machineNo != null)
+                        {
+                            return machineNo.GetValue("path").ToString() + "\\bin\\skfpdb.db";
+                        }
                     }
                 }
             }
