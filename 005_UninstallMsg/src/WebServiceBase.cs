@@ -365,19 +365,10 @@ namespace UninstallMsg
         /// </summary>
         private static void WriteRequestData(HttpWebRequest request, byte[] data)
         {
-            Stream writer = null;
-            try
+            request.ContentLength = data.Length;
+            using (Stream writer = request.GetRequestStream())
             {
-                request.ContentLength = data.Length;
-                writer = request.GetRequestStream();
                 writer.Write(data, 0, data.Length);
-            }
-            finally
-            {
-                if (writer != null)
-                {
-                    writer.Close();
-                }
             }
         }
 

@@ -599,9 +599,17 @@ public class ClientProcess
                 str1 = str1 + "," + Environment.NewLine;
             // Values are placed between quotes; quotes and backslashes in the name, unit and spec are
             // escaped. A null property comes out as empty text.
-            str1 = str1 + "{\"xh\":\"" + mxList[index].Xh + "\"," + "\"mc\":\"" + mxList[index].Mc?.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"," + "\"je\":\"" + mxList[index].Je + "\"," + "\"sl\":\"" + mxList[index].Sl + "\"," + "\"se\":\"" + mxList[index].Se + "\"," + "\"dw\":\"" + mxList[index].Dw?.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"," + "\"ggxh\":\"" + mxList[index].Ggxh?.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"," + "\"spbm\":\"" + mxList[index].Spbm + "\"," + "\"zxbm\":\"" + mxList[index].Zxbm + "\"," + "\"qyzxbm\":\"" + mxList[index].Qyzxbm + "\"," + "\"jsje\":\"" + mxList[index].Jsje + "\"," + "\"hsbz\":\"" + mxList[index].Hsbz + "\"}";
+            str1 = str1 + "{\"xh\":\"" + mxList[index].Xh + "\"," + "\"mc\":\"" + EscapeJson(mxList[index].Mc) + "\"," + "\"je\":\"" + mxList[index].Je + "\"," + "\"sl\":\"" + mxList[index].Sl + "\"," + "\"se\":\"" + mxList[index].Se + "\"," + "\"dw\":\"" + EscapeJson(mxList[index].Dw) + "\"," + "\"ggxh\":\"" + EscapeJson(mxList[index].Ggxh) + "\"," + "\"spbm\":\"" + mxList[index].Spbm + "\"," + "\"zxbm\":\"" + mxList[index].Zxbm + "\"," + "\"qyzxbm\":\"" + mxList[index].Qyzxbm + "\"," + "\"jsje\":\"" + mxList[index].Jsje + "\"," + "\"hsbz\":\"" + mxList[index].Hsbz + "\"}";
         }
         return str1 + "]";
+    }
+
+    /// <summary>
+    /// Escapes backslashes and quotes so the value can stand between JSON quotes; null stays null.
+    /// </summary>
+    private static string EscapeJson(string value)
+    {
+        return value?.Replace("\\", "\\\\").Replace("\"", "\\\"");
     }
 
     /// <summary>
