@@ -33,7 +33,7 @@ namespace UninstallMsg
             pars.Clear();
             pars.Add("xml", xml);
             // The result is not used, so service errors and a null reply are silently ignored.
-            XmlDocument cfg = QuerySoapWebService(_URL, "updateClientInfo", pars);
+            QuerySoapWebService(_URL, "updateClientInfo", pars);
         }
         /// <summary>
         /// Static initializer downloads and compiles the WSDL proxy on first use of the class; a
