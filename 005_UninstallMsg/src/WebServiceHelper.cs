@@ -6,7 +6,7 @@ namespace UninstallMsg
     class WebserviceHelper : WebServiceBase
     {
         /// <summary>
-        /// WebserviceHelper sends client status to the service.
+        /// The status the service answers on success.
         /// </summary>
         private const string SUCCESS_CODE = "200";
 
