@@ -165,7 +165,7 @@ namespace UninstallMsg
                                 "</fun:" + MethodName + ">" +
                                 "</soap:Body>" +
                                 "</soap:Envelope>";
-             byte[] btSoapEnvelop = Encoding.UTF8.GetBytes(paramsXml.ToString());
+             byte[] btSoapEnvelop = Encoding.UTF8.GetBytes(paramsXml);
              XmlDocument doc = new XmlDocument();
              XmlDocument xmlReturn = new XmlDocument();
              // Any failure in sending the body or reading the response turns into a null return.
@@ -217,7 +217,7 @@ namespace UninstallMsg
                 sr.Close();
                 // Takes the first targetNamespace attribute anywhere in the WSDL; any failure,
                 // including a missing attribute, gives null.
-                nsDoc = doc.SelectSingleNode("//@targetNamespace").Value.ToString();
+                nsDoc = doc.SelectSingleNode("//@targetNamespace").Value;
 
             }
             catch
