@@ -62,7 +62,6 @@ namespace GarviDor
                 label2.Text = "升级进度";
                 this.Show();
 
-                var source = new CancellationTokenSource();
                 var random = new Random();
                 Task.Factory.StartNew(() =>
                 {
