@@ -101,7 +101,6 @@ public class ClientProcess
             this.log.Warn("创建返回路径失败：" + ex.Message);
             throw ex;
         }
-        string returnPath1 = Path.Combine(returnPath, "RTN_0001.xml");
         try
         {
             if (!File.Exists(entryPath))
@@ -541,40 +540,20 @@ public class ClientProcess
             // The last field has no trailing comma, so the object closes as valid JSON.
             string messageFormat4 = "\"kprq\":\"{9}\"";
             string[] strArray = new string[10];
-            int index1 = 0;
-            string str9 = list[index].KPDDM;
-            strArray[index1] = str9;
-            int index2 = 1;
-            string str10 = list[index].KPJH;
-            strArray[index2] = str10;
-            int index3 = 2;
-            string str11 = list[index].QSHM;
-            strArray[index3] = str11;
-            int index4 = 3;
-            string str12 = list[index].ZZHM;
-            strArray[index4] = str12;
-            int index5 = 4;
-            string str13 = list[index].QSHM;
-            strArray[index5] = str13;
-            int index6 = 5;
+            strArray[0] = list[index].KPDDM;
+            strArray[1] = list[index].KPJH;
+            strArray[2] = list[index].QSHM;
+            strArray[3] = list[index].ZZHM;
+            strArray[4] = list[index].QSHM;
             // Inclusive count of the volume: numbers 1001 to 1050 give 1050 - 1001 + 1 = 50. Both
             // numbers must parse as int. Leading zeros are fine; any other text throws out of this
             // method.
-            string str14 = (Convert.ToInt32(list[index].ZZHM) - Convert.ToInt32(list[index].QSHM) + 1).ToString();
-            strArray[index6] = str14;
-            int index7 = 6;
-            string str15 = new Aisino.Fwkp.BusinessObject.FPLX().ConvertFromMSSBToFWKP(list[index].JqbszHZFW_NO_NB).ToString();
-            strArray[index7] = str15;
-            int index8 = 7;
-            string str16 = list[index].SL.ToString();
-            strArray[index8] = str16;
-            int index9 = 8;
-            string fpdm = list[index].FPDM;
-            strArray[index9] = fpdm;
-            int index10 = 9;
+            strArray[5] = (Convert.ToInt32(list[index].ZZHM) - Convert.ToInt32(list[index].QSHM) + 1).ToString();
+            strArray[6] = new Aisino.Fwkp.BusinessObject.FPLX().ConvertFromMSSBToFWKP(list[index].JqbszHZFW_NO_NB).ToString();
+            strArray[7] = list[index].SL.ToString();
+            strArray[8] = list[index].FPDM;
             // Eight digits: year, then month, then day.
-            string str17 = list[index].KPRQ.ToString("yyyyMMdd");
-            strArray[index10] = str17;
+            strArray[9] = list[index].KPRQ.ToString("yyyyMMdd");
             string oldValue = string.Format(messageFormat1 + str3 + messageFormat2 + str4 + str5 + str6 + str7 + messageFormat3 + str8 + messageFormat4, strArray);
             // Every "0.17" is hidden behind a placeholder while each "0.12" in this object's text
             // becomes "0", then restored. A slv of 0.12 comes out as "0" and 0.17 stays. The swap
