@@ -518,52 +518,52 @@ public class ClientProcess
         // Null or empty input gives an empty string, not "[]".
         if (list == null || list.Count <= 0)
             return "";
-        string str1 = "[";
+        string json = "[";
         for (int index = 0; index < list.Count; ++index)
         {
             // Objects are separated by a comma and a line break; none precedes the first.
             if (index != 0)
-                str1 = str1 + "," + Environment.NewLine;
+                json = json + "," + Environment.NewLine;
             StringBuilder stringBuilder = new StringBuilder();
             stringBuilder.Append(Environment.NewLine);
             stringBuilder.Append("//" + list[index].KPDMC + " " + (list[index].LXLMC.Length > 12 ? list[index].LXLMC.Substring(0, 12) : list[index].LXLMC).PadRight(12, ' ') + " " + list[index].KPJH + Environment.NewLine + Environment.NewLine);
-            string str2 = str1 + "{";
-            string messageFormat1 = "\"kpdms\":\"{0}\",";
-            string str3 = "\"kpjh\":\"{1}\",";
-            string messageFormat2 = "\"qshm\":\"{2}\",";
-            string str4 = "\"zzhm\":\"{3}\",";
-            string str5 = "\"dqhm\":\"{4}\",";
-            string str6 = "\"fpzs\":\"{5}\",";
-            string str7 = "\"fplxdm\":\"{6}\",";
-            string messageFormat3 = "\"slv\":\"{7}\",";
-            string str8 = "\"fpdm\":\"{8}\",";
+            string openedJson = json + "{";
+            string kpdmsFormat = "\"kpdms\":\"{0}\",";
+            string kpjhFormat = "\"kpjh\":\"{1}\",";
+            string qshmFormat = "\"qshm\":\"{2}\",";
+            string zzhmFormat = "\"zzhm\":\"{3}\",";
+            string dqhmFormat = "\"dqhm\":\"{4}\",";
+            string fpzsFormat = "\"fpzs\":\"{5}\",";
+            string fplxdmFormat = "\"fplxdm\":\"{6}\",";
+            string slvFormat = "\"slv\":\"{7}\",";
+            string fpdmFormat = "\"fpdm\":\"{8}\",";
             // The last field has no trailing comma, so the object closes as valid JSON.
-            string messageFormat4 = "\"kprq\":\"{9}\"";
-            string[] strArray = new string[10];
-            strArray[0] = list[index].KPDDM;
-            strArray[1] = list[index].KPJH;
-            strArray[2] = list[index].QSHM;
-            strArray[3] = list[index].ZZHM;
-            strArray[4] = list[index].QSHM;
+            string kprqFormat = "\"kprq\":\"{9}\"";
+            string[] values = new string[10];
+            values[0] = list[index].KPDDM;
+            values[1] = list[index].KPJH;
+            values[2] = list[index].QSHM;
+            values[3] = list[index].ZZHM;
+            values[4] = list[index].QSHM;
             // Inclusive count of the volume: numbers 1001 to 1050 give 1050 - 1001 + 1 = 50. Both
             // numbers must parse as int. Leading zeros are fine; any other text throws out of this
             // method.
-            strArray[5] = (Convert.ToInt32(list[index].ZZHM) - Convert.ToInt32(list[index].QSHM) + 1).ToString();
-            strArray[6] = new Aisino.Fwkp.BusinessObject.FPLX().ConvertFromMSSBToFWKP(list[index].JqbszHZFW_NO_NB).ToString();
-            strArray[7] = list[index].SL.ToString();
-            strArray[8] = list[index].FPDM;
+            values[5] = (Convert.ToInt32(list[index].ZZHM) - Convert.ToInt32(list[index].QSHM) + 1).ToString();
+            values[6] = new Aisino.Fwkp.BusinessObject.FPLX().ConvertFromMSSBToFWKP(list[index].JqbszHZFW_NO_NB).ToString();
+            values[7] = list[index].SL.ToString();
+            values[8] = list[index].FPDM;
             // Eight digits: year, then month, then day.
-            strArray[9] = list[index].KPRQ.ToString("yyyyMMdd");
-            string oldValue = string.Format(messageFormat1 + str3 + messageFormat2 + str4 + str5 + str6 + str7 + messageFormat3 + str8 + messageFormat4, strArray);
+            values[9] = list[index].KPRQ.ToString("yyyyMMdd");
+            string fields = string.Format(kpdmsFormat + kpjhFormat + qshmFormat + zzhmFormat + dqhmFormat + fpzsFormat + fplxdmFormat + slvFormat + fpdmFormat + kprqFormat, values);
             // Every "0.17" is hidden behind a placeholder while each "0.12" in this object's text
             // becomes "0", then restored. A slv of 0.12 comes out as "0" and 0.17 stays. The swap
             // covers all ten fields, not only slv.
-            string str18 = str2 + oldValue.Replace("0.17", "Ø").Replace("0.12", "0") + "}";
+            string withPlaceholder = openedJson + fields.Replace("0.17", "Ø").Replace("0.12", "0") + "}";
             // The restore runs over the whole text built so far, so any "Ø" already in earlier
             // objects or in field values also turns into "0.17".
-            str1 = str18.Replace("Ø", "0.17");
+            json = withPlaceholder.Replace("Ø", "0.17");
         }
-        return str1 + "]";
+        return json + "]";
     }
 
     private string BuildDetailJson(List<InvSimpleDetail> mxList)
@@ -571,16 +571,16 @@ public class ClientProcess
         // Null or empty input gives an empty string, not "[]".
         if (mxList == null || mxList.Count <= 0)
             return "";
-        string str1 = "[";
+        string json = "[";
         for (int index = 0; index < mxList.Count; ++index)
         {
             if (index != 0)
-                str1 = str1 + "," + Environment.NewLine;
+                json = json + "," + Environment.NewLine;
             // Values are placed between quotes; quotes and backslashes in the name, unit and spec are
             // escaped. A null property comes out as empty text.
-            str1 = str1 + "{\"xh\":\"" + mxList[index].Xh + "\"," + "\"mc\":\"" + EscapeJson(mxList[index].Mc) + "\"," + "\"je\":\"" + mxList[index].Je + "\"," + "\"sl\":\"" + mxList[index].Sl + "\"," + "\"se\":\"" + mxList[index].Se + "\"," + "\"dw\":\"" + EscapeJson(mxList[index].Dw) + "\"," + "\"ggxh\":\"" + EscapeJson(mxList[index].Ggxh) + "\"," + "\"spbm\":\"" + mxList[index].Spbm + "\"," + "\"zxbm\":\"" + mxList[index].Zxbm + "\"," + "\"qyzxbm\":\"" + mxList[index].Qyzxbm + "\"," + "\"jsje\":\"" + mxList[index].Jsje + "\"," + "\"hsbz\":\"" + mxList[index].Hsbz + "\"}";
+            json = json + "{\"xh\":\"" + mxList[index].Xh + "\"," + "\"mc\":\"" + EscapeJson(mxList[index].Mc) + "\"," + "\"je\":\"" + mxList[index].Je + "\"," + "\"sl\":\"" + mxList[index].Sl + "\"," + "\"se\":\"" + mxList[index].Se + "\"," + "\"dw\":\"" + EscapeJson(mxList[index].Dw) + "\"," + "\"ggxh\":\"" + EscapeJson(mxList[index].Ggxh) + "\"," + "\"spbm\":\"" + mxList[index].Spbm + "\"," + "\"zxbm\":\"" + mxList[index].Zxbm + "\"," + "\"qyzxbm\":\"" + mxList[index].Qyzxbm + "\"," + "\"jsje\":\"" + mxList[index].Jsje + "\"," + "\"hsbz\":\"" + mxList[index].Hsbz + "\"}";
         }
-        return str1 + "]";
+        return json + "]";
     }
 
     /// <summary>
