@@ -66,23 +66,23 @@ namespace GetHeader
             int code = -1;
             string value = "";
 
-            string ObjJsonGb18030 = Newtonsoft.Json.JsonConvert.SerializeObject(new { mw = "", taxcode = taxcode, logintoken = logintoken });
+            string requestJson = Newtonsoft.Json.JsonConvert.SerializeObject(new { mw = "", taxcode = taxcode, logintoken = logintoken });
 
-            IntPtr ptr = hebEnuoApi_get985689fk3Ku(ObjJsonGb18030);
+            IntPtr ptr = hebEnuoApi_get985689fk3Ku(requestJson);
 
             // The native result is read as an ANSI string. Only the exact text "0" counts as
             // failure; any other return leads on to reading the result file.
-            string ReStr = Marshal.PtrToStringAnsi(ptr);
-            if (ReStr == "0") 
+            string answer = Marshal.PtrToStringAnsi(ptr);
+            if (answer == "0") 
             {
-                value = "获取加密串失败，接口返回值=" + ReStr;
+                value = "获取加密串失败，接口返回值=" + answer;
             }
             else
             {
                 // The result file is looked up under GXRZ in the application base directory,
                 // beside the native library's relative path.
-                string filePath1 = System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory + @"\GXRZ\", "HebEnuoApi2.txt");
-                if (!System.IO.File.Exists(filePath1))
+                string resultFile = System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory + @"\GXRZ\", "HebEnuoApi2.txt");
+                if (!System.IO.File.Exists(resultFile))
                 {
                     value = "未找到HebEnuoApi2.txt文件！";
                 }
@@ -90,10 +90,10 @@ namespace GetHeader
                 {
                     // Encoding.Default is the system ANSI code page, so the file must be written
                     // in that code page.
-                    string str2 = System.IO.File.ReadAllText(filePath1, Encoding.Default);
+                    string resultText = System.IO.File.ReadAllText(resultFile, Encoding.Default);
                     // The text is not trimmed, so a trailing newline or leading whitespace fails
                     // this check.
-                    if (!(str2.StartsWith("{") && str2.EndsWith("}")))
+                    if (!(resultText.StartsWith("{") && resultText.EndsWith("}")))
                     {
                         value = "HebEnuoApi2.txt文件内容错误！";
                     }
@@ -104,8 +104,8 @@ namespace GetHeader
                             NullValueHandling = Newtonsoft.Json.NullValueHandling.Ignore
                         };
 
-                        hebeiHeaderData HeaderJs = Newtonsoft.Json.JsonConvert.DeserializeObject<hebeiHeaderData>(str2, settings);
-                        string succ = HeaderJs.succ;
+                        hebeiHeaderData headerData = Newtonsoft.Json.JsonConvert.DeserializeObject<hebeiHeaderData>(resultText, settings);
+                        string succ = headerData.succ;
                         // succ is compared as text, so a missing succ (null) falls to the
                         // format-error branch.
                         if (succ == "false")
@@ -114,7 +114,7 @@ namespace GetHeader
                         }
                         else if (succ == "true")
                         {
-                            value = HeaderJs.v;
+                            value = headerData.v;
                             code = 0;
                         }
                         else
