@@ -62,7 +62,6 @@ namespace GetHeader
 
         public string getHeaderValue(string taxcode, string logintoken)
         {
-            string result = "";
             int code = -1;
             string value = "";
 
@@ -126,8 +125,7 @@ namespace GetHeader
             }
             // code stays -1 on every failure and becomes 0 only when succ is "true". Both fields
             // are written as strings, e.g. {"code":"0","value":"..."}.
-            result = Newtonsoft.Json.JsonConvert.SerializeObject(new { code = code.ToString(), value = value });
-             return result;
+            return Newtonsoft.Json.JsonConvert.SerializeObject(new { code = code.ToString(), value = value });
 
 
         }
