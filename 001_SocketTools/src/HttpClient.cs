@@ -454,12 +454,12 @@ namespace SocketTools
         {
             get
             {
-                string str = string.Empty;
+                string strBuffer = string.Empty;
                 if (this.m_hClient != (IntPtr)(-1))
                 {
-                    this.ConvertSystemTime(ref this.m_securityInfo.stCertExpires, ref str);
+                    this.ConvertSystemTime(ref this.m_securityInfo.stCertExpires, ref strBuffer);
                 }
-                return str;
+                return strBuffer;
             }
         }
 
@@ -467,12 +467,12 @@ namespace SocketTools
         {
             get
             {
-                string str = string.Empty;
+                string strBuffer = string.Empty;
                 if (this.m_hClient != (IntPtr)(-1))
                 {
-                    this.ConvertSystemTime(ref this.m_securityInfo.stCertIssued, ref str);
+                    this.ConvertSystemTime(ref this.m_securityInfo.stCertIssued, ref strBuffer);
                 }
-                return str;
+                return strBuffer;
             }
         }
 
@@ -480,21 +480,21 @@ namespace SocketTools
         {
             get
             {
-                string str2 = string.Empty;
+                string strBuffer = string.Empty;
                 if ((this.m_hClient != (IntPtr)(-1)) && (this.m_securityInfo.lpszCertIssuer != IntPtr.Zero))
                 {
-                    int num = this.StringLength(this.m_securityInfo.lpszCertIssuer);
+                    int nLength = this.StringLength(this.m_securityInfo.lpszCertIssuer);
                     // A null pointer or a zero length leaves the result empty.
-                    if (num > 0)
+                    if (nLength > 0)
                     {
                         // The length excludes the terminator, so the buffer and the copy both add
                         // one. For a 20-character issuer, 21 are allocated and copied.
-                        StringBuilder stringBuffer = new StringBuilder(num + 1);
-                        this.CopyString(stringBuffer, this.m_securityInfo.lpszCertIssuer, num + 1);
-                        str2 = stringBuffer.ToString();
+                        StringBuilder stringBuffer = new StringBuilder(nLength + 1);
+                        this.CopyString(stringBuffer, this.m_securityInfo.lpszCertIssuer, nLength + 1);
+                        strBuffer = stringBuffer.ToString();
                     }
                 }
-                return str2;
+                return strBuffer;
             }
         }
 
@@ -532,12 +532,12 @@ namespace SocketTools
         {
             get
             {
-                int num = 0;
+                int nStatus = 0;
                 if (this.m_hClient != (IntPtr)(-1))
                 {
-                    num = (int)this.m_securityInfo.dwCertStatus;
+                    nStatus = (int)this.m_securityInfo.dwCertStatus;
                 }
-                return (SecurityCertificate)num;
+                return (SecurityCertificate)nStatus;
             }
         }
 
@@ -558,18 +558,18 @@ namespace SocketTools
         {
             get
             {
-                string str2 = string.Empty;
+                string strBuffer = string.Empty;
                 if ((this.m_hClient != (IntPtr)(-1)) && (this.m_securityInfo.lpszCertSubject != IntPtr.Zero))
                 {
-                    int num = this.StringLength(this.m_securityInfo.lpszCertSubject);
-                    if (num > 0)
+                    int nLength = this.StringLength(this.m_securityInfo.lpszCertSubject);
+                    if (nLength > 0)
                     {
-                        StringBuilder stringBuffer = new StringBuilder(num + 1);
-                        this.CopyString(stringBuffer, this.m_securityInfo.lpszCertSubject, num + 1);
-                        str2 = stringBuffer.ToString();
+                        StringBuilder stringBuffer = new StringBuilder(nLength + 1);
+                        this.CopyString(stringBuffer, this.m_securityInfo.lpszCertSubject, nLength + 1);
+                        strBuffer = stringBuffer.ToString();
                     }
                 }
-                return str2;
+                return strBuffer;
             }
         }
 
@@ -618,12 +618,12 @@ namespace SocketTools
         {
             get
             {
-                int num = 0;
+                int nStrength = 0;
                 if (this.m_hClient != (IntPtr)(-1))
                 {
-                    num = (int)this.m_securityInfo.dwCipherStrength;
+                    nStrength = (int)this.m_securityInfo.dwCipherStrength;
                 }
-                return num;
+                return nStrength;
             }
         }
 
@@ -707,12 +707,12 @@ namespace SocketTools
         {
             get
             {
-                int num = 0;
+                int nStrength = 0;
                 if (this.m_hClient != (IntPtr)(-1))
                 {
-                    num = (int)this.m_securityInfo.dwHashStrength;
+                    nStrength = (int)this.m_securityInfo.dwHashStrength;
                 }
-                return num;
+                return nStrength;
             }
         }
 
@@ -736,9 +736,9 @@ namespace SocketTools
         {
             get
             {
-                string str = string.Empty;
-                this.GetHeader(this.m_strHeaderField, ref str);
-                return str;
+                string strBuffer = string.Empty;
+                this.GetHeader(this.m_strHeaderField, ref strBuffer);
+                return strBuffer;
             }
 
             set
@@ -757,14 +757,14 @@ namespace SocketTools
                 if ((this.m_strHostAddress.Length == 0) && (this.m_hClient != (IntPtr)(-1)))
                 {
                     InternetAddress address = new InternetAddress();
-                    int num = 0;
+                    int nAddressFamily = 0;
                     // The PreferIPv6 option bit selects the IPv6 address family for lookups in
                     // this class; otherwise family 0 is passed.
                     if ((this.m_dwOptions & HttpClient.httpOptionPreferIPv6) != 0)
                     {
-                        num = HttpClient.addressIpv6;
+                        nAddressFamily = HttpClient.addressIpv6;
                     }
-                    if (HttpGetHostAddress(this.m_strHostName, num, ref address) != -1)
+                    if (HttpGetHostAddress(this.m_strHostName, nAddressFamily, ref address) != -1)
                     {
                         // Formatted addresses use a 64-character buffer, and host names use 128.
                         StringBuilder stringBuffer = new StringBuilder(0x40);
@@ -779,22 +779,22 @@ namespace SocketTools
             {
                 // The same null rule as HostName applies. An empty or whitespace-only value clears
                 // the address only and leaves HostName as it was.
-                string str = value.Trim();
-                if (str.Length == 0)
+                string strAddress = value.Trim();
+                if (strAddress.Length == 0)
                 {
-                    this.m_strHostAddress = str;
+                    this.m_strHostAddress = strAddress;
                 }
                 else
                 {
                     InternetAddress address = new InternetAddress();
-                    int num = 0;
+                    int nAddressFamily = 0;
                     if ((this.m_dwOptions & HttpClient.httpOptionPreferIPv6) != 0)
                     {
-                        num = HttpClient.addressIpv6;
+                        nAddressFamily = HttpClient.addressIpv6;
                     }
                     // An unparsable address raises the error and leaves both HostAddress and
                     // HostName unchanged.
-                    if (HttpGetAddress(str, num, ref address) == -1)
+                    if (HttpGetAddress(strAddress, nAddressFamily, ref address) == -1)
                     {
                         this.RaiseError();
                     }
@@ -808,9 +808,9 @@ namespace SocketTools
                         this.m_strHostName = string.Empty;
                         if (this.m_bAutoResolve)
                         {
-                            StringBuilder builder2 = new StringBuilder(0x80);
-                            HttpGetHostName(ref address, builder2, 0x80);
-                            this.m_strHostName = this.FromUnicode(builder2.ToString());
+                            StringBuilder lpName = new StringBuilder(0x80);
+                            HttpGetHostName(ref address, lpName, 0x80);
+                            this.m_strHostName = this.FromUnicode(lpName.ToString());
                         }
                     }
                 }
@@ -828,28 +828,28 @@ namespace SocketTools
             {
                 // Trim throws NullReferenceException on null, so null cannot clear the name. An
                 // empty or whitespace-only string clears it without touching HostAddress.
-                string str = value.Trim();
-                if (str.Length == 0)
+                string strName = value.Trim();
+                if (strName.Length == 0)
                 {
-                    this.m_strHostName = str;
+                    this.m_strHostName = strName;
                 }
                 else
                 {
                     InternetAddress address = new InternetAddress();
-                    int num = 0;
+                    int nAddressFamily = 0;
                     if ((this.m_dwOptions & HttpClient.httpOptionPreferIPv6) != 0)
                     {
-                        num = HttpClient.addressIpv6;
+                        nAddressFamily = HttpClient.addressIpv6;
                     }
                     // The value is first tried as a numeric address. Only if that parse fails is
                     // it treated as a name. The cached address is then cleared and, with
                     // AutoResolve on, filled by a forward lookup. A failed lookup leaves it empty
                     // without raising an error.
-                    if (HttpGetAddress(str, num, ref address) == -1)
+                    if (HttpGetAddress(strName, nAddressFamily, ref address) == -1)
                     {
-                        this.m_strHostName = str;
+                        this.m_strHostName = strName;
                         this.m_strHostAddress = string.Empty;
-                        if (this.m_bAutoResolve && (HttpGetHostAddress(this.ToUnicode(this.m_strHostName), num, ref address) != -1))
+                        if (this.m_bAutoResolve && (HttpGetHostAddress(this.ToUnicode(this.m_strHostName), nAddressFamily, ref address) != -1))
                         {
                             StringBuilder stringBuffer = new StringBuilder(0x40);
                             HttpFormatAddress(ref address, stringBuffer, 0x40);
@@ -861,15 +861,15 @@ namespace SocketTools
                         // A literal address given as the host name is stored as HostAddress and
                         // the name is emptied. The name is refilled by a reverse lookup only when
                         // AutoResolve is on.
-                        StringBuilder builder = new StringBuilder(0x40);
-                        HttpFormatAddress(ref address, builder, 0x40);
-                        this.m_strHostAddress = builder.ToString();
+                        StringBuilder stringBuffer = new StringBuilder(0x40);
+                        HttpFormatAddress(ref address, stringBuffer, 0x40);
+                        this.m_strHostAddress = stringBuffer.ToString();
                         this.m_strHostName = string.Empty;
                         if (this.m_bAutoResolve)
                         {
-                            StringBuilder builder2 = new StringBuilder(0x80);
-                            HttpGetHostName(ref address, builder2, 0x80);
-                            this.m_strHostName = this.FromUnicode(builder2.ToString());
+                            StringBuilder lpName = new StringBuilder(0x80);
+                            HttpGetHostName(ref address, lpName, 0x80);
+                            this.m_strHostName = this.FromUnicode(lpName.ToString());
                         }
                     }
                 }
@@ -1002,12 +1002,12 @@ namespace SocketTools
             {
                 InternetAddress address = new InternetAddress();
                 int nPort = 0;
-                int num2 = 0;
+                int nAddressFamily = 0;
                 if ((this.m_dwOptions & HttpClient.httpOptionPreferIPv6) != 0)
                 {
-                    num2 = HttpClient.addressIpv6;
+                    nAddressFamily = HttpClient.addressIpv6;
                 }
-                if (HttpGetLocalAddress(this.m_hClient, num2, ref address, ref nPort) == -1)
+                if (HttpGetLocalAddress(this.m_hClient, nAddressFamily, ref address, ref nPort) == -1)
                 {
                     this.RaiseError();
                     return string.Empty;
@@ -1053,12 +1053,12 @@ namespace SocketTools
                 if (this.m_hClient != (IntPtr)(-1))
                 {
                     InternetAddress address = new InternetAddress();
-                    int num2 = 0;
+                    int nAddressFamily = 0;
                     if ((this.m_dwOptions & HttpClient.httpOptionPreferIPv6) != 0)
                     {
-                        num2 = HttpClient.addressIpv6;
+                        nAddressFamily = HttpClient.addressIpv6;
                     }
-                    if (HttpGetLocalAddress(this.m_hClient, num2, ref address, ref nPort) == -1)
+                    if (HttpGetLocalAddress(this.m_hClient, nAddressFamily, ref address, ref nPort) == -1)
                     {
                         this.RaiseError();
                     }
@@ -1244,15 +1244,15 @@ namespace SocketTools
         {
             get
             {
-                string str = string.Empty;
+                string strBuffer = string.Empty;
                 // Port 0 gives an empty service name without a lookup.
                 if ((this.m_nRemotePort > 0) && (this.m_nRemotePort < 0x10000))
                 {
                     StringBuilder stringBuffer = new StringBuilder(0x80);
                     HttpGetServiceName(this.m_nRemotePort, stringBuffer, 0x80);
-                    str = stringBuffer.ToString();
+                    strBuffer = stringBuffer.ToString();
                 }
-                return str;
+                return strBuffer;
             }
 
             set
@@ -1260,14 +1260,14 @@ namespace SocketTools
                 // The native library maps the service name to a port, and -1 means failure: the
                 // error is raised and the port is kept. This setter applies the port whether or
                 // not a client exists.
-                int num = HttpGetServicePort(value);
-                if (num == -1)
+                int nPort = HttpGetServicePort(value);
+                if (nPort == -1)
                 {
                     this.RaiseError();
                 }
                 else
                 {
-                    this.m_nRemotePort = num;
+                    this.m_nRemotePort = nPort;
                 }
             }
         }
@@ -1344,12 +1344,12 @@ namespace SocketTools
         {
             get
             {
-                int num = 0;
+                int nCipher = 0;
                 if (this.m_hClient != (IntPtr)(-1))
                 {
-                    num = (int)this.m_securityInfo.dwCipher;
+                    nCipher = (int)this.m_securityInfo.dwCipher;
                 }
-                return (SecureCipherAlgorithm)num;
+                return (SecureCipherAlgorithm)nCipher;
             }
         }
 
@@ -1357,12 +1357,12 @@ namespace SocketTools
         {
             get
             {
-                int num = 0;
+                int nHash = 0;
                 if (this.m_hClient != (IntPtr)(-1))
                 {
-                    num = (int)this.m_securityInfo.dwHash;
+                    nHash = (int)this.m_securityInfo.dwHash;
                 }
-                return (SecureHashAlgorithm)num;
+                return (SecureHashAlgorithm)nHash;
             }
         }
 
@@ -1370,12 +1370,12 @@ namespace SocketTools
         {
             get
             {
-                int num = 0;
+                int nKeyExchange = 0;
                 if (this.m_hClient != (IntPtr)(-1))
                 {
-                    num = (int)this.m_securityInfo.dwKeyExchange;
+                    nKeyExchange = (int)this.m_securityInfo.dwKeyExchange;
                 }
-                return (SecureKeyAlgorithm)num;
+                return (SecureKeyAlgorithm)nKeyExchange;
             }
         }
 
@@ -1430,12 +1430,12 @@ namespace SocketTools
         {
             get
             {
-                int num = 0;
+                int nStatus = 0;
                 if (this.m_hClient != (IntPtr)(-1))
                 {
-                    num = HttpGetStatus(this.m_hClient);
+                    nStatus = HttpGetStatus(this.m_hClient);
                 }
-                return (HttpStatus)num;
+                return (HttpStatus)nStatus;
             }
         }
 
