@@ -241,7 +241,7 @@ namespace SocketTools
 				// throws.
 				if (nResult == 0 || lpUrl == IntPtr.Zero)
 				{
-					RaiseError(2147755806u);
+					RaiseError(LibraryError.InvalidParameter);
 					return;
 				}
 
@@ -546,8 +546,8 @@ namespace SocketTools
 
 			// A code reported with no client session is replaced by a more specific code for the
 			// missing handle.
-			if (m_dwLastError == 2147755830u && m_hClient == (IntPtr)(-1))
-				m_dwLastError = 2147755849u;
+			if (m_dwLastError == LibraryError.InvalidHandle && m_hClient == (IntPtr)(-1))
+				m_dwLastError = LibraryError.NotConnected;
 
 			if (bFireEvent && m_dwLastError != 0)
 			{
@@ -555,11 +555,11 @@ namespace SocketTools
 				// event.
 				switch(m_dwLastError)
 				{
-					case 2147755796u:
+					case LibraryError.OperationCanceled:
 						Fire_OnCancel();
 						break;
 
-					case 2147755852u:
+					case LibraryError.OperationTimeout:
 						Fire_OnTimeout();
 						break;
 
@@ -843,8 +843,8 @@ namespace SocketTools
 					uint dwError = HttpGetTaskError((uint)nTaskId);
 					// Only tasks reporting one of these two status codes are kept, and all others
 					// are dropped from the list.
-					if (dwError == 2147758191u ||
-						dwError == 2147758193u)
+					if (dwError == LibraryError.TaskActive ||
+						dwError == LibraryError.TaskSuspended)
 					{
 						arrTasks[nTasks++] = (uint)nTaskId;
 					}

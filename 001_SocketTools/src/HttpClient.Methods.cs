@@ -444,7 +444,7 @@ namespace SocketTools
 			// later calls reconnect instead of using a dead handle.
 			if (HttpIsConnected(m_hClient) == 0) Disconnect();
 
-			if (nSize > 2147483647L)
+			if (nSize > int.MaxValue)
 				throw new OverflowException("File size exceeds maximum value of a signed integer");
 
 			fileSize = (int)nSize;
@@ -1319,7 +1319,7 @@ namespace SocketTools
 		{
 			if (length < 1 || length > buffer.Length)
 			{
-				Error(0x8004271E);
+				Error(LibraryError.InvalidParameter);
 				return -1;
 			}
 
@@ -1342,7 +1342,7 @@ namespace SocketTools
 		{
 			if (length < 1)
 			{
-				Error(0x8004271E);
+				Error(LibraryError.InvalidParameter);
 				return -1;
 			}
 

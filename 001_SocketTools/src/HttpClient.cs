@@ -1226,7 +1226,7 @@ namespace SocketTools
                     // leaves the port unchanged.
                     if (value < 0 || value > 0xffff)
                     {
-                        this.RaiseError(0x80042EE6);
+                        this.RaiseError(LibraryError.InvalidServicePort);
                     }
                     else
                     {
@@ -1235,7 +1235,7 @@ namespace SocketTools
                 }
                 else
                 {
-                    this.RaiseError(0x80042748);
+                    this.RaiseError(LibraryError.AlreadyConnected);
                 }
             }
         }
@@ -1335,7 +1335,7 @@ namespace SocketTools
                 }
                 else if (this.m_bSecure != value)
                 {
-                    this.RaiseError(0x80042748);
+                    this.RaiseError(LibraryError.AlreadyConnected);
                 }
             }
         }
@@ -1404,7 +1404,7 @@ namespace SocketTools
                 // 0x80042748 and keeps the old setting.
                 if (this.m_hClient != (IntPtr)(-1))
                 {
-                    this.RaiseError(0x80042748);
+                    this.RaiseError(LibraryError.AlreadyConnected);
                 }
                 else
                 {
