@@ -255,12 +255,12 @@ namespace SocketTools
 					m_bSecure = true;
 					// Option bit 4096 is kept in step with the scheme so later connections use or
 					// drop the secure option.
-					m_dwOptions |= 4096u;
+					m_dwOptions |= (uint)HttpOptions.optionSecure;
 				}
 				else
 				{
 					m_bSecure = false;
-					m_dwOptions &= ~4096u;
+					m_dwOptions &= ~(uint)HttpOptions.optionSecure;
 				}
 
 				if (url.lpszHostName != IntPtr.Zero)

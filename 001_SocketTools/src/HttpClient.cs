@@ -382,7 +382,7 @@ namespace SocketTools
                 // m_dwOptions unchanged.
                 if (!this.m_bAutoRedirect)
                 {
-                    this.m_dwOptions &= 0xfffffffb;
+                    this.m_dwOptions &= ~(uint)HttpOptions.optionRedirect;
                 }
             }
         }
@@ -942,7 +942,7 @@ namespace SocketTools
                     // Disabling keep-alive also clears option bit 0x2, which Options maps to
                     // m_bKeepAlive; enabling it does not set that bit. The native option is pushed
                     // only when a client exists.
-                    this.m_dwOptions &= 0xfffffffd;
+                    this.m_dwOptions &= ~(uint)HttpOptions.optionKeepAlive;
                 }
                 if (this.m_hClient != (IntPtr)(-1))
                 {
@@ -1081,9 +1081,9 @@ namespace SocketTools
                 // threading model. Assigning Options overwrites all of those flags at once, so a
                 // later individual setter is what decides the final value.
                 this.m_dwOptions = (uint)value;
-                this.m_bAutoRedirect = (this.m_dwOptions & 4) != 0;
-                this.m_bKeepAlive = (this.m_dwOptions & 2) != 0;
-                this.m_bSecure = (this.m_dwOptions & 0x1000) != 0;
+                this.m_bAutoRedirect = (this.m_dwOptions & (uint)HttpOptions.optionRedirect) != 0;
+                this.m_bKeepAlive = (this.m_dwOptions & (uint)HttpOptions.optionKeepAlive) != 0;
+                this.m_bSecure = (this.m_dwOptions & (uint)HttpOptions.optionSecure) != 0;
                 if ((this.m_dwOptions & HttpClient.httpOptionFreeThread) == 0)
                 {
                     this.m_threadModel = ThreadingModel.modelSingleThread;
@@ -1391,7 +1391,7 @@ namespace SocketTools
                     // otherwise zero.
                     dwProtocol = this.m_securityInfo.dwProtocol;
                 }
-                else if ((this.m_dwOptions & 0x1000) != 0)
+                else if ((this.m_dwOptions & (uint)HttpOptions.optionSecure) != 0)
                 {
                     dwProtocol = this.m_dwSecureProtocol;
                 }
@@ -1414,12 +1414,12 @@ namespace SocketTools
                     // protocolNone.
                     if (value == SecurityProtocols.protocolNone)
                     {
-                        this.m_dwOptions &= 0xffffefff;
+                        this.m_dwOptions &= ~(uint)HttpOptions.optionSecure;
                         this.m_bSecure = false;
                     }
                     else
                     {
-                        this.m_dwOptions |= 0x1000;
+                        this.m_dwOptions |= (uint)HttpOptions.optionSecure;
                         this.m_bSecure = true;
                     }
                 }
@@ -1459,7 +1459,7 @@ namespace SocketTools
                 {
                     case ThreadingModel.modelSingleThread:
                         // This mask clears only bit 0x80000 of the options.
-                        this.m_dwOptions &= 0xfff7ffff;
+                        this.m_dwOptions &= ~HttpClient.httpOptionFreeThread;
                         return;
 
                     case ThreadingModel.modelFreeThread:
