@@ -8,8 +8,8 @@ using System.Windows.Forms;
 namespace SocketTools
 {
     /// <summary>
-    /// The fields, constants, helpers and native imports that the other HttpClient files use and
-    /// no file held, written from their call sites.
+    /// HttpClient's option and event constants, its remaining fields and event delegates, the
+    /// connection and native-string helpers, and the native imports.
     /// </summary>
     public partial class HttpClient
     {

@@ -4,8 +4,8 @@ using System.Runtime.InteropServices;
 namespace SocketTools
 {
     /// <summary>
-    /// The nested types that the other HttpClient files use and no file held, written from their
-    /// call sites.
+    /// HttpClient's nested types: error codes, option enums, the cookie, URL, transfer-status and
+    /// address structures, the event delegates and argument classes, and the cookie indexers.
     /// </summary>
     public partial class HttpClient
     {
