@@ -454,7 +454,7 @@ namespace SocketTools
 
             ThreadModelAttribute modelAttribute = (ThreadModelAttribute)Attribute.GetCustomAttribute(assembly, typeof(ThreadModelAttribute));
             if (modelAttribute != null)
-                m_threadModel = (ThreadingModel)modelAttribute.ThreadModel;
+                m_threadModel = modelAttribute.ThreadModel;
 
             // The free-threaded model sets an option flag that is applied to later sessions.
             if (m_threadModel == ThreadingModel.modelFreeThread)

@@ -25,7 +25,7 @@ namespace SocketTools
                     value2 = eventHandler;
                     // CompareExchange compares by reference, so the comparand must be the exact
                     // instance read at the top of this pass.
-                    eventHandler = Interlocked.CompareExchange<EventHandler>(ref this.m_delegateCancel, (EventHandler) value2 + value, value2);
+                    eventHandler = Interlocked.CompareExchange<EventHandler>(ref this.m_delegateCancel, value2 + value, value2);
                 }
                 while (eventHandler != value2);
             }
@@ -37,7 +37,7 @@ namespace SocketTools
                 do
                 {
                     value2 = eventHandler;
-                    eventHandler = Interlocked.CompareExchange<EventHandler>(ref this.m_delegateCancel, (EventHandler) value2 - value, value2);
+                    eventHandler = Interlocked.CompareExchange<EventHandler>(ref this.m_delegateCancel, value2 - value, value2);
                 }
                 while (eventHandler != value2);
             }
@@ -79,7 +79,7 @@ namespace SocketTools
                 do
                 {
                     value2 = eventHandler;
-                    eventHandler = Interlocked.CompareExchange<EventHandler>(ref this.m_delegateConnect, (EventHandler) value2 + value, value2);
+                    eventHandler = Interlocked.CompareExchange<EventHandler>(ref this.m_delegateConnect, value2 + value, value2);
                 }
                 while (eventHandler != value2);
             }
@@ -91,7 +91,7 @@ namespace SocketTools
                 do
                 {
                     value2 = eventHandler;
-                    eventHandler = Interlocked.CompareExchange<EventHandler>(ref this.m_delegateConnect, (EventHandler) value2 - value, value2);
+                    eventHandler = Interlocked.CompareExchange<EventHandler>(ref this.m_delegateConnect, value2 - value, value2);
                 }
                 while (eventHandler != value2);
             }
@@ -106,7 +106,7 @@ namespace SocketTools
                 do
                 {
                     value2 = eventHandler;
-                    eventHandler = Interlocked.CompareExchange<EventHandler>(ref this.m_delegateDisconnect, (EventHandler) value2 + value, value2);
+                    eventHandler = Interlocked.CompareExchange<EventHandler>(ref this.m_delegateDisconnect, value2 + value, value2);
                 }
                 while (eventHandler != value2);
             }
@@ -118,7 +118,7 @@ namespace SocketTools
                 do
                 {
                     value2 = eventHandler;
-                    eventHandler = Interlocked.CompareExchange<EventHandler>(ref this.m_delegateDisconnect, (EventHandler) value2 - value, value2);
+                    eventHandler = Interlocked.CompareExchange<EventHandler>(ref this.m_delegateDisconnect, value2 - value, value2);
                 }
                 while (eventHandler != value2);
             }
@@ -187,7 +187,7 @@ namespace SocketTools
                 do
                 {
                     value2 = eventHandler;
-                    eventHandler = Interlocked.CompareExchange<EventHandler>(ref this.m_delegateRead, (EventHandler) value2 + value, value2);
+                    eventHandler = Interlocked.CompareExchange<EventHandler>(ref this.m_delegateRead, value2 + value, value2);
                 }
                 while (eventHandler != value2);
             }
@@ -199,7 +199,7 @@ namespace SocketTools
                 do
                 {
                     value2 = eventHandler;
-                    eventHandler = Interlocked.CompareExchange<EventHandler>(ref this.m_delegateRead, (EventHandler) value2 - value, value2);
+                    eventHandler = Interlocked.CompareExchange<EventHandler>(ref this.m_delegateRead, value2 - value, value2);
                 }
                 while (eventHandler != value2);
             }
@@ -322,7 +322,7 @@ namespace SocketTools
                 do
                 {
                     value2 = eventHandler;
-                    eventHandler = Interlocked.CompareExchange<EventHandler>(ref this.m_delegateTimeout, (EventHandler) value2 + value, value2);
+                    eventHandler = Interlocked.CompareExchange<EventHandler>(ref this.m_delegateTimeout, value2 + value, value2);
                 }
                 while (eventHandler != value2);
             }
@@ -334,7 +334,7 @@ namespace SocketTools
                 do
                 {
                     value2 = eventHandler;
-                    eventHandler = Interlocked.CompareExchange<EventHandler>(ref this.m_delegateTimeout, (EventHandler) value2 - value, value2);
+                    eventHandler = Interlocked.CompareExchange<EventHandler>(ref this.m_delegateTimeout, value2 - value, value2);
                 }
                 while (eventHandler != value2);
             }
@@ -349,7 +349,7 @@ namespace SocketTools
                 do
                 {
                     value2 = eventHandler;
-                    eventHandler = Interlocked.CompareExchange<EventHandler>(ref this.m_delegateWrite, (EventHandler) value2 + value, value2);
+                    eventHandler = Interlocked.CompareExchange<EventHandler>(ref this.m_delegateWrite, value2 + value, value2);
                 }
                 while (eventHandler != value2);
             }
@@ -361,7 +361,7 @@ namespace SocketTools
                 do
                 {
                     value2 = eventHandler;
-                    eventHandler = Interlocked.CompareExchange<EventHandler>(ref this.m_delegateWrite, (EventHandler) value2 - value, value2);
+                    eventHandler = Interlocked.CompareExchange<EventHandler>(ref this.m_delegateWrite, value2 - value, value2);
                 }
                 while (eventHandler != value2);
             }
