@@ -206,9 +206,9 @@ namespace debugg
 		private void button1_Click(object sender, EventArgs e)
 		{
 			label4.Text = string.Empty;
-			string text = textBox1.Text;
+			string dataPath = textBox1.Text;
 			int resultCode;
-			if (string.IsNullOrEmpty(text))
+			if (string.IsNullOrEmpty(dataPath))
 			{
 				setResult("路径为空");
 				return;
@@ -217,7 +217,7 @@ namespace debugg
 			string isInit = "0";
 			// A name ending in one of these suffixes sends version "1"; any other name, including
 			// a plain ".dat", sends "0".
-			if (text.EndsWith("_UKey.dat") || text.EndsWith("_V5.dat") || text.EndsWith("_V3.dat") || text.EndsWith("_V2.dat"))
+			if (dataPath.EndsWith("_UKey.dat") || dataPath.EndsWith("_V5.dat") || dataPath.EndsWith("_V3.dat") || dataPath.EndsWith("_V2.dat"))
 			{
 				version = "1";
 			}
@@ -227,26 +227,25 @@ namespace debugg
 			}
 			// Only backslash separates segments, so a path written with forward slashes yields no
 			// ".dat" segment and deviceNo stays empty.
-			string[] array = text.Split(new char[1] { '\\' });
+			string[] segments = dataPath.Split('\\');
 			string deviceNo = "";
-			string[] array2 = array;
-			foreach (string text2 in array2)
+			foreach (string segment in segments)
 			{
 				// The first segment ending in ".dat" wins; e.g. "D:\\data\\123456_V5.dat" gives
 				// deviceNo "123456".
-				if (!string.IsNullOrEmpty(text2) && text2.EndsWith(".dat"))
+				if (!string.IsNullOrEmpty(segment) && segment.EndsWith(".dat"))
 				{
 					// Each suffix is removed wherever it occurs, not only at the end, so
 					// "A_V2B_V3.dat" becomes "AB".
-					deviceNo = text2.Replace("_UKey", "").Replace("_V5", "").Replace("_V3", "").Replace("_V2", "")
+					deviceNo = segment.Replace("_UKey", "").Replace("_V5", "").Replace("_V3", "").Replace("_V2", "")
 						.Replace(".dat", "");
 					break;
 				}
 			}
-			// When the call throws, resultCode is 0 and arg holds the exception message, so "0:
+			// When the call throws, resultCode is 0 and message holds the exception message, so "0:
 			// ..." shows a failure, not a device result.
-			string arg = BaiwangBuild.buildBw(text, version, isInit, deviceNo, out resultCode);
-			setResult(string.Format("{0}: {1}", resultCode, arg));
+			string message = BaiwangBuild.buildBw(dataPath, version, isInit, deviceNo, out resultCode);
+			setResult(string.Format("{0}: {1}", resultCode, message));
 		}
 		private string getTime()
 		{
