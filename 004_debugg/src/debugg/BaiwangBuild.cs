@@ -14,15 +14,15 @@ namespace debugg
         public static extern bool FreeLibrary(int hModule);
         [DllImport("Kernel32.dll")]
         public static extern IntPtr GetProcAddress(int hModule, string lpProcName);
-        public static string buildBw(string path, string version,string isInit ,string deviceNo,out int i) {
+        public static string buildBw(string path, string version,string isInit ,string deviceNo,out int resultCode) {
             // The library is loaded relative to the current working directory, so the call depends
             // on where the process was started.
             int hModule = LoadLibrary(".\\RZ_InterFace.dll");
-            IntPtr zs = GetProcAddress(hModule, "BaseLinkFunc");
-            String b ="";
+            IntPtr procAddress = GetProcAddress(hModule, "BaseLinkFunc");
+            String result ="";
             try
             {
-                var BaseLinkFunc = (BaseLinkFunc)Marshal.GetDelegateForFunctionPointer(zs, typeof(BaseLinkFunc));
+                var baseLinkFunc = (BaseLinkFunc)Marshal.GetDelegateForFunctionPointer(procAddress, typeof(BaseLinkFunc));
                 System.Text.StringBuilder out1 = new System.Text.StringBuilder(500);
                 System.Text.StringBuilder out2 = new System.Text.StringBuilder(500);
                 System.Text.StringBuilder out3 = new System.Text.StringBuilder(500);
@@ -30,7 +30,7 @@ namespace debugg
                 {
                     // Arguments go across as NUL-terminated strings, and unused slots are passed as
                     // null; the library writes into the three buffers and only out2 is read back.
-                    i = BaseLinkFunc(0, "BWJM", path, version, isInit, deviceNo, null, null, null, null, null, out1, out2, out3);
+                    resultCode = baseLinkFunc(0, "BWJM", path, version, isInit, deviceNo, null, null, null, null, null, out1, out2, out3);
 
                 }
                 catch (SEHException ex)
@@ -42,12 +42,12 @@ namespace debugg
                     throw ex;
                 }
                 // out2 holds the text the library wrote into it.
-                b = out2 + "";
+                result = out2.ToString();
             }
             catch (Exception e)
             {
                 // Any failure is reported as code 0 with the exception text as the result string.
-                i = 0;
+                resultCode = 0;
                 return e.Message;
             }
             finally
@@ -55,7 +55,7 @@ namespace debugg
                 // The library is unloaded after every call, so each call loads it afresh.
                 FreeLibrary(hModule);
             }
-            return b;
+            return result;
         }
 
     }
