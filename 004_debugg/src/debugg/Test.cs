@@ -44,7 +44,6 @@ namespace debugg
 			sqlXXFP.Append(" select 1,"+orgColumns);
 			sqlXXFP.Append(" from sk_db.XXFP where 1=1 ");
 			sqlXXFP.Append(" and KPRQ >= @startDate and KPRQ <= @endDate;");
-			sqlXXFP.Append("");
 			sqlXXFP.Append(" DETACH DATABASE 'sk_db';");
 
 			destColumns = "FPZL,FPDM,FPHM,FPMXXH,XSDJBH,FPHXZ,JE,SLV,SE,SPMC,SPSM,GGXH,JLDW,SL,DJ,HSJBZ,SPBH,DJMXXH,MXXH,MXYH,FLBM,XSYH,YHSM,LSLVBS";
@@ -101,15 +100,14 @@ namespace debugg
 			Console.WriteLine("最小开票日期：" + fpRQ);
 			List<string> sqlLimits = getDates(FPDataCount, fpRQ, fpSJ);
 			int count = 0;
-			string attchDb = string.Format("ATTACH DATABASE '{0}' as sk_db key '" + DB_password + "';", path.Replace("'", "''"));
 			Console.WriteLine("开始时间：{0}", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
 			// Each entry is "start_end"; the same parameter table is refilled per batch and the
 			// affected-row totals are summed.
 			foreach (string str in sqlLimits)
 			{
 				String[] rqsj = str.Split('_');
-				string startDate = rqsj[0].ToString();
-				string endDate = rqsj[1].ToString();
+				string startDate = rqsj[0];
+				string endDate = rqsj[1];
 				selectParams.Clear();
 				selectParams.Add("startDate", startDate);
 				selectParams.Add("endDate", endDate);
@@ -147,7 +145,6 @@ namespace debugg
 			sqlXXFP.Append(" select 1,"+orgColumns);
 			sqlXXFP.Append(" from sk_db.XXFP where 1=1 ");
 			sqlXXFP.Append(" and KPRQ >= @startDate and KPRQ <= @endDate;");
-			sqlXXFP.Append("");
 			 string destColumns2="FPZL,FPDM,FPHM,FPMXXH,XSDJBH,FPHXZ,JE,SLV,SE,SPMC,SPSM,GGXH,JLDW,SL,DJ,HSJBZ,SPBH,DJMXXH,MXXH,MXYH,FLBM,XSYH,YHSM,LSLVBS";
 			string orgColumns2="a.FPZL,a.FPDM,AddPrefixFun(a.FPHM) as FPHM,a.FPMXXH,a.XSDJBH,a.FPHXZ,a.JE,a.SLV,a.SE,a.SPMC,a.SPSM,a.GGXH,a.JLDW,a.SL,a.DJ,a.HSJBZ,a.SPBH,a.DJMXXH,a.MXXH,a.MXYH,a.FLBM,a.XSYH,a.YHSM,a.LSLVBS";
 			StringBuilder sqlXXFP_XHQD =new StringBuilder();  
@@ -192,13 +189,12 @@ namespace debugg
 			Console.WriteLine("最小开票日期："+fpRQ);
 			List<string> sqlLimits = getDates(FPDataCount,fpRQ,fpSJ);
 			int count=0;
-			attchDb =string.Format("ATTACH DATABASE '{0}' as sk_db key '"+ DB_password + "';", path.Replace("'", "''"));
 			Console.WriteLine("开始时间：{0}",DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
 			// Batches run in order; count accumulates the rows affected across all of them.
 			foreach(string str in sqlLimits){
 				String[] rqsj=str.Split('_');
-				string startDate=rqsj[0].ToString();
-				string endDate=rqsj[1].ToString();
+				string startDate=rqsj[0];
+				string endDate=rqsj[1];
 				selectParams.Clear();
 				selectParams.Add("startDate", startDate);
 				selectParams.Add("endDate", endDate);
@@ -248,21 +244,19 @@ namespace debugg
 		/// </summary>
 		private static List<string> getDates(int count,String startDate,String endDate){
 			List<string> list=new List<string>();
-			int xz=3000;
+			int batchSize=3000;
 			DateTime start= Convert.ToDateTime(startDate);
 			DateTime end=Convert.ToDateTime(endDate);
 			// The unit is months: 2014-01 to 2020-11 gives 6*12 + 10 = 82.
-			int yni=end.Year-start.Year;
-			int yns=(end.Year-start.Year)*12+(end.Month-start.Month);
-			int number=count/xz;
+			int months=(end.Year-start.Year)*12+(end.Month-start.Month);
+			int number=count/batchSize;
 			if (number < 1) number = 1;
 			// The step is whole months per batch. With count 9000 there are 3 batches, so m = 82/3
 			// = 27.
-			int m=yns/number;
+			int m=months/number;
 			// At least one month a step: with more batches than months m would be 0, every range
 			// would end on the first day and the rest would not be copied.
 			if (m < 1) m = 1;
-			DateTime result=Convert.ToDateTime(startDate);
 			for ( int i=1;i<=number;i++)
 			{					
 				Console.WriteLine(startDate);
