@@ -94,11 +94,11 @@ namespace debugg
                 using (cmd)
                 {
                     conn.Open();
-                    using (SQLiteDataReader sqLiteDataReader = cmd.ExecuteReader())
-                    while (sqLiteDataReader.Read())
+                    using (SQLiteDataReader reader = cmd.ExecuteReader())
+                    while (reader.Read())
                     {
                         Hashtable temp = new Hashtable();
-                        for (int i = 0; i < sqLiteDataReader.FieldCount; i++)
+                        for (int i = 0; i < reader.FieldCount; i++)
                         {
                             String key = null;
                             // A repeated column name, such as the same column taken from two
@@ -106,12 +106,12 @@ namespace debugg
                             // value and only prints the repeated one, so the row is still added.
                             try
                             {
-                                key = sqLiteDataReader.GetName(i);
-                                temp.Add(key, sqLiteDataReader[key]);
+                                key = reader.GetName(i);
+                                temp.Add(key, reader[key]);
                             }
                             catch 
                             {
-                                Console.WriteLine(key + "：" + sqLiteDataReader[key]);
+                                Console.WriteLine(key + "：" + reader[key]);
                             }
 
                         }
@@ -174,18 +174,18 @@ namespace debugg
                 using (cmd)
                 {
                     conn.Open();
-                    using (SQLiteDataReader sqLiteDataReader = cmd.ExecuteReader())
+                    using (SQLiteDataReader reader = cmd.ExecuteReader())
                     // Only one row is expected. On a second row, the first Add throws on the
                     // repeated column name, the outer catch ends the read, and the first row's
                     // values are what is returned.
-                    while (sqLiteDataReader.Read())
+                    while (reader.Read())
                     {
-                        for (int i = 0; i < sqLiteDataReader.FieldCount; i++)
+                        for (int i = 0; i < reader.FieldCount; i++)
                         {
-                            String key = sqLiteDataReader.GetName(i);
+                            String key = reader.GetName(i);
                             if (key != null)
                             {
-                                result.Add(key, sqLiteDataReader[key]);
+                                result.Add(key, reader[key]);
                             }
                         }
                     }
@@ -251,8 +251,7 @@ namespace debugg
                     using (conn)
                     {
                         conn.Open();
-                        int resultRows = cmd.ExecuteNonQuery();
-                        return resultRows;
+                        return cmd.ExecuteNonQuery();
                     }
                 }
                 catch (Exception e)
@@ -287,9 +286,9 @@ namespace debugg
 
                     conn = new SQLiteConnection(ds);
 
-                    SQLiteCommand ic = new SQLiteCommand();
-                    ic.Connection = conn;
-                    ic.CommandText = sql;
+                    SQLiteCommand cmd = new SQLiteCommand();
+                    cmd.Connection = conn;
+                    cmd.CommandText = sql;
                     // An empty list never opens the connection and returns 0. A null list throws
                     // inside the try, which returns -1.
                     if (paramList.Count > 0)
@@ -307,12 +306,12 @@ namespace debugg
                                 {
                                     //设置参数
                                     Hashtable temp = paramList[i];
-                                    ic.Parameters.Clear();
+                                    cmd.Parameters.Clear();
                                     foreach (String key in temp.Keys)
                                     {
-                                        ic.Parameters.AddWithValue(key, temp[key]);
+                                        cmd.Parameters.AddWithValue(key, temp[key]);
                                     }
-                                    int rows = ic.ExecuteNonQuery();
+                                    int rows = cmd.ExecuteNonQuery();
                                     // This counts statements that changed at least one row, not
                                     // rows changed. For example, with 3 parameter rows where the
                                     // second matches nothing, the result is 2.
@@ -362,8 +361,7 @@ namespace debugg
                 }
                 SQLiteDataAdapter sda = new SQLiteDataAdapter(cmd);
                 sda.Fill(ds1);
-                DataTable dt = ds1.Tables[0];
-                return dt;
+                return ds1.Tables[0];
             }
         }
 
@@ -378,8 +376,7 @@ namespace debugg
                     SQLiteCommand cmd = new SQLiteCommand(sql, conn);
                     SQLiteDataAdapter sda = new SQLiteDataAdapter(cmd);
                     sda.Fill(ds1);
-                    DataTable dt = ds1.Tables[0];
-                    return dt;
+                    return ds1.Tables[0];
                 }
             }
             catch (Exception ex)
