@@ -196,14 +196,14 @@ namespace EvmeRix.cs
             List<string> list = new List<string>();
             DirectoryInfo folder = new DirectoryInfo(installPath);
             string taxCard = null;
-            Regex tcR = new Regex(@"^[0-9]");
+            Regex startsWithDigit = new Regex(@"^[0-9]");
             foreach (DirectoryInfo d in folder.GetDirectories())
             {
                 // Only subfolders whose name begins with a digit and is at least 15 characters
                 // long count as tax numbers; any other folder is skipped.
-                if (tcR.IsMatch(d.Name.ToString()) && d.Name.ToString().Length >= 15)
+                if (startsWithDigit.IsMatch(d.Name) && d.Name.Length >= 15)
                 {
-                    taxCard = d.Name.ToString();//找出当前已安装的设备税号
+                    taxCard = d.Name;//找出当前已安装的设备税号
                 }
                 else
                 {
@@ -236,12 +236,12 @@ namespace EvmeRix.cs
             DirectoryInfo folder = new DirectoryInfo(installPath);
             string taxCard = null;
 
-            Regex tcR = new Regex(@"^[0-9]");
+            Regex startsWithDigit = new Regex(@"^[0-9]");
             foreach (DirectoryInfo d in folder.GetDirectories())
             {
-                if (tcR.IsMatch(d.Name.ToString()) && d.Name.ToString().Length >= 15)
+                if (startsWithDigit.IsMatch(d.Name) && d.Name.Length >= 15)
                 {
-                    taxCard = d.Name.ToString();//找出当前已安装的设备税号
+                    taxCard = d.Name;//找出当前已安装的设备税号
                 }
                 else
                 {
@@ -398,19 +398,19 @@ namespace EvmeRix.cs
             }
 
             // "//" inside a Windows path still resolves to the same folder.
-            DirectoryInfo TheFolder = new DirectoryInfo(installPath + "//" + taxNo);
+            DirectoryInfo folder = new DirectoryInfo(installPath + "//" + taxNo);
             Regex re = new Regex(@"^[0-9]+$");
 
             //遍历文件
-            var d = TheFolder.GetFiles("*.dat");
-            if (d != null && d.Count() > 0)
+            var files = folder.GetFiles("*.dat");
+            if (files != null && files.Count() > 0)
             {
                 // Newest files come first, so a device listed more than once is reported in order
                 // of its latest file.
-                Array.Sort(d, new FIleLastTimeComparer());// 对文件进行时间排序
+                Array.Sort(files, new FIleLastTimeComparer());// 对文件进行时间排序
             }
 
-            foreach (FileInfo file in d)
+            foreach (FileInfo file in files)
             {
                 string deviceNo = file.Name.Replace(".dat", "");
                 // For "123_V3.dat" the split gives ["123","V3"], so deviceNo becomes "123"; only
@@ -451,17 +451,17 @@ namespace EvmeRix.cs
                 return null;
             }
 
-            DirectoryInfo TheFolder = new DirectoryInfo(installPath + "//" + taxNo);
+            DirectoryInfo folder = new DirectoryInfo(installPath + "//" + taxNo);
             Regex re = new Regex(@"^[0-9]+$");
 
             //遍历文件
-            var d = TheFolder.GetFiles("*.dat");
-            if (d != null && d.Count() > 0)
+            var files = folder.GetFiles("*.dat");
+            if (files != null && files.Count() > 0)
             {
-                Array.Sort(d, new FIleLastTimeComparer());// 对文件进行时间排序
+                Array.Sort(files, new FIleLastTimeComparer());// 对文件进行时间排序
             }
 
-            foreach (FileInfo file in d)
+            foreach (FileInfo file in files)
             {
                 string deviceNo = file.Name.Replace(".dat", "");
                 string[] deviceArr = deviceNo.Split(new char[] { '_' }, StringSplitOptions.RemoveEmptyEntries);
@@ -520,7 +520,7 @@ namespace EvmeRix.cs
 
         public static bool checkNETFrameworkVersion()
         {
-            bool flag = true;
+            bool installed = true;
 
             // Reads the 32-bit registry view; a missing v4\Full key is the only thing tested, not
             // the exact version.
@@ -530,10 +530,10 @@ namespace EvmeRix.cs
                 if (regKey == null)
                 {
                     MessageBox.Show("缺少.NET4运行环境");
-                    flag = false;
+                    installed = false;
                 }
             }
-            return flag;
+            return installed;
         }
 
 
@@ -564,16 +564,16 @@ namespace EvmeRix.cs
             if (folder != null)
             {
                 //遍历文件
-                var d = folder.GetFiles("*.dat");
+                var files = folder.GetFiles("*.dat");
                 Regex re = new Regex(@"^[0-9]+$");
                 Regex re2 = new Regex(@"^[0-9]");
 
-                if (d != null && d.Count() > 0)
+                if (files != null && files.Count() > 0)
                 {
-                    Array.Sort(d, new FIleLastTimeComparer());// 对文件进行时间排序
+                    Array.Sort(files, new FIleLastTimeComparer());// 对文件进行时间排序
                 }
 
-                foreach (FileInfo file in d)
+                foreach (FileInfo file in files)
                 {
                     string str = file.Name.Replace(".dat", "");
 
@@ -623,17 +623,17 @@ namespace EvmeRix.cs
         /// <summary>
         /// 判断是否为新版百望开票软件
         /// </summary>
-        /// <param name="ds"></param>
+        /// <param name="fileName"></param>
         /// <returns></returns>
-        public static bool checkBWIsNew(string ds)
+        public static bool checkBWIsNew(string fileName)
         {
 
-            bool flag = false;
-            if (!string.IsNullOrEmpty(ds))
+            bool isNew = false;
+            if (!string.IsNullOrEmpty(fileName))
             {
-                ds = ds.Replace(".dat", "");
+                fileName = fileName.Replace(".dat", "");
                 // Without an underscore the name has no suffix and counts as the old format.
-                int idx = ds.LastIndexOf("_");
+                int idx = fileName.LastIndexOf("_");
                 if (idx < 0)
                 {
                     return false;
@@ -641,7 +641,7 @@ namespace EvmeRix.cs
                 //获取开票机号
                 string deviceNo = new UninstallMsg.ConfigUtil().Read("设置", "开票机号", "");
 
-                string suffix = ds.Substring(idx + 1, ds.Length - (idx + 1));
+                string suffix = fileName.Substring(idx + 1, fileName.Length - (idx + 1));
                 if (string.IsNullOrEmpty(deviceNo) || string.IsNullOrEmpty(suffix))
                 {
                     return false;
@@ -650,10 +650,10 @@ namespace EvmeRix.cs
                 // configured device number, e.g. "123_V3" against device "123".
                 if (!suffix.Equals(deviceNo))
                 {
-                    flag = true;
+                    isNew = true;
                 }
             }
-            return flag;
+            return isNew;
         }
 
         /// <summary>
@@ -671,16 +671,16 @@ namespace EvmeRix.cs
                                         .OpenSubKey("Internet Settings", true);
 
 
-                string s1 = regKey.GetValue("CertificateRevocation").ToString();
-                if (!"1".Equals(s1))
+                string revocation = regKey.GetValue("CertificateRevocation").ToString();
+                if (!"1".Equals(revocation))
                 {
                     // Turns on the certificate revocation check when it is off.
                     regKey.SetValue("CertificateRevocation", 1, RegistryValueKind.DWord);
                 }
 
 
-                string s2 = regKey.GetValue("SecureProtocols").ToString();
-                if (!"2688".Equals(s2))
+                string protocols = regKey.GetValue("SecureProtocols").ToString();
+                if (!"2688".Equals(protocols))
                 {
                     // 2688 (0xA80) is TLS 1.0, 1.1 and 1.2, without SSL 3.0. The value is compared
                     // as its decimal string, so "2688" must match exactly for the write to be skipped.
