@@ -25,11 +25,11 @@ namespace EvmeRix
 
         public static string GetAllUsersDesktopFolderPath()
         {
-            System.Text.StringBuilder m_mydoc = new System.Text.StringBuilder(MAX_PATH);
+            System.Text.StringBuilder path = new System.Text.StringBuilder(MAX_PATH);
             // The return code is not checked; on failure the builder stays empty and an empty path
             // is returned.
-            SHGetFolderPath(IntPtr.Zero, CSIDL_COMMON_DESKTOPDIRECTORY, System.IntPtr.Zero, 0, m_mydoc);
-            return m_mydoc.ToString();
+            SHGetFolderPath(IntPtr.Zero, CSIDL_COMMON_DESKTOPDIRECTORY, System.IntPtr.Zero, 0, path);
+            return path.ToString();
         }
 
         public static string getPathByLinkName(string linkName)
@@ -43,13 +43,12 @@ namespace EvmeRix
             
             // Both GetFiles calls throw if their folder does not exist, which fails the whole
             // lookup.
-            string[] directories = System.IO.Directory.GetDirectories(deskTopPath);//目录下的文件夹
-            string[] files1 = System.IO.Directory.GetFiles(deskTopPath, "*.lnk");//目录下的所有文件
-            string[] files2 = System.IO.Directory.GetFiles(deskTopAllUsersPath, "*.lnk");//目录下的所有文件
+            string[] userLinks = System.IO.Directory.GetFiles(deskTopPath, "*.lnk");//目录下的所有文件
+            string[] allUsersLinks = System.IO.Directory.GetFiles(deskTopAllUsersPath, "*.lnk");//目录下的所有文件
 
-            if (files1 != null && files1.Length > 0)
+            if (userLinks != null && userLinks.Length > 0)
             {
-                foreach (string file in files1)
+                foreach (string file in userLinks)
                 {
                     string TargetPath = "";
                     //通过WshShell的CreateShortcut方法得到shortcut对象
@@ -73,11 +72,11 @@ namespace EvmeRix
                 }
             }
 
-            // The null test is on files1, but GetFiles never returns null, so only the length of
-            // files2 matters.
-            if (files1 != null && files2.Length > 0)
+            // The null test is on userLinks, but GetFiles never returns null, so only the length of
+            // allUsersLinks matters.
+            if (userLinks != null && allUsersLinks.Length > 0)
             {
-                foreach (string file in files2)
+                foreach (string file in allUsersLinks)
                 {
                     string TargetPath = "";
                     //通过WshShell的CreateShortcut方法得到shortcut对象

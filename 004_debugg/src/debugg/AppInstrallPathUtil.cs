@@ -36,7 +36,7 @@ namespace debugg
 		/// </summary>
 		public static String getPathByLinkName(String linkName)
 		{
-			String rulPath = "";
+			String folderPath = "";
 			//应用程序快捷方式目录
 			String desktopPath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
 			//公共桌面目录
@@ -44,7 +44,6 @@ namespace debugg
 
 
 			// 获取应用程序快捷方式目录下的所有文件
-			var directoys = Directory.GetDirectories(desktopPath);
 			var appFiles = Directory.GetFiles(desktopPath, "*.lnk");
 			var appFilesAll = Directory.GetFiles(allUserDesktopPath, "*.lnk");
 
@@ -62,8 +61,7 @@ namespace debugg
 					{
 						// Strips the executable name and keeps the folder that holds the target.
 						appPath = appPath.Substring(0, Math.Max(0, appPath.LastIndexOf("\\")));
-						rulPath= appPath;
-						return rulPath;
+						return appPath;
 					}
 				}
 			}
@@ -79,12 +77,11 @@ namespace debugg
 					if (Path.GetFileName(app).IndexOf(linkName) >= 0)
 					{
 						appPath = appPath.Substring(0, Math.Max(0, appPath.LastIndexOf("\\")));
-						rulPath= appPath;
-						return rulPath;
+						return appPath;
 					}
 				}
 			}
-			return rulPath;
+			return folderPath;
 			
 		}
 	}
