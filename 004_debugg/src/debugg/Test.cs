@@ -83,18 +83,18 @@ namespace debugg
 			int FPDataCount = 0;
 			// The count sets how many batches getDates produces.
 			string selectNum = "select count(*) as count from XXFP where KPRQ > @startDate and KPRQ <= @endDate ";
-			Hashtable termNumTable = SqliteBase.findOne(fpConnection, selectNum, selectParams);
-			if (termNumTable != null && termNumTable.Contains("count"))
+			Hashtable row = SqliteBase.findOne(fpConnection, selectNum, selectParams);
+			if (row != null && row.Contains("count"))
 			{
-				FPDataCount = Convert.ToInt32(termNumTable["count"]);
+				FPDataCount = Convert.ToInt32(row["count"]);
 			}
 			// The start moves up to the earliest KPRQ found, so the first batch does not begin in
 			// empty months.
 			string fpKPRQ = "select min(KPRQ) as start from XXFP where KPRQ >= @startDate";
-			termNumTable = SqliteBase.findOne(fpConnection, fpKPRQ, selectParams);
-			if (termNumTable != null && termNumTable.Contains("start"))
+			row = SqliteBase.findOne(fpConnection, fpKPRQ, selectParams);
+			if (row != null && row.Contains("start"))
 			{
-				fpRQ = termNumTable["start"].ToString();
+				fpRQ = row["start"].ToString();
 			}
 			Console.WriteLine("总数：" + FPDataCount);
 			Console.WriteLine("最小开票日期：" + fpRQ);
@@ -103,11 +103,11 @@ namespace debugg
 			Console.WriteLine("开始时间：{0}", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
 			// Each entry is "start_end"; the same parameter table is refilled per batch and the
 			// affected-row totals are summed.
-			foreach (string str in sqlLimits)
+			foreach (string batch in sqlLimits)
 			{
-				String[] rqsj = str.Split('_');
-				string startDate = rqsj[0];
-				string endDate = rqsj[1];
+				String[] dates = batch.Split('_');
+				string startDate = dates[0];
+				string endDate = dates[1];
 				selectParams.Clear();
 				selectParams.Add("startDate", startDate);
 				selectParams.Add("endDate", endDate);
@@ -175,15 +175,15 @@ namespace debugg
 			Hashtable rows = new Hashtable();
 			
 			int FPDataCount = 0;
-			Hashtable termNumTable = SqliteBase.findOne(fpConnection, selectNum, selectParams);
-			if (termNumTable != null && termNumTable.Contains("count"))
+			Hashtable row = SqliteBase.findOne(fpConnection, selectNum, selectParams);
+			if (row != null && row.Contains("count"))
 			{
-				FPDataCount = Convert.ToInt32(termNumTable["count"]);
+				FPDataCount = Convert.ToInt32(row["count"]);
 			}
-			termNumTable = SqliteBase.findOne(fpConnection, fpKPRQ, selectParams);
-			if (termNumTable != null && termNumTable.Contains("start"))
+			row = SqliteBase.findOne(fpConnection, fpKPRQ, selectParams);
+			if (row != null && row.Contains("start"))
 			{
-				fpRQ = termNumTable["start"].ToString();
+				fpRQ = row["start"].ToString();
 			}
 			Console.WriteLine("总数："+FPDataCount);
 			Console.WriteLine("最小开票日期："+fpRQ);
@@ -191,10 +191,10 @@ namespace debugg
 			int count=0;
 			Console.WriteLine("开始时间：{0}",DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
 			// Batches run in order; count accumulates the rows affected across all of them.
-			foreach(string str in sqlLimits){
-				String[] rqsj=str.Split('_');
-				string startDate=rqsj[0];
-				string endDate=rqsj[1];
+			foreach(string batch in sqlLimits){
+				String[] dates=batch.Split('_');
+				string startDate=dates[0];
+				string endDate=dates[1];
 				selectParams.Clear();
 				selectParams.Add("startDate", startDate);
 				selectParams.Add("endDate", endDate);
@@ -273,8 +273,7 @@ namespace debugg
 				// day after.
 				string endDate2=nextMonth.ToString("yyyy-MM-dd 23:59:59");
 				Console.WriteLine(endDate2);
-				String rqsj=startDate+"_"+endDate2;
-				list.Add(rqsj);
+				list.Add(startDate+"_"+endDate2);
 				Console.WriteLine("==============");
 				startDate=nextMonth.AddDays(1).ToString("yyyy-MM-dd 00:00:00");
 			}
