@@ -350,7 +350,7 @@ namespace debugg
         {
             // This method has no catch, so errors reach the caller. conditionMap must not be null,
             // and the statement must return a result set for Tables[0] to exist.
-            DataSet ds1 = new DataSet();
+            DataSet dataSet = new DataSet();
             using (SQLiteConnection conn = new SQLiteConnection(ds))
             {
                 conn.Open();
@@ -359,9 +359,9 @@ namespace debugg
                 {
                     cmd.Parameters.AddWithValue(keyStr, conditionMap[keyStr]);
                 }
-                SQLiteDataAdapter sda = new SQLiteDataAdapter(cmd);
-                sda.Fill(ds1);
-                return ds1.Tables[0];
+                SQLiteDataAdapter adapter = new SQLiteDataAdapter(cmd);
+                adapter.Fill(dataSet);
+                return dataSet.Tables[0];
             }
         }
 
@@ -369,14 +369,14 @@ namespace debugg
         {
             try
             {
-                DataSet ds1 = new DataSet();
+                DataSet dataSet = new DataSet();
                 using (SQLiteConnection conn = new SQLiteConnection(ds))
                 {
                     conn.Open();
                     SQLiteCommand cmd = new SQLiteCommand(sql, conn);
-                    SQLiteDataAdapter sda = new SQLiteDataAdapter(cmd);
-                    sda.Fill(ds1);
-                    return ds1.Tables[0];
+                    SQLiteDataAdapter adapter = new SQLiteDataAdapter(cmd);
+                    adapter.Fill(dataSet);
+                    return dataSet.Tables[0];
                 }
             }
             catch (Exception ex)
