@@ -566,7 +566,7 @@ namespace EvmeRix.cs
                 //遍历文件
                 var files = folder.GetFiles("*.dat");
                 Regex re = new Regex(@"^[0-9]+$");
-                Regex re2 = new Regex(@"^[0-9]");
+                Regex startsWithDigit = new Regex(@"^[0-9]");
 
                 if (files != null && files.Count() > 0)
                 {
@@ -579,7 +579,7 @@ namespace EvmeRix.cs
 
                     // Names not starting with a digit are skipped unless the requested device is
                     // "system", which lets a "system_xxx.dat" file be matched.
-                    if (!re2.IsMatch(str) && !deviceNo.Equals("system"))
+                    if (!startsWithDigit.IsMatch(str) && !deviceNo.Equals("system"))
                     {
                         continue;
                     }
