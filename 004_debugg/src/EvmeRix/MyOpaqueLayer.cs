@@ -68,7 +68,7 @@ namespace EvmeRix
             {
                 // Alpha must be 0 to 255, or FromArgb throws. The default of 125 gives about 49%
                 // opacity (125/255).
-                Color col; col = Color.FromArgb(_alpha, BackColor);
+                Color col = Color.FromArgb(_alpha, BackColor);
                 // A pen width of 0 draws a one-pixel outline.
                 p = new Pen(col, 0);
                 s = new SolidBrush(col);
