@@ -249,24 +249,24 @@ namespace debugg
 			DateTime end=Convert.ToDateTime(endDate);
 			// The unit is months: 2014-01 to 2020-11 gives 6*12 + 10 = 82.
 			int months=(end.Year-start.Year)*12+(end.Month-start.Month);
-			int number=count/batchSize;
-			if (number < 1) number = 1;
-			// The step is whole months per batch. With count 9000 there are 3 batches, so m = 82/3
+			int batches=count/batchSize;
+			if (batches < 1) batches = 1;
+			// The step is whole months per batch. With count 9000 there are 3 batches, so step = 82/3
 			// = 27.
-			int m=months/number;
-			// At least one month a step: with more batches than months m would be 0, every range
+			int step=months/batches;
+			// At least one month a step: with more batches than months step would be 0, every range
 			// would end on the first day and the rest would not be copied.
-			if (m < 1) m = 1;
-			for ( int i=1;i<=number;i++)
+			if (step < 1) step = 1;
+			for ( int i=1;i<=batches;i++)
 			{					
 				Console.WriteLine(startDate);
-				DateTime nextMonth=start.AddMonths(m*i);
+				DateTime nextMonth=start.AddMonths(step*i);
 				// The cut is clamped to end. When the following step would pass end, or this is
 				// the last range, this range runs to end so no tail is left. In the example, the
 				// ranges close at start+27, start+54 and then end.
-				if(nextMonth>end || i==number){
+				if(nextMonth>end || i==batches){
 					nextMonth=end;
-					}else if(start.AddMonths(m*(i+1))>end){
+					}else if(start.AddMonths(step*(i+1))>end){
 						nextMonth=end;
 					}
 				// Each range ends at 23:59:59 of its cut day, and the next starts at 00:00:00 the
