@@ -575,28 +575,28 @@ namespace EvmeRix.cs
 
                 foreach (FileInfo file in files)
                 {
-                    string str = file.Name.Replace(".dat", "");
+                    string name = file.Name.Replace(".dat", "");
 
                     // Names not starting with a digit are skipped unless the requested device is
                     // "system", which lets a "system_xxx.dat" file be matched.
-                    if (!startsWithDigit.IsMatch(str) && !deviceNo.Equals("system"))
+                    if (!startsWithDigit.IsMatch(name) && !deviceNo.Equals("system"))
                     {
                         continue;
                     }
 
                     string suffix = "";
-                    string[] deviceArr = str.Split(new char[] { '_' }, StringSplitOptions.RemoveEmptyEntries);
+                    string[] deviceArr = name.Split(new char[] { '_' }, StringSplitOptions.RemoveEmptyEntries);
                     if (deviceArr.Length > 1)
                     {
                         suffix = "_" + deviceArr[1];
                     }
                     if (!string.IsNullOrEmpty(suffix))
                     {
-                        str = str.Replace(suffix, "");
+                        name = name.Replace(suffix, "");
                     }
                     // Files are sorted newest first, so when several files share a device number
                     // the suffix of the most recently written wins.
-                    if (str.Equals(deviceNo))
+                    if (name.Equals(deviceNo))
                     {
                         return suffix;
                     }
