@@ -97,7 +97,7 @@ namespace debugg
                     using (SQLiteDataReader reader = cmd.ExecuteReader())
                     while (reader.Read())
                     {
-                        Hashtable temp = new Hashtable();
+                        Hashtable row = new Hashtable();
                         for (int i = 0; i < reader.FieldCount; i++)
                         {
                             String key = null;
@@ -107,7 +107,7 @@ namespace debugg
                             try
                             {
                                 key = reader.GetName(i);
-                                temp.Add(key, reader[key]);
+                                row.Add(key, reader[key]);
                             }
                             catch 
                             {
@@ -117,7 +117,7 @@ namespace debugg
                         }
                         // Each row is keyed by column name, and SQL NULL values are stored as
                         // DBNull.Value.
-                        resultList.Add(temp);
+                        resultList.Add(row);
                     }
                 }
             }
@@ -305,11 +305,11 @@ namespace debugg
                                 for (int i = 0; i < paramList.Count(); i++)
                                 {
                                     //设置参数
-                                    Hashtable temp = paramList[i];
+                                    Hashtable parameters = paramList[i];
                                     cmd.Parameters.Clear();
-                                    foreach (String key in temp.Keys)
+                                    foreach (String key in parameters.Keys)
                                     {
-                                        cmd.Parameters.AddWithValue(key, temp[key]);
+                                        cmd.Parameters.AddWithValue(key, parameters[key]);
                                     }
                                     int rows = cmd.ExecuteNonQuery();
                                     // This counts statements that changed at least one row, not
