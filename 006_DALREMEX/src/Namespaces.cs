@@ -1,4 +1,4 @@
-// Namespaces that Zzsfw.2.cs and Zzsfw.4.cs name in their usings; nothing the jobs call lives there.
+// Namespaces that Zzsfw.InvoicesAndConfirmation.cs and Zzsfw.Refund.cs name in their usings; nothing the jobs call lives there.
 namespace DALREMEX.Utils { }
 namespace DALREMEX.Security { }
 namespace DALREMEX.MD5 { }
