@@ -9,7 +9,6 @@ using System.Dynamic;
 using System.Data;
 using DALREMEX.Definition;
 using DALREMEX.WebUtils;
-using DALREMEX.Utils;
 using NPOI.SS.Formula;
 using System.Reflection;
 using Microsoft.Win32;

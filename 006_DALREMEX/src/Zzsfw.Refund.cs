@@ -15,10 +15,7 @@ using ICSharpCode.SharpZipLib.Zip;
 using Microsoft.Win32.SafeHandles;
 using System.Windows.Forms;
 using DALREMEX.Definition;
-using DALREMEX.Security;
 using DALREMEX.WebUtils;
-using DALREMEX.MD5;
-using DALREMEX.WEBCHROME;
 
 namespace DALREMEX
 {
