@@ -53,21 +53,18 @@ namespace DALREMEX
                 #region parameter check
                 // TsDktj must return 1 before the query runs. Its two special codes are passed
                 // through unchanged so the caller can tell them apart from a generic -1.
-                int result2 = this.TsDktj(tjyf);
-                bool flag = result2 == -9000;
-                if (flag)
+                int tsDktjCode = this.TsDktj(tjyf);
+                if (tsDktjCode == -9000)
                 {
                     result = -9000;
                     return result;
                 }
-                bool flag2 = result2 == -9001;
-                if (flag2)
+                if (tsDktjCode == -9001)
                 {
                     result = -9001;
                     return result;
                 }
-                bool flag3 = result2 != 1;
-                if (flag3)
+                if (tsDktjCode != 1)
                 {
                     result = -1;
                     return result;
@@ -78,7 +75,7 @@ namespace DALREMEX
                 string tstjurl = this.urlMaker.TSTJURL;
                 // The URL-encoded aoData parameter for the first page: sEcho 1, 13 columns,
                 // display start 0 and page length mcfp.
-                string text2 = "%5B%7B%22name%22%3A%22sEcho%22%2C%22value%22%3A1%7D%2C%7B%22name%22%3A%22iColumns%22%2C%22value%22%3A13%7D%2C%7B%22name%22%3A%22sColumns%22%2C%22value%22%3A%22%2C%2C%2C%2C%2C%2C%2C%2C%2C%2C%2C%2C%2C%22%7D%2C%7B%22name%22%3A%22iDisplayStart%22%2C%22value%22%3A0%7D%2C%7B%22name%22%3A%22iDisplayLength%22%2C%22value%22%3A" + Convert.ToString(this.mcfp) + "%7D%2C%7B%22name%22%3A%22mDataProp_0%22%2C%22value%22%3A0%7D%2C%7B%22name%22%3A%22mDataProp_1%22%2C%22value%22%3A1%7D%2C%7B%22name%22%3A%22mDataProp_2%22%2C%22value%22%3A2%7D%2C%7B%22name%22%3A%22mDataProp_3%22%2C%22value%22%3A3%7D%2C%7B%22name%22%3A%22mDataProp_4%22%2C%22value%22%3A4%7D%2C%7B%22name%22%3A%22mDataProp_5%22%2C%22value%22%3A5%7D%2C%7B%22name%22%3A%22mDataProp_6%22%2C%22value%22%3A6%7D%2C%7B%22name%22%3A%22mDataProp_7%22%2C%22value%22%3A7%7D%2C%7B%22name%22%3A%22mDataProp_8%22%2C%22value%22%3A8%7D%2C%7B%22name%22%3A%22mDataProp_9%22%2C%22value%22%3A9%7D%2C%7B%22name%22%3A%22mDataProp_10%22%2C%22value%22%3A10%7D%2C%7B%22name%22%3A%22mDataProp_11%22%2C%22value%22%3A11%7D%2C%7B%22name%22%3A%22mDataProp_12%22%2C%22value%22%3A12%7D%5D";
+                string aoData = "%5B%7B%22name%22%3A%22sEcho%22%2C%22value%22%3A1%7D%2C%7B%22name%22%3A%22iColumns%22%2C%22value%22%3A13%7D%2C%7B%22name%22%3A%22sColumns%22%2C%22value%22%3A%22%2C%2C%2C%2C%2C%2C%2C%2C%2C%2C%2C%2C%2C%22%7D%2C%7B%22name%22%3A%22iDisplayStart%22%2C%22value%22%3A0%7D%2C%7B%22name%22%3A%22iDisplayLength%22%2C%22value%22%3A" + Convert.ToString(this.mcfp) + "%7D%2C%7B%22name%22%3A%22mDataProp_0%22%2C%22value%22%3A0%7D%2C%7B%22name%22%3A%22mDataProp_1%22%2C%22value%22%3A1%7D%2C%7B%22name%22%3A%22mDataProp_2%22%2C%22value%22%3A2%7D%2C%7B%22name%22%3A%22mDataProp_3%22%2C%22value%22%3A3%7D%2C%7B%22name%22%3A%22mDataProp_4%22%2C%22value%22%3A4%7D%2C%7B%22name%22%3A%22mDataProp_5%22%2C%22value%22%3A5%7D%2C%7B%22name%22%3A%22mDataProp_6%22%2C%22value%22%3A6%7D%2C%7B%22name%22%3A%22mDataProp_7%22%2C%22value%22%3A7%7D%2C%7B%22name%22%3A%22mDataProp_8%22%2C%22value%22%3A8%7D%2C%7B%22name%22%3A%22mDataProp_9%22%2C%22value%22%3A9%7D%2C%7B%22name%22%3A%22mDataProp_10%22%2C%22value%22%3A10%7D%2C%7B%22name%22%3A%22mDataProp_11%22%2C%22value%22%3A11%7D%2C%7B%22name%22%3A%22mDataProp_12%22%2C%22value%22%3A12%7D%5D";
                 Dictionary<string, string> keys = new Dictionary<string, string>
                 {
                     { "id", "tsmx" },
@@ -90,7 +87,7 @@ namespace DALREMEX
                     { "xfsbh", "" },
                     { "qrrzrq_q", "" },
                     { "qrrzrq_z", "" },
-                    { "aoData", text2 },
+                    { "aoData", aoData },
                     { "ymbb", this.GetBB() },
                     {
                         "_",
@@ -101,12 +98,11 @@ namespace DALREMEX
                 Logger.Info("Invoke SendGetRequest", moduleName);
                 string responseStr = HttpService.Post(tstjurl, keys);
 
-                string text6 = ResponseHelper.FormatMessage(responseStr);
-                this.dataResponse = JsonConvert.DeserializeObject<ResponseDataModel>(text6);
+                string json = ResponseHelper.FormatMessage(responseStr);
+                this.dataResponse = JsonConvert.DeserializeObject<ResponseDataModel>(json);
                 // A non-200 first response stops here, and key2 is kept as the error text. Paging
                 // responses after this point are not checked the same way.
-                bool flag5 = this.dataResponse.key1 != "200";
-                if (flag5)
+                if (this.dataResponse.key1 != "200")
                 {
                     this.lastResult = this.dataResponse.key2;
                     return -1;
@@ -132,18 +128,17 @@ namespace DALREMEX
                 fycount = this.dataResponse.key3.iTotalRecords / this.mcfp;
                 Logger.Info("fycount:" + fycount, moduleName);
                 // When all records fit on the first page, no further request is made.
-                bool flag6 = this.dataResponse.key3.iTotalRecords > this.mcfp;
-                if (flag6)
+                if (this.dataResponse.key3.iTotalRecords > this.mcfp)
                 {
                     for (int i = 1; i <= fycount; i++)
                     {
                         this.token = this.dataResponse.key2;
                         // sEcho for page i is 2*i+1, so page 1 sends 3 and page 2 sends 5. The
                         // display start is mcfp*i.
-                        text2 = "%5B%7B%22name%22%3A%22sEcho%22%2C%22value%22%3A" + Convert.ToString((2 * i + 1)) + "%7D%2C%7B%22name%22%3A%22iColumns%22%2C%22value%22%3A13%7D%2C%7B%22name%22%3A%22sColumns%22%2C%22value%22%3A%22%2C%2C%2C%2C%2C%2C%2C%2C%2C%2C%2C%2C%2C%22%7D%2C%7B%22name%22%3A%22";
-                        text2 = text2 + "iDisplayStart%22%2C%22value%22%3A" + Convert.ToString(this.mcfp * i) + "%7D%2C%7B%22name%22%3A%22iDisplayLength%22%2C%22value%22%3A" + Convert.ToString(this.mcfp) + "%7D%2C";
-                        text2 += "%7B%22name%22%3A%22mDataProp_0%22%2C%22value%22%3A0%7D%2C%7B%22name%22%3A%22mDataProp_1%22%2C%22value%22%3A1%7D%2C%7B%22name%22%3A%22mDataProp_2%22%2C%22value%22%3A2%7D%2C%7B%22name%22%3A%22mDataProp_3%22%2C%22value%22%3A3%7D%2C%7B%22name%22%3A%22mDataProp_4%22%2C%22value%22%3A4%7D%2C%7B%22name%22%3A%22mDataProp_5%22%2C%22value%22%3A5%7D%2C%7B%22name%22%3A%22mDataProp_6%22%2C%22value%22%3A6%7D%2C%7B%22name%22%3A%22mDataProp_7%22%2C%22value%22%3A7%7D%2C%7B%22name%22%3A%22mDataProp_8%22%2C%22value%22%3A8%7D%2C%7B%22name%22%3A%22mDataProp_9%22%2C%22value%22%3A9%7D%2C%7B%22name%22%3A%22mDataProp_10%22%2C%22value%22%3A10%7D%2C%7B%22name%22%3A%22mDataProp_11%22%2C%22value%22%3A11%7D%2C%7B%22name%22%3A%22mDataProp_12%22%2C%22value%22%3A12%7D%5D";
-                        Logger.Info("aodata:" + text2, moduleName);
+                        aoData = "%5B%7B%22name%22%3A%22sEcho%22%2C%22value%22%3A" + Convert.ToString((2 * i + 1)) + "%7D%2C%7B%22name%22%3A%22iColumns%22%2C%22value%22%3A13%7D%2C%7B%22name%22%3A%22sColumns%22%2C%22value%22%3A%22%2C%2C%2C%2C%2C%2C%2C%2C%2C%2C%2C%2C%2C%22%7D%2C%7B%22name%22%3A%22";
+                        aoData = aoData + "iDisplayStart%22%2C%22value%22%3A" + Convert.ToString(this.mcfp * i) + "%7D%2C%7B%22name%22%3A%22iDisplayLength%22%2C%22value%22%3A" + Convert.ToString(this.mcfp) + "%7D%2C";
+                        aoData += "%7B%22name%22%3A%22mDataProp_0%22%2C%22value%22%3A0%7D%2C%7B%22name%22%3A%22mDataProp_1%22%2C%22value%22%3A1%7D%2C%7B%22name%22%3A%22mDataProp_2%22%2C%22value%22%3A2%7D%2C%7B%22name%22%3A%22mDataProp_3%22%2C%22value%22%3A3%7D%2C%7B%22name%22%3A%22mDataProp_4%22%2C%22value%22%3A4%7D%2C%7B%22name%22%3A%22mDataProp_5%22%2C%22value%22%3A5%7D%2C%7B%22name%22%3A%22mDataProp_6%22%2C%22value%22%3A6%7D%2C%7B%22name%22%3A%22mDataProp_7%22%2C%22value%22%3A7%7D%2C%7B%22name%22%3A%22mDataProp_8%22%2C%22value%22%3A8%7D%2C%7B%22name%22%3A%22mDataProp_9%22%2C%22value%22%3A9%7D%2C%7B%22name%22%3A%22mDataProp_10%22%2C%22value%22%3A10%7D%2C%7B%22name%22%3A%22mDataProp_11%22%2C%22value%22%3A11%7D%2C%7B%22name%22%3A%22mDataProp_12%22%2C%22value%22%3A12%7D%5D";
+                        Logger.Info("aodata:" + aoData, moduleName);
                         keys = new Dictionary<string, string>
                         {
                             { "id", "tsmx" },
@@ -155,7 +150,7 @@ namespace DALREMEX
                             { "xfsbh", "" },
                             { "qrrzrq_q", "" },
                             { "qrrzrq_z", "" },
-                            { "aoData", text2 },
+                            { "aoData", aoData },
                             { "ymbb", this.GetBB() },
                             {
                                 "_",
@@ -164,8 +159,8 @@ namespace DALREMEX
                         };
                         Logger.Info("Invoke SendPostRequest", moduleName);
                         responseStr = HttpService.Post(tstjurl, keys);
-                        text6 = ResponseHelper.FormatMessage(responseStr);
-                        this.dataResponse = JsonConvert.DeserializeObject<ResponseDataModel>(text6);
+                        json = ResponseHelper.FormatMessage(responseStr);
+                        this.dataResponse = JsonConvert.DeserializeObject<ResponseDataModel>(json);
                         foreach (List<string> current in this.dataResponse.key3.aaData)
                         {
                             for (int j = 0; j < current.Count - 1; j++)
@@ -187,8 +182,7 @@ namespace DALREMEX
                 // If nothing had been paged yet, the partial text is discarded and -1 returned.
                 // Otherwise execution falls through with 12321, so the rows already collected are
                 // still published.
-                bool flag9 = fycount == 0;
-                if (flag9)
+                if (fycount == 0)
                 {
                     result = -1;
                     return result;
@@ -196,8 +190,7 @@ namespace DALREMEX
                 result = 12321;
             }
 
-            bool flag10 = sb.Length > 0;
-            if (flag10)
+            if (sb.Length > 0)
             {
                 // Removes the final ';' so the text ends on the last row. When there are no rows,
                 // it is left empty.
@@ -210,11 +203,9 @@ namespace DALREMEX
             this.token = this.dataResponse.key2;
             // The status code is taken from key1 only when no extra pages were fetched. After
             // paging, result stays 1, or 12321 from the catch block.
-            bool flag12 = fycount == 0;
-            if (flag12)
+            if (fycount == 0)
             {
-                bool flag13 = !int.TryParse(dataResponse.key1, out result);
-                if (flag13)
+                if (!int.TryParse(dataResponse.key1, out result))
                 {
                     Logger.Error(string.Format("Convert error key1={0}", dataResponse.key1), moduleName);
                     lastResult = this.dataResponse.key2;
@@ -222,8 +213,7 @@ namespace DALREMEX
                     return result;
                 }
                 Logger.Info("retCode: " + result, moduleName);
-                bool flag14 = result == 200;
-                if (flag14)
+                if (result == 200)
                 {
                     // Maps HTTP-style 200 to the method's success code 1 before dispatching.
                     result = 1;
@@ -243,33 +233,29 @@ namespace DALREMEX
             int result;
             try
             {
-                int num = this.TsDktj(tjyf);
+                int tsDktjCode = this.TsDktj(tjyf);
                 // This key check comes before TsDktj's return code is examined, so this state wins
                 // even when TsDktj also reported an error. The message then comes from GetKey(2).
-                bool flag = this.GetKey(1) == "n4502111";
-                if (flag)
+                if (this.GetKey(1) == "n4502111")
                 {
                     this.lastResult = this.GetKey(2);
                     result = -9998;
                 }
                 else
                 {
-                    bool flag2 = num == -9000;
-                    if (flag2)
+                    if (tsDktjCode == -9000)
                     {
                         result = -9000;
                     }
                     else
                     {
-                        bool flag3 = num == -9001;
-                        if (flag3)
+                        if (tsDktjCode == -9001)
                         {
                             result = -9001;
                         }
                         else
                         {
-                            bool flag4 = num != 1;
-                            if (flag4)
+                            if (tsDktjCode != 1)
                             {
                                 result = -1;
                             }
@@ -300,8 +286,7 @@ namespace DALREMEX
                                 this.response = JsonConvert.DeserializeObject<ResponseModel>(json);
                                 // The HELLO post must return 200 before the count query is sent.
                                 // On failure lastResult is not updated here.
-                                bool flag5 = this.response.key1 != "200";
-                                if (flag5)
+                                if (this.response.key1 != "200")
                                 {
                                     result = -1;
                                 }
@@ -353,8 +338,7 @@ namespace DALREMEX
                                     responseStr = HttpService.Post(downloadTS, keys);
                                     json = ResponseHelper.FormatMessage(responseStr);
                                     this.response = JsonConvert.DeserializeObject<ResponseModel>(json);
-                                    bool flag6 = this.response.key1 != "200";
-                                    if (flag6)
+                                    if (this.response.key1 != "200")
                                     {
                                         this.lastResult = this.response.key2;
                                         result = -1;
@@ -364,8 +348,7 @@ namespace DALREMEX
                                         // key3 is the record indicator. "0" means nothing to
                                         // download, and this is reported as 0, which is distinct
                                         // from failure.
-                                        bool flag7 = this.response.key3 == "0";
-                                        if (flag7)
+                                        if (this.response.key3 == "0")
                                         {
                                             this.lastResult = "没有符合条件的记录!";
                                             result = 0;
@@ -374,8 +357,7 @@ namespace DALREMEX
                                         {
                                             // Only key3 "1" starts the download. Any other value
                                             // is treated as failure.
-                                            bool flag8 = this.response.key1 == "200" && this.response.key3 == "1";
-                                            if (flag8)
+                                            if (this.response.key1 == "200" && this.response.key3 == "1")
                                             {
                                                 // ymbb goes in the query string of this URL, not in
                                                 // the form fields.
@@ -492,7 +474,7 @@ namespace DALREMEX
                 string bdkgUrl = urlMaker.BDKGXCXURL;
                 // Same as in Tstjmx, but with 14 columns (mDataProp_0..13) to match this query's
                 // table.
-                string text2 = "%5B%7B%22name%22%3A%22sEcho%22%2C%22value%22%3A1%7D%2C%7B%22name%22%3A%22iColumns%22%2C%22value%22%3A14%7D%2C%7B%22name%22%3A%22sColumns%22%2C%22value%22%3A%22%2C%2C%2C%2C%2C%2C%2C%2C%2C%2C%2C%2C%2C%22%7D%2C%7B%22name%22%3A%22iDisplayStart%22%2C%22value%22%3A0%7D%2C%7B%22name%22%3A%22iDisplayLength%22%2C%22value%22%3A" + Convert.ToString(this.mcfp) + "%7D%2C%7B%22name%22%3A%22mDataProp_0%22%2C%22value%22%3A0%7D%2C%7B%22name%22%3A%22mDataProp_1%22%2C%22value%22%3A1%7D%2C%7B%22name%22%3A%22mDataProp_2%22%2C%22value%22%3A2%7D%2C%7B%22name%22%3A%22mDataProp_3%22%2C%22value%22%3A3%7D%2C%7B%22name%22%3A%22mDataProp_4%22%2C%22value%22%3A4%7D%2C%7B%22name%22%3A%22mDataProp_5%22%2C%22value%22%3A5%7D%2C%7B%22name%22%3A%22mDataProp_6%22%2C%22value%22%3A6%7D%2C%7B%22name%22%3A%22mDataProp_7%22%2C%22value%22%3A7%7D%2C%7B%22name%22%3A%22mDataProp_8%22%2C%22value%22%3A8%7D%2C%7B%22name%22%3A%22mDataProp_9%22%2C%22value%22%3A9%7D%2C%7B%22name%22%3A%22mDataProp_10%22%2C%22value%22%3A10%7D%2C%7B%22name%22%3A%22mDataProp_11%22%2C%22value%22%3A11%7D%2C%7B%22name%22%3A%22mDataProp_12%22%2C%22value%22%3A12%7D%2C%7B%22name%22%3A%22mDataProp_13%22%2C%22value%22%3A13%7D%5D";
+                string aoData = "%5B%7B%22name%22%3A%22sEcho%22%2C%22value%22%3A1%7D%2C%7B%22name%22%3A%22iColumns%22%2C%22value%22%3A14%7D%2C%7B%22name%22%3A%22sColumns%22%2C%22value%22%3A%22%2C%2C%2C%2C%2C%2C%2C%2C%2C%2C%2C%2C%2C%22%7D%2C%7B%22name%22%3A%22iDisplayStart%22%2C%22value%22%3A0%7D%2C%7B%22name%22%3A%22iDisplayLength%22%2C%22value%22%3A" + Convert.ToString(this.mcfp) + "%7D%2C%7B%22name%22%3A%22mDataProp_0%22%2C%22value%22%3A0%7D%2C%7B%22name%22%3A%22mDataProp_1%22%2C%22value%22%3A1%7D%2C%7B%22name%22%3A%22mDataProp_2%22%2C%22value%22%3A2%7D%2C%7B%22name%22%3A%22mDataProp_3%22%2C%22value%22%3A3%7D%2C%7B%22name%22%3A%22mDataProp_4%22%2C%22value%22%3A4%7D%2C%7B%22name%22%3A%22mDataProp_5%22%2C%22value%22%3A5%7D%2C%7B%22name%22%3A%22mDataProp_6%22%2C%22value%22%3A6%7D%2C%7B%22name%22%3A%22mDataProp_7%22%2C%22value%22%3A7%7D%2C%7B%22name%22%3A%22mDataProp_8%22%2C%22value%22%3A8%7D%2C%7B%22name%22%3A%22mDataProp_9%22%2C%22value%22%3A9%7D%2C%7B%22name%22%3A%22mDataProp_10%22%2C%22value%22%3A10%7D%2C%7B%22name%22%3A%22mDataProp_11%22%2C%22value%22%3A11%7D%2C%7B%22name%22%3A%22mDataProp_12%22%2C%22value%22%3A12%7D%2C%7B%22name%22%3A%22mDataProp_13%22%2C%22value%22%3A13%7D%5D";
                 Dictionary<string, string> keys = new Dictionary<string, string>
                 {
                     { "method", "fpquery" },
@@ -507,7 +489,7 @@ namespace DALREMEX
                     { "cert", this.taxCode },
                     { "token", this.token },
                     { "ymbb", this.GetBB() },
-                    { "aoData", text2 },
+                    { "aoData", aoData },
                     {
                         "_",
                         CountNumber.Number.ToString()
@@ -518,8 +500,7 @@ namespace DALREMEX
                 string responseStr = HttpService.Post(bdkgUrl, keys);
                 string json = ResponseHelper.FormatMessage(responseStr);
                 this.dataResponse = JsonConvert.DeserializeObject<ResponseDataModel>(json);
-                bool flag5 = this.dataResponse.key1 != "200";
-                if (flag5)
+                if (this.dataResponse.key1 != "200")
                 { 
                     Logger.Error(string.Format("Convert error key1={0}", this.dataResponse.key1), moduleName);
                     this.lastResult = this.dataResponse.key2;
@@ -540,16 +521,15 @@ namespace DALREMEX
                 Logger.Info("totlaFP:" + this.dataResponse.key3.iTotalRecords, moduleName);
                 fycount = this.dataResponse.key3.iTotalRecords / this.mcfp;
                 Logger.Info("fycount:" + fycount, moduleName);
-                bool flag6 = this.dataResponse.key3.iTotalRecords > this.mcfp;
-                if (flag6)
+                if (this.dataResponse.key3.iTotalRecords > this.mcfp)
                 {
                     for (int i = 1; i <= fycount; i++)
                     {
                         this.token = this.dataResponse.key2;
-                        text2 = "%5B%7B%22name%22%3A%22sEcho%22%2C%22value%22%3A" + Convert.ToString((2 * i + 1)) + "%7D%2C%7B%22name%22%3A%22iColumns%22%2C%22value%22%3A14%7D%2C%7B%22name%22%3A%22sColumns%22%2C%22value%22%3A%22%2C%2C%2C%2C%2C%2C%2C%2C%2C%2C%2C%2C%2C%22%7D%2C%7B%22name%22%3A%22";
-                        text2 = text2 + "iDisplayStart%22%2C%22value%22%3A" + Convert.ToString(this.mcfp * i) + "%7D%2C%7B%22name%22%3A%22iDisplayLength%22%2C%22value%22%3A" + Convert.ToString(this.mcfp) + "%7D%2C";
-                        text2 += "%7B%22name%22%3A%22mDataProp_0%22%2C%22value%22%3A0%7D%2C%7B%22name%22%3A%22mDataProp_1%22%2C%22value%22%3A1%7D%2C%7B%22name%22%3A%22mDataProp_2%22%2C%22value%22%3A2%7D%2C%7B%22name%22%3A%22mDataProp_3%22%2C%22value%22%3A3%7D%2C%7B%22name%22%3A%22mDataProp_4%22%2C%22value%22%3A4%7D%2C%7B%22name%22%3A%22mDataProp_5%22%2C%22value%22%3A5%7D%2C%7B%22name%22%3A%22mDataProp_6%22%2C%22value%22%3A6%7D%2C%7B%22name%22%3A%22mDataProp_7%22%2C%22value%22%3A7%7D%2C%7B%22name%22%3A%22mDataProp_8%22%2C%22value%22%3A8%7D%2C%7B%22name%22%3A%22mDataProp_9%22%2C%22value%22%3A9%7D%2C%7B%22name%22%3A%22mDataProp_10%22%2C%22value%22%3A10%7D%2C%7B%22name%22%3A%22mDataProp_11%22%2C%22value%22%3A11%7D%2C%7B%22name%22%3A%22mDataProp_12%22%2C%22value%22%3A12%7D%2C%7B%22name%22%3A%22mDataProp_13%22%2C%22value%22%3A13%7D%5D";
-                        Logger.Info("aodata:" + text2, moduleName);
+                        aoData = "%5B%7B%22name%22%3A%22sEcho%22%2C%22value%22%3A" + Convert.ToString((2 * i + 1)) + "%7D%2C%7B%22name%22%3A%22iColumns%22%2C%22value%22%3A14%7D%2C%7B%22name%22%3A%22sColumns%22%2C%22value%22%3A%22%2C%2C%2C%2C%2C%2C%2C%2C%2C%2C%2C%2C%2C%22%7D%2C%7B%22name%22%3A%22";
+                        aoData = aoData + "iDisplayStart%22%2C%22value%22%3A" + Convert.ToString(this.mcfp * i) + "%7D%2C%7B%22name%22%3A%22iDisplayLength%22%2C%22value%22%3A" + Convert.ToString(this.mcfp) + "%7D%2C";
+                        aoData += "%7B%22name%22%3A%22mDataProp_0%22%2C%22value%22%3A0%7D%2C%7B%22name%22%3A%22mDataProp_1%22%2C%22value%22%3A1%7D%2C%7B%22name%22%3A%22mDataProp_2%22%2C%22value%22%3A2%7D%2C%7B%22name%22%3A%22mDataProp_3%22%2C%22value%22%3A3%7D%2C%7B%22name%22%3A%22mDataProp_4%22%2C%22value%22%3A4%7D%2C%7B%22name%22%3A%22mDataProp_5%22%2C%22value%22%3A5%7D%2C%7B%22name%22%3A%22mDataProp_6%22%2C%22value%22%3A6%7D%2C%7B%22name%22%3A%22mDataProp_7%22%2C%22value%22%3A7%7D%2C%7B%22name%22%3A%22mDataProp_8%22%2C%22value%22%3A8%7D%2C%7B%22name%22%3A%22mDataProp_9%22%2C%22value%22%3A9%7D%2C%7B%22name%22%3A%22mDataProp_10%22%2C%22value%22%3A10%7D%2C%7B%22name%22%3A%22mDataProp_11%22%2C%22value%22%3A11%7D%2C%7B%22name%22%3A%22mDataProp_12%22%2C%22value%22%3A12%7D%2C%7B%22name%22%3A%22mDataProp_13%22%2C%22value%22%3A13%7D%5D";
+                        Logger.Info("aodata:" + aoData, moduleName);
                         keys = new Dictionary<string, string>
                         {
                             { "method", "fpquery" },
@@ -564,7 +544,7 @@ namespace DALREMEX
                             { "cert", this.taxCode },
                             { "token", this.token },
                             { "ymbb", this.GetBB() },
-                            { "aoData", text2 },
+                            { "aoData", aoData },
                             {
                                 "_",
                                 CountNumber.Number.ToString()
@@ -595,8 +575,7 @@ namespace DALREMEX
             {
                 Logger.Error(ex, moduleName);
                 this.lastResult = ex.Message;
-                bool flag9 = fycount == 0;
-                if (flag9)
+                if (fycount == 0)
                 {
                     result = -1;
                     return result;
@@ -613,8 +592,7 @@ namespace DALREMEX
             token = this.dataResponse.key2;
             if (fycount == 0)
             {
-                bool flag12 = !int.TryParse(dataResponse.key1, out result);
-                if (flag12)
+                if (!int.TryParse(dataResponse.key1, out result))
                 {
                     Logger.Error(string.Format("Convert error key1={0}", dataResponse.key1), moduleName);
                     lastResult = this.dataResponse.key2;
@@ -622,8 +600,7 @@ namespace DALREMEX
                     return result;
                 }
                 Logger.Info("retCode: " + result, moduleName);
-                bool flag13 = result == 200;
-                if (flag13)
+                if (result == 200)
                 {
                     result = 1;
                 }
@@ -643,8 +620,7 @@ namespace DALREMEX
             try
             {
                 Logger.Info("Enter BdkGxtj", moduleName);
-                bool flag = this.urlMaker == null;
-                if (flag)
+                if (this.urlMaker == null)
                 {
                     Logger.Warning("urlMaker is null", moduleName);
                     this.lastResult = ERROR_URL;
@@ -652,8 +628,7 @@ namespace DALREMEX
                 }
                 else
                 {
-                    bool flag2 = string.IsNullOrWhiteSpace(this.taxCode) || string.IsNullOrWhiteSpace(this.token);
-                    if (flag2)
+                    if (string.IsNullOrWhiteSpace(this.taxCode) || string.IsNullOrWhiteSpace(this.token))
                     {
                         Logger.Warning("taxCode or token is null or empty", moduleName);
                         this.lastResult = ERROR_TAXCODE_TOKEN;
@@ -734,8 +709,7 @@ namespace DALREMEX
                         // The token is replaced from key2 before key1 is parsed, so it is updated
                         // even when the code is not numeric.
                         this.token = this.response.key2;
-                        bool flag11 = !int.TryParse(response.key1, out retCode);
-                        if (flag11)
+                        if (!int.TryParse(response.key1, out retCode))
                         {
                             Logger.Error(string.Format("Convert error key1={0}", response.key1), moduleName);
                             this.lastResult = this.response.key2;
@@ -744,15 +718,13 @@ namespace DALREMEX
                         else
                         {
                             Logger.Info("retCode: " + retCode, moduleName);
-                            bool flag12 = retCode == 200 && this.response.key3 == "wsd";
-                            if (flag12)
+                            if (retCode == 200 && this.response.key3 == "wsd")
                             {
                                 retCode = 1;
                             }
                             // 200 with any key3 other than "wsd" or "ysd" is left as 200 and
                             // passed to ErrorDispatcher as it is.
-                            bool flag13 = retCode == 200 && this.response.key3 == "ysd";
-                            if (flag13)
+                            if (retCode == 200 && this.response.key3 == "ysd")
                             {
                                 retCode = -10000;
                             }
@@ -783,8 +755,7 @@ namespace DALREMEX
             try
             {
                 Logger.Info("Enter Dpcx", moduleName);
-                bool flag = this.urlMaker == null;
-                if (flag)
+                if (this.urlMaker == null)
                 {
                     Logger.Warning("urlMaker is null", moduleName);
                     this.lastResult = ERROR_URL;
@@ -792,8 +763,7 @@ namespace DALREMEX
                 }
                 else
                 {
-                    bool flag2 = string.IsNullOrWhiteSpace(this.taxCode) || string.IsNullOrWhiteSpace(this.token);
-                    if (flag2)
+                    if (string.IsNullOrWhiteSpace(this.taxCode) || string.IsNullOrWhiteSpace(this.token))
                     {
                         Logger.Warning("taxCode or token is null or empty", moduleName);
                         this.lastResult = ERROR_TAXCODE_TOKEN;
@@ -813,11 +783,10 @@ namespace DALREMEX
                         }
 
                         // Hqssq must succeed with 1. Any other code is returned as it is.
-                        int num2 = this.Hqssq();
-                        bool flag5 = num2 != 1;
-                        if (flag5)
+                        int ssqCode = this.Hqssq();
+                        if (ssqCode != 1)
                         {
-                            result = num2;
+                            result = ssqCode;
                         }
                         else
                         {
@@ -827,12 +796,12 @@ namespace DALREMEX
                             {
                                 ';'
                             })[0];
-                            string bdkgxtjurl = this.urlMaker.QUERYMMURL;
+                            string url = this.urlMaker.QUERYMMURL;
                             // Code "03" selects the single-invoice check in QueryMM. Its Item2 is
                             // also sent as ts.
-                            string text = "03";
+                            string queryType = "03";
                             Logger.Info("Invoke QueryMM", moduleName);
-                            Tuple<int, string, string> queryMMResult = this.QueryMM(bdkgxtjurl, text);
+                            Tuple<int, string, string> queryMMResult = this.QueryMM(url, queryType);
                             string publickey = string.Empty;
                             string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "zzsfpV1.0.js");
                             string script = File.ReadAllText(path);
@@ -852,7 +821,7 @@ namespace DALREMEX
                                 }), script);
                                 Logger.Info("publickey:" + publickey,moduleName);
                             }
-                            bdkgxtjurl = urlMaker.DPCXURL;
+                            url = urlMaker.DPCXURL;
                             // This page is fixed at 8 columns and 50 rows starting at 0, so at
                             // most one page of results is requested.
                             Dictionary<string, string> keys = new Dictionary<string, string>
@@ -890,7 +859,7 @@ namespace DALREMEX
                                 result = -1;
                                 return result;
                             }
-                            string responseStr = HttpService.GXCX_Post(bdkgxtjurl, keys, header.Item2);
+                            string responseStr = HttpService.GXCX_Post(url, keys, header.Item2);
                             string json = ResponseHelper.FormatMessage(responseStr);
                             this.response = JsonConvert.DeserializeObject<ResponseModel>(json);
                             // In this response the next token is in key3 and the message is in
@@ -899,8 +868,7 @@ namespace DALREMEX
                             lastResult = this.response.key2;
 
                             int intResult;
-                            bool flag11 = !int.TryParse(response.key1, out intResult);
-                            if (flag11)
+                            if (!int.TryParse(response.key1, out intResult))
                             {
                                 Logger.Error(string.Format("Convert error key1={0}", response.key1), moduleName);
                                 lastResult = this.response.key2;
@@ -909,8 +877,7 @@ namespace DALREMEX
                             else
                             {
                                 Logger.Info("retCode: " + intResult, moduleName);
-                                bool flag12 = intResult == 200;
-                                if (flag12)
+                                if (intResult == 200)
                                 {
                                     intResult = 1;
                                 }
