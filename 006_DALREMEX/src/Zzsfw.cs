@@ -434,10 +434,9 @@ namespace DALREMEX
                     { "ymbb", GetBB() },
                 };
                 Logger.Info("Invoke SendPostRequest", moduleName);
-                string rb = "";
-                rb = HttpService.Post(url, postdata);
-                string str1 = ResponseHelper.FormatMessage(rb);
-                this.response = JsonConvert.DeserializeObject<ResponseModel>(str1);
+                string rb = HttpService.Post(url, postdata);
+                string json = ResponseHelper.FormatMessage(rb);
+                this.response = JsonConvert.DeserializeObject<ResponseModel>(json);
                 // In this response the new token is in key3 and the message is in key2. Other
                 // endpoints use different keys.
                 this.token = this.response.key3;
@@ -633,10 +632,9 @@ namespace DALREMEX
                     {"id","qrgycx"}
 							};
                 Logger.Info("Invoke SendPostRequest", moduleName);
-                string rb = "";
-                rb = HttpService.Post(url, postdata);
-                string str1 = ResponseHelper.FormatMessage(rb);
-                this.response = JsonConvert.DeserializeObject<ResponseModel>(str1);
+                string rb = HttpService.Post(url, postdata);
+                string json = ResponseHelper.FormatMessage(rb);
+                this.response = JsonConvert.DeserializeObject<ResponseModel>(json);
                 // In this response the token is in key4 and the message is in key3. When key1 does
                 // not parse, key2 is used instead.
                 this.token = this.response.key4;
@@ -730,18 +728,17 @@ namespace DALREMEX
                 };
                 Logger.Info("Invoke SendPostRequest", moduleName);
                 //调用并返回
-                var rb0 = hebei_getheader(taxCode, token);
+                var header = hebei_getheader(taxCode, token);
                 // The query cannot be sent without this header, so a non-zero status ends the call
                 // before any request is made.
-                if (rb0.Item1 != 0)
+                if (header.Item1 != 0)
                 {
                     lastResult = "服务返回header为空或格式不正确";
                     return -1;
                 }
-                string rb = "";
-                rb = HttpService.GXCX_Post(url, postdata, rb0.Item2);
-                string str1 = ResponseHelper.FormatMessage(rb);
-                this.dataResponse = JsonConvert.DeserializeObject<ResponseDataModel>(str1);
+                string rb = HttpService.GXCX_Post(url, postdata, header.Item2);
+                string json = ResponseHelper.FormatMessage(rb);
+                this.dataResponse = JsonConvert.DeserializeObject<ResponseDataModel>(json);
                 // Any key1 other than the string "200" is a failure, and key2 holds the message.
                 if (dataResponse.key1 != "200")
                 {
@@ -758,7 +755,7 @@ namespace DALREMEX
                     // joined with commas.
                     for(int ii=1;ii<ItemFp.Count-2;ii++)
                     {
-                        sbInvoice.AppendFormat("{0},", (string)ItemFp[ii]);
+                        sbInvoice.AppendFormat("{0},", ItemFp[ii]);
 
                     }
                     // Removes the comma left after the last column of the row, before the row
@@ -810,16 +807,16 @@ namespace DALREMEX
                         url = urlMaker.GXCXURL;
                         // A header is fetched again for every page rather than reused from the
                         // first request.
-                        rb0 = hebei_getheader(taxCode, token);
-                        if (rb0.Item1 != 0)
+                        header = hebei_getheader(taxCode, token);
+                        if (header.Item1 != 0)
                         {
                             lastResult = "服务返回header为空或格式不正确";
                             return -1;
                         }
-                        rb =  HttpService.GXCX_Post(url, postdata, rb0.Item2);
+                        rb =  HttpService.GXCX_Post(url, postdata, header.Item2);
 
-                        str1 = ResponseHelper.FormatMessage(rb);
-                        this.dataResponse = JsonConvert.DeserializeObject<ResponseDataModel>(str1);
+                        json = ResponseHelper.FormatMessage(rb);
+                        this.dataResponse = JsonConvert.DeserializeObject<ResponseDataModel>(json);
 
                         foreach (var ItemFp in dataResponse.key3.aaData)
                         {
@@ -829,7 +826,7 @@ namespace DALREMEX
                             // format.
                             for (int ji = 1; ji < ItemFp.Count - 2; ji++)
                             {
-                                sbInvoice.AppendFormat("{0},", (string)ItemFp[ji]);
+                                sbInvoice.AppendFormat("{0},", ItemFp[ji]);
 
                             }
                             sbInvoice.Remove(sbInvoice.Length - 1, 1);
