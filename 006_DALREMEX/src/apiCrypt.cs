@@ -71,20 +71,20 @@ namespace DALREMEX
         }
 
         /// <summary>
-        /// Returns the service code and message only. Flag 0 selects provider type 1; any other
+        /// Returns the service code and message only. An alg of 0 selects provider type 1; any other
         /// value selects provider type 2050 with the fixed SM2 container path.
         /// </summary>
-        public static Tuple<int, string> verifyPinApi(string userPin, int flag)
+        public static Tuple<int, string> verifyPinApi(string userPin, int alg)
         {
             Logger.Info("Enter verifyPinApi", moduleName);
             try
             {
                 string url = HOST + URL_PATH_API_VERIFYPIN;
                 Dictionary<string, string> param = new Dictionary<string, string>();
-                // Flag 0 and nonzero flags differ only in provider type and container, and the
+                // alg 0 and a nonzero alg differ only in provider type and container, and the
                 // same split repeats in every method below, so a change to one branch usually
                 // belongs in all of them.
-                if (flag == 0)
+                if (alg == 0)
                 {
                     param.Add("password", userPin);
                     param.Add("dwProvType", "1");
@@ -118,14 +118,14 @@ namespace DALREMEX
         /// Reads certificate field number 71 from the key. On success the third item carries
         /// certInfo; on failure it is null.
         /// </summary>
-        public static Tuple<int, string, string> readCertInfoApi(int flag)
+        public static Tuple<int, string, string> readCertInfoApi(int alg)
         {
             Logger.Info("Enter readCertInfoApi", moduleName);
             try
             {
                 string url = HOST + URL_PATH_API_READCERTINFO;
                 Dictionary<string, string> param = new Dictionary<string, string>();
-                if (flag == 0)
+                if (alg == 0)
                 {
                     param.Add("certInfoNo", "71");
                     param.Add("dwProvType", "1");
@@ -167,14 +167,14 @@ namespace DALREMEX
         /// First step of the handshake. On success the third item is the client hello that is sent
         /// to the server; the server's reply is then passed to ClientAuthApi.
         /// </summary>
-        public static Tuple<int, string, string> ClientHelloApi(int flag)
+        public static Tuple<int, string, string> ClientHelloApi(int alg)
         {
             Logger.Info("Enter ClientHelloApi", moduleName);
             try
             {
                 string url = HOST + URL_PATH_API_CLIENTHELLO;
                 Dictionary<string, string> param = new Dictionary<string, string>();
-                if (flag == 0)
+                if (alg == 0)
                 {
                     param.Add("authType", "0");
                     param.Add("dwProvType", "1");
@@ -216,7 +216,7 @@ namespace DALREMEX
         /// Second step of the handshake: answers the server hello with the key password. On success
         /// the third item is the clientAuth value.
         /// </summary>
-        public static Tuple<int, string, string> ClientAuthApi(string certpassword, string serverpacket, int flag)
+        public static Tuple<int, string, string> ClientAuthApi(string certpassword, string serverpacket, int alg)
         {
             Logger.Info("Enter ClientAuthApi", moduleName);
             try
@@ -227,7 +227,7 @@ namespace DALREMEX
                 // forms.
                 string certpassword_en = Uri.EscapeUriString(certpassword);
                 Dictionary<string, string> param = new Dictionary<string, string>();
-                if (flag == 0)
+                if (alg == 0)
                 {
                     param.Add("password", certpassword_en);
                     param.Add("serverHello", serverpacket);
@@ -268,17 +268,17 @@ namespace DALREMEX
         }
 
         /// <summary>
-        /// The signature algorithm follows the flag: SHA1withRSA for provider type 1, GBECSM3 for
+        /// The signature algorithm follows alg: SHA1withRSA for provider type 1, GBECSM3 for
         /// type 2050. The third item is the p7Signature field.
         /// </summary>
-        public static Tuple<int, string, string> SignDataApi(string certPass, string data, int flag)
+        public static Tuple<int, string, string> SignDataApi(string certPass, string data, int alg)
         {
             Logger.Info("Enter SignDataApi", moduleName);
             try
             {
                 string url = HOST + URL_PATH_API_SIGNDATA;
                 Dictionary<string, string> param = new Dictionary<string, string>();
-                if (flag == 0)
+                if (alg == 0)
                 {
                     param.Add("password", certPass);
                     param.Add("data", data);
