@@ -106,7 +106,7 @@ namespace DALREMEX
         {
             string qt = string.Empty;
             string _tjyf = string.Empty;
-            int mmFlag = 0;
+            int fycount = 0;
             StringBuilder plstrResult = new StringBuilder();
             int retCode = 1;
 
@@ -236,13 +236,13 @@ namespace DALREMEX
                 // This is integer division, so it counts the extra pages after the first. With 250
                 // records and mcfp = 100 it is 2. It stays 0 until the first page has been parsed,
                 // and the catch block and the code after the try rely on that.
-                mmFlag = dataResponse.key3.iTotalRecords / mcfp;
-                Logger.Info("fycount:" + mmFlag, moduleName);
+                fycount = dataResponse.key3.iTotalRecords / mcfp;
+                Logger.Info("fycount:" + fycount, moduleName);
                 // A single page already holds everything when the total does not exceed mcfp, so
                 // no further requests are sent.
                 if (dataResponse.key3.iTotalRecords > mcfp)
                 {
-                    for (int fypage = 1; fypage <= mmFlag; fypage++)
+                    for (int fypage = 1; fypage <= fycount; fypage++)
                     {
                         token = dataResponse.key2;
                         // Each later page sets the offset to mcfp * fypage and the echo counter to
@@ -292,7 +292,7 @@ namespace DALREMEX
             {
                 Logger.Error(ex, moduleName);
                 lastResult = ex.Message;
-                if (mmFlag == 0)
+                if (fycount == 0)
                 {
                     return -1;
                 }
@@ -315,7 +315,7 @@ namespace DALREMEX
             this.token = dataResponse.key2;
             // This status check only runs on the single-page path. When extra pages were fetched,
             // retCode keeps its value, 1 or 12321, and ErrorDispatcher is not called.
-            if (mmFlag == 0)
+            if (fycount == 0)
             {
                 if (!int.TryParse(dataResponse.key1, out retCode))
                 {
@@ -584,7 +584,7 @@ namespace DALREMEX
                 // Item2 is sent as "ts". Item3 feeds the "ck" script that produces publickey. When
                 // Item3 is empty, publickey is sent as an empty string.
                 Tuple<int, string, string> tuple = QueryMM(strSendURL, qt);
-                string gpfpstr1 = "";
+                string publickey = "";
                 // The script file is read from the application's base directory on every call, so it
                 // must be deployed next to the assembly.
                 string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "zzsfpV1.0.js");
@@ -592,8 +592,8 @@ namespace DALREMEX
                 Logger.Info("path:" + path, moduleName);
                 if (tuple.Item3 != "")
                 {
-                    gpfpstr1 = ExecuteScript(string.Format("{0}('{1}','{2}','{3}','{4}','{5}')", "ck", taxCode, tuple.Item2, "", tuple.Item3, token), jstrFunction);
-                    Logger.Info("publickey:" + gpfpstr1, moduleName);
+                    publickey = ExecuteScript(string.Format("{0}('{1}','{2}','{3}','{4}','{5}')", "ck", taxCode, tuple.Item2, "", tuple.Item3, token), jstrFunction);
+                    Logger.Info("publickey:" + publickey, moduleName);
                 }
                 IDictionary<string, string> strPara = new Dictionary<string, string>
                 {
@@ -602,7 +602,7 @@ namespace DALREMEX
                     {"token", token},
                     {"ymbb", GetBB()},
                     {"ts", tuple.Item2},
-                    {"publickey", gpfpstr1},
+                    {"publickey", publickey},
                     {"_", CountNumber.Number.ToString()}
                 };
                 return Qrgx(strPara);
@@ -624,14 +624,14 @@ namespace DALREMEX
                 Logger.Info("Invoke QueryMM", moduleName);
 
                 Tuple<int, string, string> tuple = QueryMM(strSendURL, qt);
-                string gpfpstr1 = "";
+                string publickey = "";
                 string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "zzsfpV1.0.js");
                 string jstrFunction = File.ReadAllText(path);
                 Logger.Info("path:" + path, moduleName);
                 if (tuple.Item3 != "")
                 {
-                    gpfpstr1 = ExecuteScript(string.Format("{0}('{1}','{2}','{3}','{4}','{5}')", "ck", taxCode, tuple.Item2, "", tuple.Item3, token), jstrFunction);
-                    Logger.Info("publickey:" + gpfpstr1, moduleName);
+                    publickey = ExecuteScript(string.Format("{0}('{1}','{2}','{3}','{4}','{5}')", "ck", taxCode, tuple.Item2, "", tuple.Item3, token), jstrFunction);
+                    Logger.Info("publickey:" + publickey, moduleName);
                 }
                 IDictionary<string, string> strPara = new Dictionary<string, string>
                 {
@@ -640,7 +640,7 @@ namespace DALREMEX
                     {"token", token},
                     {"ymbb", GetBB()},
                     {"ts", tuple.Item2},
-                    {"publickey", gpfpstr1},
+                    {"publickey", publickey},
                     {"_", CountNumber.Number.ToString()}
                 };
                 return Qrgx(strPara);
@@ -667,14 +667,14 @@ namespace DALREMEX
                 Logger.Info("Invoke QueryMM", moduleName);
 
                 Tuple<int, string, string> tuple = QueryMM(strSendURL, qt);
-                string gpfpstr1 = "";
+                string publickey = "";
                 string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "zzsfpV1.0.js");
                 string jstrFunction = File.ReadAllText(path);
                 Logger.Info("path:" + path, moduleName);
                 if (tuple.Item3 != "")
                 {
-                    gpfpstr1 = ExecuteScript(string.Format("{0}('{1}','{2}','{3}','{4}','{5}')", "ck", taxCode, tuple.Item2, "", tuple.Item3, token), jstrFunction);
-                    Logger.Info("publickey:" + gpfpstr1, moduleName);
+                    publickey = ExecuteScript(string.Format("{0}('{1}','{2}','{3}','{4}','{5}')", "ck", taxCode, tuple.Item2, "", tuple.Item3, token), jstrFunction);
+                    Logger.Info("publickey:" + publickey, moduleName);
                 }
                 IDictionary<string, string> strPara = new Dictionary<string, string>
                 {
@@ -683,7 +683,7 @@ namespace DALREMEX
                     {"token", token},
                     {"ymbb", GetBB()},
                     {"ts", tuple.Item2},
-                    {"publickey", gpfpstr1},
+                    {"publickey", publickey},
                     {"_", CountNumber.Number.ToString()}
                 };
                 return Qrgx(strPara);
