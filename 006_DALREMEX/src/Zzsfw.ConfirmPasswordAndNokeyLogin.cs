@@ -112,9 +112,9 @@ namespace DALREMEX
                };
                 //发请求
                 string res = HttpService.Post(URL, postData);
-                string res0 = ResponseHelper.FormatMessage(res);
+                string json = ResponseHelper.FormatMessage(res);
                 //返回结果
-                dataResponse = JsonConvert.DeserializeObject<DALREMEX.Definition.ResponseDataModel>(res0);
+                dataResponse = JsonConvert.DeserializeObject<DALREMEX.Definition.ResponseDataModel>(json);
 
                 if (zt == "0" && dataResponse.key1 == "n4501122")
                 {//未授权
@@ -170,8 +170,8 @@ namespace DALREMEX
                         //发请求
                         Logger.Info("Invoke SendPostRequest", moduleName);
                         res = HttpService.Post(URL, postData);
-                        res0 = ResponseHelper.FormatMessage(res);
-                        dataResponse = JsonConvert.DeserializeObject<DALREMEX.Definition.ResponseDataModel>(res0);
+                        json = ResponseHelper.FormatMessage(res);
+                        dataResponse = JsonConvert.DeserializeObject<DALREMEX.Definition.ResponseDataModel>(json);
                         foreach (List<string> itemlist in dataResponse.key3.aaData)
                         {
                             for (int i = 0; i < itemlist.Count - 1; i++)
@@ -258,11 +258,11 @@ namespace DALREMEX
                     id = "updateqrmm";
                 }
                 string url = urlMaker.SZQRMMURL;
-                string question1 = HttpUtility.UrlEncode(question, Encoding.UTF8);
-                string answer1 = HttpUtility.UrlEncode(answer, Encoding.UTF8);
+                string encodedQuestion = HttpUtility.UrlEncode(question, Encoding.UTF8);
+                string encodedAnswer = HttpUtility.UrlEncode(answer, Encoding.UTF8);
                 string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "zzsfpV1.0.js");
                 string jsc = File.ReadAllText(path);
-                string md5str = ypassword + xpassword + qrpassword + confirpassword + question1 + answer1;
+                string md5str = ypassword + xpassword + qrpassword + confirpassword + encodedQuestion + encodedAnswer;
                 string value = ExecuteScript(String.Format("{0}('{1}')", "jm_md5", EscapeScriptArg(md5str)), jsc);
 
                 var postData = new Dictionary<string, string>
@@ -273,8 +273,8 @@ namespace DALREMEX
                     {"xpassword",xpassword },
                     {"qrpassword", qrpassword },
                     {"confirpassword", confirpassword },
-                    {"question", question1},
-                    {"answer", answer1},
+                    {"question", encodedQuestion},
+                    {"answer", encodedAnswer},
                     {"token",token },
                     {"ymbb", GetBB()},
                     {"sign", value },
@@ -283,9 +283,9 @@ namespace DALREMEX
                 //发请求
                 Logger.Info("Invoke SendPostRequest", moduleName);
                 string res = HttpService.Post(url, postData);
-                string res0 = ResponseHelper.FormatMessage(res);
+                string json = ResponseHelper.FormatMessage(res);
                 //返回结果
-                response = JsonConvert.DeserializeObject<ResponseModel>(res0);
+                response = JsonConvert.DeserializeObject<ResponseModel>(json);
                 token = response.key2;
                 if (response.key1 == "200")
                 {
@@ -341,9 +341,9 @@ namespace DALREMEX
                 //发请求
                 Logger.Info("Invoke SendPostRequest", moduleName);
                 string res = HttpService.Post(url, postData);
-                string res0 = ResponseHelper.FormatMessage(res);
+                string json = ResponseHelper.FormatMessage(res);
                 //返回结果
-                response = JsonConvert.DeserializeObject<ResponseModel>(res0);
+                response = JsonConvert.DeserializeObject<ResponseModel>(json);
                 token = response.key2;
                 if (response.key1 == "200")
                 {
@@ -399,9 +399,9 @@ namespace DALREMEX
                 //发请求
                 Logger.Info("Invoke SendPostRequest", moduleName);
                 string res = HttpService.Post(url, postData);
-                string res0 = ResponseHelper.FormatMessage(res);
+                string json = ResponseHelper.FormatMessage(res);
                 //返回结果
-                response = JsonConvert.DeserializeObject<ResponseModel>(res0);
+                response = JsonConvert.DeserializeObject<ResponseModel>(json);
                 token = response.key2;
                 if (response.key1 == "200")
                 {
@@ -444,10 +444,10 @@ namespace DALREMEX
                 }
 
                 string url = urlMaker.SZQRMMURL;
-                string answer1 = HttpUtility.UrlEncode(answer, Encoding.UTF8);
+                string encodedAnswer = HttpUtility.UrlEncode(answer, Encoding.UTF8);
                 string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "zzsfpV1.0.js");
                 string jsc = File.ReadAllText(path);
-                string md5str = taxCode + answer1;
+                string md5str = taxCode + encodedAnswer;
                 string value = ExecuteScript(String.Format("{0}('{1}')", "jm_md5", md5str), jsc);
                 var postData = new Dictionary<string, string>
 {
@@ -463,9 +463,9 @@ namespace DALREMEX
                 //发请求
                 Logger.Info("Invoke SendPostRequest", moduleName);
                 string res = HttpService.Post(url, postData);
-                string res0 = ResponseHelper.FormatMessage(res);
+                string json = ResponseHelper.FormatMessage(res);
                 //返回结果
-                response = JsonConvert.DeserializeObject<ResponseModel>(res0);
+                response = JsonConvert.DeserializeObject<ResponseModel>(json);
                 token = response.key2;
                 if (response.key1 == "200")
                 {
@@ -588,9 +588,9 @@ namespace DALREMEX
                     { "ymbb", "4.0.02"},
                 };
                 string res = HttpService.Post(url, postData);
-                string res0 = ResponseHelper.FormatMessage(res);
+                string json = ResponseHelper.FormatMessage(res);
                 //返回结果
-                ResponseModel serJson = JsonConvert.DeserializeObject<ResponseModel>(res0);
+                ResponseModel serJson = JsonConvert.DeserializeObject<ResponseModel>(json);
                 int key1;
                 if (!Int32.TryParse(serJson.key1, out key1))
                 {
@@ -685,12 +685,12 @@ namespace DALREMEX
                 
                 string sendstr = "{\"baseInfo\":{\"backUrl\":\"-1\",\"dqdm\":" + JsonConvert.ToString(dqdm) + ",\"systemId\":" + JsonConvert.ToString(systemId) + ",\"tranId\":\"ALRITEC.ASBC.LG.ZHDLDZSWJ\"},\"bizData\":{\"nsrsbh\":" + JsonConvert.ToString(taxCode) + "},\"identityData\":{\"paramMap\":{},\"password\":" + JsonConvert.ToString(dzswj_password) + ",\"username\":" + JsonConvert.ToString(username) + "}}";
 
-                string result0 = ZipUtil.EncodeBase64("utf-8", sendstr);
+                string encodedRequest = ZipUtil.EncodeBase64("utf-8", sendstr);
 
                 channelUrl = channelUrl.EndsWith("/") ? channelUrl.Substring(0, channelUrl.Length - 1) : channelUrl;
                 string url = channelUrl + "/asbcSer/dldzswj";
                 Logger.Info("url=" + url, moduleName);
-                string args = result0 + " \"" + url.Replace("\"", "") + "\"";
+                string args = encodedRequest + " \"" + url.Replace("\"", "") + "\"";
 
                 string iniPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "config.ini");
                 string jarPath = ReadIniData("CMDEXCUTE", "args", "java -jar C:/DALREMEX/asbc-httpclient.jar", iniPath);
@@ -741,12 +741,12 @@ namespace DALREMEX
                 string sendstr = JsonConvert.SerializeObject(responsemodel, Formatting.Indented, new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
 
                 Logger.Info(sendstr, moduleName);
-                string result0 = ZipUtil.EncodeBase64("utf-8", sendstr);
+                string encodedRequest = ZipUtil.EncodeBase64("utf-8", sendstr);
 
                 channelUrl = channelUrl.EndsWith("/") ? channelUrl.Substring(0, channelUrl.Length - 1) : channelUrl;
                 string url = channelUrl + "/asbcSer/queryresult";
                 Logger.Info("url=" + url, moduleName);
-                string args = result0 + " \"" + url.Replace("\"", "") + "\"";
+                string args = encodedRequest + " \"" + url.Replace("\"", "") + "\"";
 
                 string iniPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "config.ini");
                 string jarPath = ReadIniData("CMDEXCUTE", "args", "java -jar C:/DALREMEX/asbc-httpclient.jar", iniPath);
@@ -758,11 +758,10 @@ namespace DALREMEX
                 }
 
                 Logger.Info("调用查询结果接口返回为："+value, moduleName);
-                string resstr = value;
                 JsonSerializerSettings nullListSer = new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore };
-                channeldataResponse = JsonConvert.DeserializeObject<ResponseChannelModel>(resstr, nullListSer);
+                channeldataResponse = JsonConvert.DeserializeObject<ResponseChannelModel>(value, nullListSer);
                 string code = channeldataResponse.code;
-                string _msg = channeldataResponse.message;
+                string message = channeldataResponse.message;
                 string msg;
                 if (code == "0000")
                 {
@@ -772,7 +771,7 @@ namespace DALREMEX
                 }
                 else
                 {
-                    msg = code + ";"+ _msg;
+                    msg = code + ";"+ message;
                 }
                 return msg;
             }
