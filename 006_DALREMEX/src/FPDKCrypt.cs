@@ -121,7 +121,7 @@ namespace DALREMEX
             if (ctl.ErrCode != 0 && ctl.ErrCode != -1)
                 return ctl.ErrCode;
 
-            return (int)ctl.ErrCode;
+            return ctl.ErrCode;
         }
         public static int MakeClientHello()
         {
@@ -131,12 +131,12 @@ namespace DALREMEX
             ctl.ClientHello(0);
             Logger.Info(string.Format("ErrorCode: {0} ErrorMessage{1}", ctl.ErrCode, ctl.ErrMsg), moduleName);
             if (ctl.ErrCode != 0)
-                return (int)ctl.ErrCode;
+                return ctl.ErrCode;
 
             // result is only updated on success; after a failure it still holds the value from the
             // previous call.
             result = ctl.strResult;
-            return (int)ctl.ErrCode;
+            return ctl.ErrCode;
         }
         public static int MakeClientAuthCode()
         {
@@ -153,7 +153,7 @@ namespace DALREMEX
             ctl.ClientAuth(serverPacket);
             Logger.Info(string.Format("ErrorCode: {0} ErrorMessage: {1}", ctl.ErrCode, ctl.ErrMsg), moduleName);
             if (ctl.ErrCode != 0)
-                return (int)ctl.ErrCode;
+                return ctl.ErrCode;
 
             clientAuthCode = ctl.strResult;
 
@@ -161,7 +161,7 @@ namespace DALREMEX
             // OpenDevice closes it.
             ctl.CloseDevice();
 
-            return (int)ctl.ErrCode;
+            return ctl.ErrCode;
         }
         /// <summary>
         /// Returns null when the device cannot be opened, and otherwise the control's code after
@@ -192,7 +192,7 @@ namespace DALREMEX
             // The algorithm is fixed to SHA1withRSA whatever the flag.
             ctl.SignData(data, data.Length, "SHA1withRSA", signTime, flag);
             if (ctl.ErrCode != 0)
-                return (int)ctl.ErrCode;
+                return ctl.ErrCode;
 
             signCode = ctl.strResult;
 
@@ -200,7 +200,7 @@ namespace DALREMEX
 
             ctl.CloseDevice();
 
-            return (int)ctl.ErrCode;
+            return ctl.ErrCode;
         }
 
         /// <summary>
