@@ -38,10 +38,10 @@ namespace DALREMEX
                     if (Checkzcm() != 0)
                         return -1;
                 }
-                string sbfs;
+                string rtype;
                 string mm;
                 string tjsjstr;
-                sbfs = "0";
+                rtype = "0";
                 mm = "";
                 Logger.Info("Enter Qrqm", moduleName);
                 if (urlMaker == null)
@@ -74,13 +74,13 @@ namespace DALREMEX
                 string tjyf = GetKey(10);
                 // The first signature covers only the month followed by rtype, e.g. tjyf "X" and
                 // rtype "0" give "X0".
-                string quit = tjyf + sbfs;
+                string signText = tjyf + rtype;
                 var scriptFilePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "zzsfpV1.0.js");
                 var script = File.ReadAllText(scriptFilePath);
                 // Backslashes are escaped before quotes. Reversing the order would double the
                 // backslash added in front of each quote and break the JavaScript string literal
                 // passed to jm_md5.
-                string sign = ExecuteScript(string.Format("{0}('{1}')", "jm_md5", quit.Replace("\\", "\\\\").Replace("'", "\\'")), script);
+                string sign = ExecuteScript(string.Format("{0}('{1}')", "jm_md5", signText.Replace("\\", "\\\\").Replace("'", "\\'")), script);
                 Dictionary<string, string> param = new Dictionary<string, string>()
                 {
                     { "id", "qrsb" },
@@ -88,7 +88,7 @@ namespace DALREMEX
                     { "token", token},
                     { "tjyf",tjyf},
                     { "ymbb",GetBB()},
-                    { "rtype", sbfs},
+                    { "rtype", rtype},
                     { "sign", sign}
                 };
                 var requestUrl = urlMaker.DKRZSBURL;
@@ -100,13 +100,13 @@ namespace DALREMEX
                 // code returns -1 without calling ErrorDispatcher.
                 if (response.key1 == "200")
                 {
-                    sbfs = "1";
+                    rtype = "1";
                     // The second signature covers month + encoded mm + "1" + encoded tjsjstr,
                     // upper-cased as a whole. The same pieces must be sent in the request, or the
                     // signature will not match.
-                    quit = tjyf + HttpUtility.UrlEncode(mm, Encoding.UTF8) + sbfs + HttpUtility.UrlEncode(tjsjstr, Encoding.UTF8);
-                    quit = quit.ToUpper();
-                    sign = ExecuteScript(string.Format("{0}('{1}')", "jm_md5", quit.Replace("\\", "\\\\").Replace("'", "\\'")), script);
+                    signText = tjyf + HttpUtility.UrlEncode(mm, Encoding.UTF8) + rtype + HttpUtility.UrlEncode(tjsjstr, Encoding.UTF8);
+                    signText = signText.ToUpper();
+                    sign = ExecuteScript(string.Format("{0}('{1}')", "jm_md5", signText.Replace("\\", "\\\\").Replace("'", "\\'")), script);
                     var passw = HttpUtility.UrlEncode(mm, Encoding.UTF8);
                     param = new Dictionary<string, string>()
                     {
@@ -118,7 +118,7 @@ namespace DALREMEX
                         { "tjsjstr",this.tjsjstr},
                         { "password", pw },
                         { "ymbb", GetBB() },
-                        { "rtype", sbfs},
+                        { "rtype", rtype},
                         { "sign", sign},
                         { "alg", alg.ToString()},
                     };
@@ -203,7 +203,7 @@ namespace DALREMEX
 
                 // The aoData value is a URL-encoded DataTables request. The first page starts at 0
                 // and asks for mcfp rows.
-                var postm = "%5B%7B%22name%22%3A%22sEcho%22%2C%22value%22%3A1%7D%2C%7B%22name%22%3A%22iColumns%22%2C%22value%22%3A16%7D%2C%7B%22name%22%3A%22sColumns%22%2C%22value%22%3A%22%2C%2C%2C%2C%2C%2C%2C%2C%2C%2C%2C%2C%2C%2C%2C%22%7D%2C%7B%22name%22%3A%22iDisplayStart%22%2C%22value%22%3A0%7D%2C%7B%22name%22%3A%22iDisplayLength%22%2C%22value%22%3A" + Convert.ToString(mcfp) + "%7D%2C%7B%22name%22%3A%22mDataProp_0%22%2C%22value%22%3A0%7D%2C%7B%22name%22%3A%22mDataProp_1%22%2C%22value%22%3A1%7D%2C%7B%22name%22%3A%22mDataProp_2%22%2C%22value%22%3A2%7D%2C%7B%22name%22%3A%22mDataProp_3%22%2C%22value%22%3A3%7D%2C%7B%22name%22%3A%22mDataProp_4%22%2C%22value%22%3A4%7D%2C%7B%22name%22%3A%22mDataProp_5%22%2C%22value%22%3A5%7D%2C%7B%22name%22%3A%22mDataProp_6%22%2C%22value%22%3A6%7D%2C%7B%22name%22%3A%22mDataProp_7%22%2C%22value%22%3A7%7D%2C%7B%22name%22%3A%22mDataProp_8%22%2C%22value%22%3A8%7D%2C%7B%22name%22%3A%22mDataProp_9%22%2C%22value%22%3A9%7D%2C%7B%22name%22%3A%22mDataProp_10%22%2C%22value%22%3A10%7D%2C%7B%22name%22%3A%22mDataProp_11%22%2C%22value%22%3A11%7D%2C%7B%22name%22%3A%22mDataProp_12%22%2C%22value%22%3A12%7D%2C%7B%22name%22%3A%22mDataProp_13%22%2C%22value%22%3A13%7D%2C%7B%22name%22%3A%22mDataProp_14%22%2C%22value%22%3A14%7D%2C%7B%22name%22%3A%22mDataProp_15%22%2C%22value%22%3A15%7D%5D";
+                var aoData = "%5B%7B%22name%22%3A%22sEcho%22%2C%22value%22%3A1%7D%2C%7B%22name%22%3A%22iColumns%22%2C%22value%22%3A16%7D%2C%7B%22name%22%3A%22sColumns%22%2C%22value%22%3A%22%2C%2C%2C%2C%2C%2C%2C%2C%2C%2C%2C%2C%2C%2C%2C%22%7D%2C%7B%22name%22%3A%22iDisplayStart%22%2C%22value%22%3A0%7D%2C%7B%22name%22%3A%22iDisplayLength%22%2C%22value%22%3A" + Convert.ToString(mcfp) + "%7D%2C%7B%22name%22%3A%22mDataProp_0%22%2C%22value%22%3A0%7D%2C%7B%22name%22%3A%22mDataProp_1%22%2C%22value%22%3A1%7D%2C%7B%22name%22%3A%22mDataProp_2%22%2C%22value%22%3A2%7D%2C%7B%22name%22%3A%22mDataProp_3%22%2C%22value%22%3A3%7D%2C%7B%22name%22%3A%22mDataProp_4%22%2C%22value%22%3A4%7D%2C%7B%22name%22%3A%22mDataProp_5%22%2C%22value%22%3A5%7D%2C%7B%22name%22%3A%22mDataProp_6%22%2C%22value%22%3A6%7D%2C%7B%22name%22%3A%22mDataProp_7%22%2C%22value%22%3A7%7D%2C%7B%22name%22%3A%22mDataProp_8%22%2C%22value%22%3A8%7D%2C%7B%22name%22%3A%22mDataProp_9%22%2C%22value%22%3A9%7D%2C%7B%22name%22%3A%22mDataProp_10%22%2C%22value%22%3A10%7D%2C%7B%22name%22%3A%22mDataProp_11%22%2C%22value%22%3A11%7D%2C%7B%22name%22%3A%22mDataProp_12%22%2C%22value%22%3A12%7D%2C%7B%22name%22%3A%22mDataProp_13%22%2C%22value%22%3A13%7D%2C%7B%22name%22%3A%22mDataProp_14%22%2C%22value%22%3A14%7D%2C%7B%22name%22%3A%22mDataProp_15%22%2C%22value%22%3A15%7D%5D";
                 
                 Dictionary<string, string> param = new Dictionary<string, string>()
                 {
@@ -221,7 +221,7 @@ namespace DALREMEX
                     { "cert", taxCode },
                     { "token", token},
                     { "ymbb",GetBB()},
-                    { "aoData", postm },
+                    { "aoData", aoData },
                     { "_", CountNumber.Number.ToString()}
                 };
                 Logger.Info("Invoke SendPostRequest", moduleName);
@@ -256,10 +256,10 @@ namespace DALREMEX
                         token = dataResponse.key2;
                         // The sEcho value for page n is 2n+1 (3, 5, 7 …), and iDisplayStart is
                         // mcfp × n. The rest of the request matches the first page.
-                        postm = "%5B%7B%22name%22%3A%22sEcho%22%2C%22value%22%3A" + Convert.ToString(2*page+1) + "%7D%2C%7B%22name%22%3A%22iColumns%22%2C%22value%22%3A16%7D%2C%7B%22name%22%3A%22sColumns%22%2C%22value%22%3A%22%2C%2C%2C%2C%2C%2C%2C%2C%2C%2C%2C%2C%2C%2C%2C%22%7D%2C%7B%22name%22%3A%22";
-                        postm += "iDisplayStart%22%2C%22value%22%3A" + Convert.ToString((mcfp * page)) + "%7D%2C%7B%22name%22%3A%22iDisplayLength%22%2C%22value%22%3A" + Convert.ToString(mcfp) + "%7D%2C";
-                        postm += "%7B%22name%22%3A%22mDataProp_0%22%2C%22value%22%3A0%7D%2C%7B%22name%22%3A%22mDataProp_1%22%2C%22value%22%3A1%7D%2C%7B%22name%22%3A%22mDataProp_2%22%2C%22value%22%3A2%7D%2C%7B%22name%22%3A%22mDataProp_3%22%2C%22value%22%3A3%7D%2C%7B%22name%22%3A%22mDataProp_4%22%2C%22value%22%3A4%7D%2C%7B%22name%22%3A%22mDataProp_5%22%2C%22value%22%3A5%7D%2C%7B%22name%22%3A%22mDataProp_6%22%2C%22value%22%3A6%7D%2C%7B%22name%22%3A%22mDataProp_7%22%2C%22value%22%3A7%7D%2C%7B%22name%22%3A%22mDataProp_8%22%2C%22value%22%3A8%7D%2C%7B%22name%22%3A%22mDataProp_9%22%2C%22value%22%3A9%7D%2C%7B%22name%22%3A%22mDataProp_10%22%2C%22value%22%3A10%7D%2C%7B%22name%22%3A%22mDataProp_11%22%2C%22value%22%3A11%7D%2C%7B%22name%22%3A%22mDataProp_12%22%2C%22value%22%3A12%7D%2C%7B%22name%22%3A%22mDataProp_13%22%2C%22value%22%3A13%7D%2C%7B%22name%22%3A%22mDataProp_14%22%2C%22value%22%3A14%7D%2C%7B%22name%22%3A%22mDataProp_15%22%2C%22value%22%3A15%7D%5D";
-                        Logger.Info("aodata:" + postm, moduleName);
+                        aoData = "%5B%7B%22name%22%3A%22sEcho%22%2C%22value%22%3A" + Convert.ToString(2*page+1) + "%7D%2C%7B%22name%22%3A%22iColumns%22%2C%22value%22%3A16%7D%2C%7B%22name%22%3A%22sColumns%22%2C%22value%22%3A%22%2C%2C%2C%2C%2C%2C%2C%2C%2C%2C%2C%2C%2C%2C%2C%22%7D%2C%7B%22name%22%3A%22";
+                        aoData += "iDisplayStart%22%2C%22value%22%3A" + Convert.ToString((mcfp * page)) + "%7D%2C%7B%22name%22%3A%22iDisplayLength%22%2C%22value%22%3A" + Convert.ToString(mcfp) + "%7D%2C";
+                        aoData += "%7B%22name%22%3A%22mDataProp_0%22%2C%22value%22%3A0%7D%2C%7B%22name%22%3A%22mDataProp_1%22%2C%22value%22%3A1%7D%2C%7B%22name%22%3A%22mDataProp_2%22%2C%22value%22%3A2%7D%2C%7B%22name%22%3A%22mDataProp_3%22%2C%22value%22%3A3%7D%2C%7B%22name%22%3A%22mDataProp_4%22%2C%22value%22%3A4%7D%2C%7B%22name%22%3A%22mDataProp_5%22%2C%22value%22%3A5%7D%2C%7B%22name%22%3A%22mDataProp_6%22%2C%22value%22%3A6%7D%2C%7B%22name%22%3A%22mDataProp_7%22%2C%22value%22%3A7%7D%2C%7B%22name%22%3A%22mDataProp_8%22%2C%22value%22%3A8%7D%2C%7B%22name%22%3A%22mDataProp_9%22%2C%22value%22%3A9%7D%2C%7B%22name%22%3A%22mDataProp_10%22%2C%22value%22%3A10%7D%2C%7B%22name%22%3A%22mDataProp_11%22%2C%22value%22%3A11%7D%2C%7B%22name%22%3A%22mDataProp_12%22%2C%22value%22%3A12%7D%2C%7B%22name%22%3A%22mDataProp_13%22%2C%22value%22%3A13%7D%2C%7B%22name%22%3A%22mDataProp_14%22%2C%22value%22%3A14%7D%2C%7B%22name%22%3A%22mDataProp_15%22%2C%22value%22%3A15%7D%5D";
+                        Logger.Info("aodata:" + aoData, moduleName);
                         param = new Dictionary<string, string>()
                         {
                             { "id", "tsgxquery" },
@@ -276,7 +276,7 @@ namespace DALREMEX
                             { "cert", taxCode },
                             { "token", token},
                             { "ymbb",GetBB()},
-                            { "aoData", postm },
+                            { "aoData", aoData },
                             { "_", CountNumber.Number.ToString()}
                         };
                         Logger.Info("Invoke SendPostRequest", moduleName);
@@ -364,8 +364,8 @@ namespace DALREMEX
                 var requestUrl = urlMaker.TSGXURL;
                 var scriptFilePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "zzsfpV1.0.js");
                 var script = File.ReadAllText(scriptFilePath);
-                var quit = fpdm + fphm + kprq + zt;
-                var sign = ExecuteScript(string.Format("{0}('{1}')", "jm_md5", quit.Replace("\\", "\\\\").Replace("'", "\\'")), script);
+                var signText = fpdm + fphm + kprq + zt;
+                var sign = ExecuteScript(string.Format("{0}('{1}')", "jm_md5", signText.Replace("\\", "\\\\").Replace("'", "\\'")), script);
                 Dictionary<string, string> param = new Dictionary<string, string>()
                 {
                     { "id", "tsgxcommit" },
@@ -489,25 +489,25 @@ namespace DALREMEX
         {
             try
             {
-                var kg = Hqssq();
-                if (kg != 1)
+                var ssqCode = Hqssq();
+                if (ssqCode != 1)
                 {
-                    return kg;
+                    return ssqCode;
                 }
                 // Takes the first ";" field of GetKey(3) and turns its first six characters into
                 // the form "1234-56". Both the rzyf parameter and its signature use this dashed
                 // form. A field shorter than six characters throws and returns -1.
-                var ys = GetKey(3).Split(';')[0];
-                ys = ys.Substring(0, 4) + "-" + ys.Substring(4, 2);
+                var rzyf = GetKey(3).Split(';')[0];
+                rzyf = rzyf.Substring(0, 4) + "-" + rzyf.Substring(4, 2);
                 var scriptFilePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "zzsfpV1.0.js");
                 var script = File.ReadAllText(scriptFilePath);
-                var sign = ExecuteScript(string.Format("{0}('{1}')", "jm_md5", ys.Replace("\\", "\\\\").Replace("'", "\\'")), script);
+                var sign = ExecuteScript(string.Format("{0}('{1}')", "jm_md5", rzyf.Replace("\\", "\\\\").Replace("'", "\\'")), script);
                 Dictionary<string, string> param = new Dictionary<string, string>()
                 {
                     { "method", "commitfpqrxx" },
                     { "cert", taxCode},
                     { "token", token},
-                    { "rzyf",ys},
+                    { "rzyf",rzyf},
                     { "sign", sign},
                     { "ymbb",GetBB()},
                     { "_", CountNumber.Number.ToString()}
