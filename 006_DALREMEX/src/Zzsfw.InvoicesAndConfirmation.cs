@@ -431,8 +431,8 @@ namespace DALREMEX
                 // QueryMM with type "02" returns a timestamp in Item2 and material in Item3. The
                 // checkInvConf step runs only when Item3 is non-empty.
                 var res = QueryMM(url, type);
-				var ca_path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "zzsfpV1.0.js");
-				var script_content = File.ReadAllText(ca_path);
+				var scriptPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "zzsfpV1.0.js");
+				var script_content = File.ReadAllText(scriptPath);
 
                 if (res.Item3 != "")
                 {
@@ -626,10 +626,10 @@ namespace DALREMEX
                 Logger.Info("Invoke QueryMM", moduleName);
                 var res = QueryMM(url, type);
                 string key = "";
-				var ca_path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "zzsfpV1.0.js");
+				var scriptPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "zzsfpV1.0.js");
 				// ReadAllText throws when zzsfpV1.0.js is missing next to the executable.
-				var script_content = File.ReadAllText(ca_path);
-				Logger.Info("path:" + ca_path, moduleName);
+				var script_content = File.ReadAllText(scriptPath);
+				Logger.Info("path:" + scriptPath, moduleName);
 				// The key stays empty when QueryMM returns no material, and it is still sent as an
 				// empty publickey.
 				if (res.Item3 != "")
@@ -697,9 +697,9 @@ namespace DALREMEX
                 Logger.Info("Invoke QueryMM", moduleName);
                 var res = QueryMM(query_url, type);
                 string key = "";
-                var ca_path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "zzsfpV1.0.js");
-                var script_content = File.ReadAllText(ca_path);
-                Logger.Info("path:" + ca_path, moduleName);
+                var scriptPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "zzsfpV1.0.js");
+                var script_content = File.ReadAllText(scriptPath);
+                Logger.Info("path:" + scriptPath, moduleName);
                 if (res.Item3 != "")
                 {
                     key = ExecuteScript(string.Format("{0}({1},{2},{3},{4},{5})",
@@ -730,18 +730,18 @@ namespace DALREMEX
                 response = HttpHelper.SendRequest(url, null, reqParams, "POST");
                 token = response.key3;
 
-				string coid = response.key2; //返回信息
+				string message = response.key2; //返回信息
 				// key2 may end in "*signature". When more than one part is present, the last part
 				// becomes the signature that Qrgx later submits.
-				string[] ss = coid.Split(new char[]{'*'});
-				if(ss.Length>1)
+				string[] parts = message.Split(new char[]{'*'});
+				if(parts.Length>1)
 				{
-					signature = ss[ss.Length-1];					//sign写入signature
+					signature = parts[parts.Length-1];					//sign写入signature
 				}
 				// The signature suffix is removed for the caller. If there is no '*', the
 				// signature from an earlier call is used for the Replace, which normally matches
 				// nothing.
-				lastResult = coid.Replace("*"+signature,""); //返回信息 
+				lastResult = message.Replace("*"+signature,""); //返回信息 
 
                 int retCode;
                 bool convertRet = Int32.TryParse(response.key1, out retCode);
@@ -809,9 +809,9 @@ namespace DALREMEX
                 Logger.Info("Invoke QueryMM", moduleName);
                 var res = QueryMM(url, type);
                 string key = "";
-				var ca_path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "zzsfpV1.0.js");
-				var script_content = File.ReadAllText(ca_path);
-				Logger.Info("path:" + ca_path, moduleName);
+				var scriptPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "zzsfpV1.0.js");
+				var script_content = File.ReadAllText(scriptPath);
+				Logger.Info("path:" + scriptPath, moduleName);
 				if (res.Item3 != "")
                 {
                     key = ExecuteScript(string.Format("{0}({1},{2},{3},{4},{5})",
