@@ -19,27 +19,27 @@ namespace SocketTools
             add
             {
                 EventHandler eventHandler = this.m_delegateCancel;
-                EventHandler value2;
+                EventHandler comparand;
                 do
                 {
-                    value2 = eventHandler;
+                    comparand = eventHandler;
                     // CompareExchange compares by reference, so the comparand must be the exact
                     // instance read at the top of this pass.
-                    eventHandler = Interlocked.CompareExchange<EventHandler>(ref this.m_delegateCancel, value2 + value, value2);
+                    eventHandler = Interlocked.CompareExchange<EventHandler>(ref this.m_delegateCancel, comparand + value, comparand);
                 }
-                while (eventHandler != value2);
+                while (eventHandler != comparand);
             }
 
             remove
             {
                 EventHandler eventHandler = this.m_delegateCancel;
-                EventHandler value2;
+                EventHandler comparand;
                 do
                 {
-                    value2 = eventHandler;
-                    eventHandler = Interlocked.CompareExchange<EventHandler>(ref this.m_delegateCancel, value2 - value, value2);
+                    comparand = eventHandler;
+                    eventHandler = Interlocked.CompareExchange<EventHandler>(ref this.m_delegateCancel, comparand - value, comparand);
                 }
-                while (eventHandler != value2);
+                while (eventHandler != comparand);
             }
         }
 
@@ -48,25 +48,25 @@ namespace SocketTools
             add
             {
                 OnCommandEventHandler onCommandEventHandler = this.m_delegateCommand;
-                OnCommandEventHandler value2;
+                OnCommandEventHandler comparand;
                 do
                 {
-                    value2 = onCommandEventHandler;
-                    onCommandEventHandler = Interlocked.CompareExchange<OnCommandEventHandler>(ref this.m_delegateCommand, value2 + value, value2);
+                    comparand = onCommandEventHandler;
+                    onCommandEventHandler = Interlocked.CompareExchange<OnCommandEventHandler>(ref this.m_delegateCommand, comparand + value, comparand);
                 }
-                while (onCommandEventHandler != value2);
+                while (onCommandEventHandler != comparand);
             }
 
             remove
             {
                 OnCommandEventHandler onCommandEventHandler = this.m_delegateCommand;
-                OnCommandEventHandler value2;
+                OnCommandEventHandler comparand;
                 do
                 {
-                    value2 = onCommandEventHandler;
-                    onCommandEventHandler = Interlocked.CompareExchange<OnCommandEventHandler>(ref this.m_delegateCommand, value2 - value, value2);
+                    comparand = onCommandEventHandler;
+                    onCommandEventHandler = Interlocked.CompareExchange<OnCommandEventHandler>(ref this.m_delegateCommand, comparand - value, comparand);
                 }
-                while (onCommandEventHandler != value2);
+                while (onCommandEventHandler != comparand);
             }
         }
 
@@ -75,25 +75,25 @@ namespace SocketTools
             add
             {
                 EventHandler eventHandler = this.m_delegateConnect;
-                EventHandler value2;
+                EventHandler comparand;
                 do
                 {
-                    value2 = eventHandler;
-                    eventHandler = Interlocked.CompareExchange<EventHandler>(ref this.m_delegateConnect, value2 + value, value2);
+                    comparand = eventHandler;
+                    eventHandler = Interlocked.CompareExchange<EventHandler>(ref this.m_delegateConnect, comparand + value, comparand);
                 }
-                while (eventHandler != value2);
+                while (eventHandler != comparand);
             }
 
             remove
             {
                 EventHandler eventHandler = this.m_delegateConnect;
-                EventHandler value2;
+                EventHandler comparand;
                 do
                 {
-                    value2 = eventHandler;
-                    eventHandler = Interlocked.CompareExchange<EventHandler>(ref this.m_delegateConnect, value2 - value, value2);
+                    comparand = eventHandler;
+                    eventHandler = Interlocked.CompareExchange<EventHandler>(ref this.m_delegateConnect, comparand - value, comparand);
                 }
-                while (eventHandler != value2);
+                while (eventHandler != comparand);
             }
         }
 
@@ -102,25 +102,25 @@ namespace SocketTools
             add
             {
                 EventHandler eventHandler = this.m_delegateDisconnect;
-                EventHandler value2;
+                EventHandler comparand;
                 do
                 {
-                    value2 = eventHandler;
-                    eventHandler = Interlocked.CompareExchange<EventHandler>(ref this.m_delegateDisconnect, value2 + value, value2);
+                    comparand = eventHandler;
+                    eventHandler = Interlocked.CompareExchange<EventHandler>(ref this.m_delegateDisconnect, comparand + value, comparand);
                 }
-                while (eventHandler != value2);
+                while (eventHandler != comparand);
             }
 
             remove
             {
                 EventHandler eventHandler = this.m_delegateDisconnect;
-                EventHandler value2;
+                EventHandler comparand;
                 do
                 {
-                    value2 = eventHandler;
-                    eventHandler = Interlocked.CompareExchange<EventHandler>(ref this.m_delegateDisconnect, value2 - value, value2);
+                    comparand = eventHandler;
+                    eventHandler = Interlocked.CompareExchange<EventHandler>(ref this.m_delegateDisconnect, comparand - value, comparand);
                 }
-                while (eventHandler != value2);
+                while (eventHandler != comparand);
             }
         }
 
@@ -129,25 +129,25 @@ namespace SocketTools
             add
             {
                 OnErrorEventHandler onErrorEventHandler = this.m_delegateError;
-                OnErrorEventHandler value2;
+                OnErrorEventHandler comparand;
                 do
                 {
-                    value2 = onErrorEventHandler;
-                    onErrorEventHandler = Interlocked.CompareExchange<OnErrorEventHandler>(ref this.m_delegateError, value2 + value, value2);
+                    comparand = onErrorEventHandler;
+                    onErrorEventHandler = Interlocked.CompareExchange<OnErrorEventHandler>(ref this.m_delegateError, comparand + value, comparand);
                 }
-                while (onErrorEventHandler != value2);
+                while (onErrorEventHandler != comparand);
             }
 
             remove
             {
                 OnErrorEventHandler onErrorEventHandler = this.m_delegateError;
-                OnErrorEventHandler value2;
+                OnErrorEventHandler comparand;
                 do
                 {
-                    value2 = onErrorEventHandler;
-                    onErrorEventHandler = Interlocked.CompareExchange<OnErrorEventHandler>(ref this.m_delegateError, value2 - value, value2);
+                    comparand = onErrorEventHandler;
+                    onErrorEventHandler = Interlocked.CompareExchange<OnErrorEventHandler>(ref this.m_delegateError, comparand - value, comparand);
                 }
-                while (onErrorEventHandler != value2);
+                while (onErrorEventHandler != comparand);
             }
         }
 
@@ -156,25 +156,25 @@ namespace SocketTools
             add
             {
                 OnProgressEventHandler onProgressEventHandler = this.m_delegateProgress;
-                OnProgressEventHandler value2;
+                OnProgressEventHandler comparand;
                 do
                 {
-                    value2 = onProgressEventHandler;
-                    onProgressEventHandler = Interlocked.CompareExchange<OnProgressEventHandler>(ref this.m_delegateProgress, value2 + value, value2);
+                    comparand = onProgressEventHandler;
+                    onProgressEventHandler = Interlocked.CompareExchange<OnProgressEventHandler>(ref this.m_delegateProgress, comparand + value, comparand);
                 }
-                while (onProgressEventHandler != value2);
+                while (onProgressEventHandler != comparand);
             }
 
             remove
             {
                 OnProgressEventHandler onProgressEventHandler = this.m_delegateProgress;
-                OnProgressEventHandler value2;
+                OnProgressEventHandler comparand;
                 do
                 {
-                    value2 = onProgressEventHandler;
-                    onProgressEventHandler = Interlocked.CompareExchange<OnProgressEventHandler>(ref this.m_delegateProgress, value2 - value, value2);
+                    comparand = onProgressEventHandler;
+                    onProgressEventHandler = Interlocked.CompareExchange<OnProgressEventHandler>(ref this.m_delegateProgress, comparand - value, comparand);
                 }
-                while (onProgressEventHandler != value2);
+                while (onProgressEventHandler != comparand);
             }
         }
 
@@ -183,25 +183,25 @@ namespace SocketTools
             add
             {
                 EventHandler eventHandler = this.m_delegateRead;
-                EventHandler value2;
+                EventHandler comparand;
                 do
                 {
-                    value2 = eventHandler;
-                    eventHandler = Interlocked.CompareExchange<EventHandler>(ref this.m_delegateRead, value2 + value, value2);
+                    comparand = eventHandler;
+                    eventHandler = Interlocked.CompareExchange<EventHandler>(ref this.m_delegateRead, comparand + value, comparand);
                 }
-                while (eventHandler != value2);
+                while (eventHandler != comparand);
             }
 
             remove
             {
                 EventHandler eventHandler = this.m_delegateRead;
-                EventHandler value2;
+                EventHandler comparand;
                 do
                 {
-                    value2 = eventHandler;
-                    eventHandler = Interlocked.CompareExchange<EventHandler>(ref this.m_delegateRead, value2 - value, value2);
+                    comparand = eventHandler;
+                    eventHandler = Interlocked.CompareExchange<EventHandler>(ref this.m_delegateRead, comparand - value, comparand);
                 }
-                while (eventHandler != value2);
+                while (eventHandler != comparand);
             }
         }
 
@@ -210,25 +210,25 @@ namespace SocketTools
             add
             {
                 OnRedirectEventHandler onRedirectEventHandler = this.m_delegateRedirect;
-                OnRedirectEventHandler value2;
+                OnRedirectEventHandler comparand;
                 do
                 {
-                    value2 = onRedirectEventHandler;
-                    onRedirectEventHandler = Interlocked.CompareExchange<OnRedirectEventHandler>(ref this.m_delegateRedirect, value2 + value, value2);
+                    comparand = onRedirectEventHandler;
+                    onRedirectEventHandler = Interlocked.CompareExchange<OnRedirectEventHandler>(ref this.m_delegateRedirect, comparand + value, comparand);
                 }
-                while (onRedirectEventHandler != value2);
+                while (onRedirectEventHandler != comparand);
             }
 
             remove
             {
                 OnRedirectEventHandler onRedirectEventHandler = this.m_delegateRedirect;
-                OnRedirectEventHandler value2;
+                OnRedirectEventHandler comparand;
                 do
                 {
-                    value2 = onRedirectEventHandler;
-                    onRedirectEventHandler = Interlocked.CompareExchange<OnRedirectEventHandler>(ref this.m_delegateRedirect, value2 - value, value2);
+                    comparand = onRedirectEventHandler;
+                    onRedirectEventHandler = Interlocked.CompareExchange<OnRedirectEventHandler>(ref this.m_delegateRedirect, comparand - value, comparand);
                 }
-                while (onRedirectEventHandler != value2);
+                while (onRedirectEventHandler != comparand);
             }
         }
 
@@ -237,25 +237,25 @@ namespace SocketTools
             add
             {
                 OnTaskBeginEventHandler onTaskBeginEventHandler = this.m_delegateTaskBegin;
-                OnTaskBeginEventHandler value2;
+                OnTaskBeginEventHandler comparand;
                 do
                 {
-                    value2 = onTaskBeginEventHandler;
-                    onTaskBeginEventHandler = Interlocked.CompareExchange<OnTaskBeginEventHandler>(ref this.m_delegateTaskBegin, value2 + value, value2);
+                    comparand = onTaskBeginEventHandler;
+                    onTaskBeginEventHandler = Interlocked.CompareExchange<OnTaskBeginEventHandler>(ref this.m_delegateTaskBegin, comparand + value, comparand);
                 }
-                while (onTaskBeginEventHandler != value2);
+                while (onTaskBeginEventHandler != comparand);
             }
 
             remove
             {
                 OnTaskBeginEventHandler onTaskBeginEventHandler = this.m_delegateTaskBegin;
-                OnTaskBeginEventHandler value2;
+                OnTaskBeginEventHandler comparand;
                 do
                 {
-                    value2 = onTaskBeginEventHandler;
-                    onTaskBeginEventHandler = Interlocked.CompareExchange<OnTaskBeginEventHandler>(ref this.m_delegateTaskBegin, value2 - value, value2);
+                    comparand = onTaskBeginEventHandler;
+                    onTaskBeginEventHandler = Interlocked.CompareExchange<OnTaskBeginEventHandler>(ref this.m_delegateTaskBegin, comparand - value, comparand);
                 }
-                while (onTaskBeginEventHandler != value2);
+                while (onTaskBeginEventHandler != comparand);
             }
         }
 
@@ -264,25 +264,25 @@ namespace SocketTools
             add
             {
                 OnTaskEndEventHandler onTaskEndEventHandler = this.m_delegateTaskEnd;
-                OnTaskEndEventHandler value2;
+                OnTaskEndEventHandler comparand;
                 do
                 {
-                    value2 = onTaskEndEventHandler;
-                    onTaskEndEventHandler = Interlocked.CompareExchange<OnTaskEndEventHandler>(ref this.m_delegateTaskEnd, value2 + value, value2);
+                    comparand = onTaskEndEventHandler;
+                    onTaskEndEventHandler = Interlocked.CompareExchange<OnTaskEndEventHandler>(ref this.m_delegateTaskEnd, comparand + value, comparand);
                 }
-                while (onTaskEndEventHandler != value2);
+                while (onTaskEndEventHandler != comparand);
             }
 
             remove
             {
                 OnTaskEndEventHandler onTaskEndEventHandler = this.m_delegateTaskEnd;
-                OnTaskEndEventHandler value2;
+                OnTaskEndEventHandler comparand;
                 do
                 {
-                    value2 = onTaskEndEventHandler;
-                    onTaskEndEventHandler = Interlocked.CompareExchange<OnTaskEndEventHandler>(ref this.m_delegateTaskEnd, value2 - value, value2);
+                    comparand = onTaskEndEventHandler;
+                    onTaskEndEventHandler = Interlocked.CompareExchange<OnTaskEndEventHandler>(ref this.m_delegateTaskEnd, comparand - value, comparand);
                 }
-                while (onTaskEndEventHandler != value2);
+                while (onTaskEndEventHandler != comparand);
             }
         }
 
@@ -291,25 +291,25 @@ namespace SocketTools
             add
             {
                 OnTaskRunEventHandler onTaskRunEventHandler = this.m_delegateTaskRun;
-                OnTaskRunEventHandler value2;
+                OnTaskRunEventHandler comparand;
                 do
                 {
-                    value2 = onTaskRunEventHandler;
-                    onTaskRunEventHandler = Interlocked.CompareExchange<OnTaskRunEventHandler>(ref this.m_delegateTaskRun, value2 + value, value2);
+                    comparand = onTaskRunEventHandler;
+                    onTaskRunEventHandler = Interlocked.CompareExchange<OnTaskRunEventHandler>(ref this.m_delegateTaskRun, comparand + value, comparand);
                 }
-                while (onTaskRunEventHandler != value2);
+                while (onTaskRunEventHandler != comparand);
             }
 
             remove
             {
                 OnTaskRunEventHandler onTaskRunEventHandler = this.m_delegateTaskRun;
-                OnTaskRunEventHandler value2;
+                OnTaskRunEventHandler comparand;
                 do
                 {
-                    value2 = onTaskRunEventHandler;
-                    onTaskRunEventHandler = Interlocked.CompareExchange<OnTaskRunEventHandler>(ref this.m_delegateTaskRun, value2 - value, value2);
+                    comparand = onTaskRunEventHandler;
+                    onTaskRunEventHandler = Interlocked.CompareExchange<OnTaskRunEventHandler>(ref this.m_delegateTaskRun, comparand - value, comparand);
                 }
-                while (onTaskRunEventHandler != value2);
+                while (onTaskRunEventHandler != comparand);
             }
         }
 
@@ -318,25 +318,25 @@ namespace SocketTools
             add
             {
                 EventHandler eventHandler = this.m_delegateTimeout;
-                EventHandler value2;
+                EventHandler comparand;
                 do
                 {
-                    value2 = eventHandler;
-                    eventHandler = Interlocked.CompareExchange<EventHandler>(ref this.m_delegateTimeout, value2 + value, value2);
+                    comparand = eventHandler;
+                    eventHandler = Interlocked.CompareExchange<EventHandler>(ref this.m_delegateTimeout, comparand + value, comparand);
                 }
-                while (eventHandler != value2);
+                while (eventHandler != comparand);
             }
 
             remove
             {
                 EventHandler eventHandler = this.m_delegateTimeout;
-                EventHandler value2;
+                EventHandler comparand;
                 do
                 {
-                    value2 = eventHandler;
-                    eventHandler = Interlocked.CompareExchange<EventHandler>(ref this.m_delegateTimeout, value2 - value, value2);
+                    comparand = eventHandler;
+                    eventHandler = Interlocked.CompareExchange<EventHandler>(ref this.m_delegateTimeout, comparand - value, comparand);
                 }
-                while (eventHandler != value2);
+                while (eventHandler != comparand);
             }
         }
 
@@ -345,25 +345,25 @@ namespace SocketTools
             add
             {
                 EventHandler eventHandler = this.m_delegateWrite;
-                EventHandler value2;
+                EventHandler comparand;
                 do
                 {
-                    value2 = eventHandler;
-                    eventHandler = Interlocked.CompareExchange<EventHandler>(ref this.m_delegateWrite, value2 + value, value2);
+                    comparand = eventHandler;
+                    eventHandler = Interlocked.CompareExchange<EventHandler>(ref this.m_delegateWrite, comparand + value, comparand);
                 }
-                while (eventHandler != value2);
+                while (eventHandler != comparand);
             }
 
             remove
             {
                 EventHandler eventHandler = this.m_delegateWrite;
-                EventHandler value2;
+                EventHandler comparand;
                 do
                 {
-                    value2 = eventHandler;
-                    eventHandler = Interlocked.CompareExchange<EventHandler>(ref this.m_delegateWrite, value2 - value, value2);
+                    comparand = eventHandler;
+                    eventHandler = Interlocked.CompareExchange<EventHandler>(ref this.m_delegateWrite, comparand - value, comparand);
                 }
-                while (eventHandler != value2);
+                while (eventHandler != comparand);
             }
         }
 
